@@ -1,0 +1,118 @@
+using UnityEngine;
+using Firebase.Database;
+using System;
+
+namespace HutongGames.PlayMaker.Actions
+{
+	[ActionCategory("Teltetra Firebase")]
+	public class ExchangeCoins : FsmStateAction
+	{
+		// gameDataStore
+		GameDataStore gameDataStore;
+		
+		public FsmString userId;
+		public FsmString gems;
+		public FsmInt coins;
+		
+		public FsmEvent succeedEvent;
+		public FsmEvent failureEvent;
+		
+		[UIHint(UIHint.Variable)]
+		public FsmString errorMessage;
+
+		[UIHint(UIHint.Variable)]
+		public FsmInt errorCode;
+		
+		// OnEnter
+		public override void OnEnter()
+		{
+			FirebaseManager firebaseManager = GameObject.FindObjectOfType<FirebaseManager>();
+			gameDataStore = firebaseManager.GetComponent<GameDataStore>();
+				
+			updateCoins();
+		}
+		
+		void updateCoins()
+		{
+			try
+			{
+				int newGems = -1;
+				int newCoins = -1;
+
+				DatabaseReference refUserBank = FirebaseDatabase.DefaultInstance.GetReference("bank/" + userId.Value);
+				refUserBank.RunTransaction(mutableData => {
+						
+						int _gems = gameDataStore.gems;
+						int _coins = gameDataStore.coins;
+
+						if(mutableData.Child("gems") == null)
+						{
+							// never minted before
+						}
+						else if(mutableData.Child("gems").Value == null)
+						{
+							// never minted before
+						}
+						else if(mutableData.Child("coins") == null)
+						{
+							// never minted before
+						}
+						else if(mutableData.Child("coins").Value == null)
+						{
+							// never minted before
+						}
+						else
+						{
+							_gems = Convert.ToInt32(mutableData.Child("gems").Value.ToString());
+							
+							_coins = Convert.ToInt32(mutableData.Child("coins").Value.ToString());
+						}
+						
+						newGems = _gems - Convert.ToInt32(gems.Value);
+						newCoins = _coins + coins.Value;	
+						
+						mutableData.Child("gems").Value = newGems;
+						mutableData.Child("coins").Value = newCoins;
+						
+						return TransactionResult.Success(mutableData);
+					})
+					.ContinueWith(task => {
+						if (task.IsFaulted) {
+							OnFailure(task.Exception.ToString());
+						}
+						else if (task.IsCanceled) {
+							OnFailure(task.Exception.ToString());
+						}
+						else if (task.IsCompleted) 
+						{
+							// first update player DB
+							DBUserMgr.Instance.UpdateCoinGem(newCoins, newGems);
+							
+							// then inform FSM to do the rest
+							OnCoinExchanged();
+						}
+						else
+						{
+							OnFailure(task.Exception.ToString());
+						}
+				});	
+			}
+			catch(Exception e)
+			{
+				OnFailure(e.ToString());
+			}
+		}
+		
+		void OnCoinExchanged()
+		{
+			Debug.Log("ExchangeCoins::OnCoinExchanged");
+			Fsm.Event(succeedEvent);
+		}
+		
+		void OnFailure(string err)
+		{
+			Debug.Log("ExchangeCoins::OnFailure " + err.ToString());
+			Fsm.Event(failureEvent);
+		}
+	}
+}

@@ -1,0 +1,60 @@
+using System;
+using UnityEngine;
+using HutongGames.PlayMaker;
+using System.Runtime.Serialization.Formatters.Binary;
+
+/// <summary>
+/// Routes to one of two events depending on whether the game base cache file is present.
+/// </summary>
+[ActionCategory("Teltetra Firebase")]
+public class IsGameBaseCacheExist : FsmStateAction
+{
+	public FsmEvent cacheExistEvent;
+	public FsmEvent cacheNotExistEvent;
+	[UIHint(UIHint.Variable)]
+	public FsmString errorMessage;
+	[UIHint(UIHint.Variable)]
+	public FsmInt errorCode;
+
+	public override void OnEnter()
+	{
+		checkFile ();
+	}
+
+
+
+	void checkFile()
+	{
+		try
+		{
+			GameBaseCache file = new GameBaseCache ();
+			if (file.isExist())
+			{
+				OnFileExist ();
+			}
+			else
+			{
+				// A missing file and an exception both go to cacheNotExistEvent, so the FSM cannot
+				// tell them apart.
+				OnFailure(string.Empty);
+			}
+		}
+		catch (Exception e)
+		{
+			OnFailure (e.ToString());
+		}
+	}
+
+
+	void OnFileExist()
+	{
+		Debug.Log ("IsGameBaseCacheExists::OnFileExist");
+		Fsm.Event (cacheExistEvent);
+	}
+
+	void OnFailure(string err)
+	{
+		Debug.Log ("IsGameBaseCacheExists::OnFailure " + err);
+		Fsm.Event (cacheNotExistEvent);
+	}
+}
