@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 using System;
 
 // Used to work with the pet customization tools
@@ -7,6 +8,12 @@ using System;
 public class EditorContext : MonoBehaviour {
 	public Color32 currentColor;
 	public Color32 selectedColor;
+
+	// The tool chosen in the editor's tool bar (string.Empty until one is chosen) and its toggle
+	public string selectedToolType = string.Empty;
+	public Toggle selectedToolToggle;
+	// The draft being edited
+	public UserDraftDict userDraftDict;
 
     // Keeps track of the types of pixels that were recently customized
 	public LinkedList<TexturePixelActionList> undos = new LinkedList<TexturePixelActionList>(); 

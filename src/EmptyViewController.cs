@@ -1,15 +1,5 @@
-using Stores.Cloud;
 using UnityEngine;
-using Stores.Views;
-using Stores.Models;
 using UIWidgets;
-using Stores;
-using Stores.Controllers;
-using Stores.Managers;
-using DG.Tweening;
-using Stores.Networking.Stores;
-using PlayFab.ClientModels;
-using Stores.Networking.Playfab;
 
 /// <summary>
 /// Placeholder behaviour whose Start and Update are empty, so attaching it to a screen adds no

@@ -1,19 +1,8 @@
-using Stores.Controllers;
-using Stores.Views;
 using UnityEngine;
 using UnityEngine.UI;
-using Stores.Networking.Playfab;
 using UIWidgets;
-using Stores.Cloud;
-using Stores.Managers;
-using Stores.Models;
-using User;
-using UnityEngine.Purchasing;
 using Firebase.Auth;
-using PlayFab.ClientModels;
 using Firebase.Storage;
-using StoreManager;
-using Stores.Networking.Firebase.Authentication;
 
 public class HomePageViewController : ViewController
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using I2.Loc;
-using MiniJSON;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.SceneManagement;

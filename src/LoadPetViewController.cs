@@ -1,8 +1,6 @@
 using System;
 using I2.Loc;
-using MiniJSON;
 using Newtonsoft.Json;
-using SimpleFirebaseUnity;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using UnityEngine.SocialPlatforms;
 
 public class PetContestScene : SceneInfo
 {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Security;
 using HutongGames.PlayMaker;
 using System.Text.RegularExpressions;
 using Firebase.Auth;

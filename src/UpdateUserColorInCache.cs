@@ -35,6 +35,7 @@ public class UpdateUserColorInCache : FsmStateAction {
     try {
       List<string> _recentColorsStr = new List<string>();
       RecentColorDict incomingRecentColorDict = new RecentColorDict();
+      incomingRecentColorDict.color = this.editorContext.selectedColor;
       List<RecentColorDict> oldRecentColors = new List<RecentColorDict>();
       // The comparisons below index by position, so a List copy is taken. Removals go to the live
       // LinkedList, so this copy keeps the order from before any removal.
@@ -51,8 +52,6 @@ public class UpdateUserColorInCache : FsmStateAction {
           break;
         }
 
-        // incomingRecentColorDict is a freshly constructed entry, so this compares against its
-        // default key and color.
         if (incomingRecentColorDict.key == oldRecentColors[i].key && incomingRecentColorDict.color == oldRecentColors[i].color){ //if the color we sent was identical to one that was in the list
           if (i == 0){ //if the first position in the list was identical to the color we sent
             this.gameDataStore.recentColors.RemoveFirst(); //remove the first one (the one we sent)

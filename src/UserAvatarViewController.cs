@@ -1,5 +1,3 @@
-using Coffee.UIEffects;
-using SocialMedia;
 using UnityEngine;
 using UnityEngine.UI;
 /// <summary>

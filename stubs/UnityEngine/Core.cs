@@ -1,0 +1,172 @@
+// Stand-in for UnityEngine's services: Debug (kept in memory, echoed to stderr when UNITY_LOG=1),
+// Application (persistentDataPath from UNITY_PERSISTENT_DATA_PATH), Screen, Input (state set by the
+// host and tests), PlayerPrefs (in memory), SystemInfo and the inspector attributes.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+	public enum LogType { Error, Assert, Warning, Log, Exception }
+
+	public static class Debug
+	{
+		static readonly List<string> logs = new List<string>();
+		static readonly bool echo = Environment.GetEnvironmentVariable("UNITY_LOG") == "1";
+
+		/// <summary>Every line logged since the last Clear, oldest first.</summary>
+		public static List<string> Logs() { lock (logs) return new List<string>(logs); }
+		public static void ClearLogs() { lock (logs) logs.Clear(); }
+
+		static void Write(LogType type, object message)
+		{
+			string line = (type == LogType.Log ? string.Empty : type + ": ") + (message == null ? "Null" : message.ToString());
+			lock (logs)
+			{
+				logs.Add(line);
+				if (logs.Count > 5000) logs.RemoveRange(0, 1000);
+			}
+			if (echo) Console.Error.WriteLine(line);
+		}
+
+		public static void Log(object message) { Write(LogType.Log, message); }
+		public static void Log(object message, Object context) { Write(LogType.Log, message); }
+		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
+		public static void LogWarning(object message) { Write(LogType.Warning, message); }
+		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
+		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
+		public static void LogError(object message) { Write(LogType.Error, message); }
+		public static void LogError(object message, Object context) { Write(LogType.Error, message); }
+		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
+		public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
+		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
+		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
+	}
+
+	public enum RuntimePlatform { WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+
+	public static class Application
+	{
+		static string ownPath;
+		static readonly List<string> opened = new List<string>();
+
+		/// <summary>UNITY_PERSISTENT_DATA_PATH when set, else a folder of its own under the temp folder.</summary>
+		public static string persistentDataPath
+		{
+			get
+			{
+				string env = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+				if (!string.IsNullOrEmpty(env))
+				{
+					Directory.CreateDirectory(env);
+					return env;
+				}
+				if (ownPath == null)
+				{
+					ownPath = Path.Combine(Path.GetTempPath(), "unity-persistent-" + Environment.ProcessId);
+					Directory.CreateDirectory(ownPath);
+				}
+				return ownPath;
+			}
+		}
+
+		public static string temporaryCachePath { get { return Path.GetTempPath(); } }
+		public static string dataPath => AppContext.BaseDirectory;
+		public static string version { get; set; } = "1.0";
+		public static string productName { get; set; } = "Game";
+		public static bool isEditor { get { return false; } }
+		public static bool isPlaying { get { return true; } }
+		public static bool isMobilePlatform { get { return false; } }
+		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+		public static int targetFrameRate { get; set; } = -1;
+		public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
+
+		/// <summary>Records the address; nothing is opened.</summary>
+		public static void OpenURL(string url) { lock (opened) opened.Add(url); }
+		public static List<string> OpenedUrls() { lock (opened) return new List<string>(opened); }
+		public static void Quit() { }
+	}
+
+	public enum ScreenOrientation { Portrait = 1, LandscapeLeft = 3, AutoRotation = 5 }
+
+	public static class Screen
+	{
+		public static int width { get; set; } = 750;
+		public static int height { get; set; } = 1334;
+		public static float dpi { get; set; } = 326f;
+		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
+		public static int sleepTimeout { get; set; }
+	}
+
+	public static class SleepTimeout { public const int NeverSleep = -1; }
+
+	public static class SystemInfo
+	{
+		/// <summary>UNITY_DEVICE_ID when set, else a value fixed for this machine.</summary>
+		public static string deviceUniqueIdentifier
+		{
+			get { return Environment.GetEnvironmentVariable("UNITY_DEVICE_ID") ?? ("device-" + Environment.MachineName); }
+		}
+
+		public static string deviceModel { get { return "StandIn"; } }
+		public static string deviceName { get { return Environment.MachineName; } }
+		public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
+	}
+
+	/// <summary>Unity's saved preferences, kept in memory for the run.</summary>
+	public static class PlayerPrefs
+	{
+		static readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
+		public static void SetInt(string key, int value) { lock (values) values[key] = value; }
+		public static void SetFloat(string key, float value) { lock (values) values[key] = value; }
+		public static void SetString(string key, string value) { lock (values) values[key] = value; }
+		public static int GetInt(string key, int defaultValue = 0) { lock (values) return values.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
+		public static float GetFloat(string key, float defaultValue = 0f) { lock (values) return values.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
+		public static string GetString(string key, string defaultValue = "") { lock (values) return values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
+		public static bool HasKey(string key) { lock (values) return values.ContainsKey(key); }
+		public static void DeleteKey(string key) { lock (values) values.Remove(key); }
+		public static void DeleteAll() { lock (values) values.Clear(); }
+		public static void Save() { }
+	}
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+
+	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+	public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int min, int max) { } }
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class HideInInspector : Attribute { }
+
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } }
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class DisallowMultipleComponent : Attribute { }
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } public AddComponentMenu(string menuName, int order) { } }
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class ExecuteInEditMode : Attribute { }
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class CreateAssetMenuAttribute : Attribute
+	{
+		public string fileName { get; set; }
+		public string menuName { get; set; }
+		public int order { get; set; }
+	}
+
+	[AttributeUsage(AttributeTargets.Method)]
+	public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
+}

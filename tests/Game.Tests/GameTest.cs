@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using Firebase.Auth;
+using Firebase.Database;
+using Firebase.Storage;
+using HutongGames.PlayMaker;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test starts from an empty scene holding what the game's scenes hold (a main camera and the
+/// FirebaseManager object with its stores, EditorContext and PlayMakerFSM), an empty database and
+/// sign-in service, and a fresh persistentDataPath.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+	protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+	protected readonly GameObject manager;
+	protected readonly PlayMakerFSM fsm;
+	protected readonly GameDataStore store;
+	protected readonly EditorContext editor;
+	protected readonly CellBaseStore bases;
+	protected readonly CellPaletteStore palettes;
+
+	protected GameTest()
+	{
+		Engine.Reset();
+		Input.ResetAll();
+		PlayerPrefs.DeleteAll();
+		Debug.ClearLogs();
+		FirebaseDatabase.DefaultInstance.LoadJson("{}");
+		FirebaseAuth.DefaultInstance.Reset();
+		FirebaseStorage.DefaultInstance.Reset();
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataPath);
+
+		GameObject camera = new GameObject("Main Camera", typeof(Camera));
+		camera.tag = "MainCamera";
+		manager = new GameObject("FirebaseManager", typeof(FirebaseManager), typeof(GameDataStore),
+			typeof(CellBaseStore), typeof(CellPaletteStore), typeof(EditorContext), typeof(PlayMakerFSM));
+		fsm = manager.GetComponent<PlayMakerFSM>();
+		store = manager.GetComponent<GameDataStore>();
+		editor = manager.GetComponent<EditorContext>();
+		bases = manager.GetComponent<CellBaseStore>();
+		palettes = manager.GetComponent<CellPaletteStore>();
+		Engine.Frame();
+	}
+
+	/// <summary>Enters a state holding the action and waits for the event it sends.</summary>
+	protected string Run(FsmStateAction action)
+	{
+		int before = fsm.Fsm.Events().Count;
+		fsm.Fsm.EnterState(action);
+		return fsm.Fsm.WaitForEvent(before);
+	}
+
+	protected static void Db(string json) { FirebaseDatabase.DefaultInstance.LoadJson(json); }
+
+	protected static JToken Read(string path) { return JToken.Parse(FirebaseDatabase.DefaultInstance.GetJson(path)); }
+
+	/// <summary>The folder holding README.md, examples/ and Resources/.</summary>
+	protected static string RepoRoot()
+	{
+		DirectoryInfo d = new DirectoryInfo(AppContext.BaseDirectory);
+		while (!File.Exists(Path.Combine(d.FullName, "examples", "Host", "data.json"))) d = d.Parent;
+		return d.FullName;
+	}
+
+	protected static void LoadHostData()
+	{
+		Db(File.ReadAllText(Path.Combine(RepoRoot(), "examples", "Host", "data.json")));
+	}
+
+	public virtual void Dispose()
+	{
+		Engine.Reset();
+		if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+	}
+}
