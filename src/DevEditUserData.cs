@@ -23,7 +23,7 @@ public class DevEditUserData : MonoBehaviour {
 				// If several profiles share the name, the last child's userId is shown.
 				foreach (var child in task.Result.Children)
 				{
-					UserUID.text = child.Child("userId").Value.ToString();
+					UserUID.text = child.Key;
 				}
 			}
 			else

@@ -91,9 +91,7 @@ public class RegisterGuest : FsmStateAction
 						} else if (task.IsCompleted) {
 								DBUserMgr dbUser = DBUserMgr.Instance;
 								dbUser.UserIdSet(authUser.UserId);
-								// Both values passed to UpdateCoinGem here are 0, not the 0 gems
-								// and 50 coins just written to the bank.
-								dbUser.UpdateCoinGem(0, 0);
+								dbUser.UpdateCoinGem(50, 0);
 								OnDbUserCreated();
 						} else {
 								OnFailure(task.Exception.ToString());

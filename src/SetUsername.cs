@@ -54,6 +54,37 @@ public class SetUsername : FsmStateAction
 
 	private void checkUsername()
 	{
+		if (!isValid(this.username.Value))
+		{
+			this.errorMessage.Value = "Username is not available.";
+			this.OnFailure("Username is not valid: " + this.username.Value);
+			return;
+		}
+
+		// Names are compared lower-cased, as the username lookups do, so "Ann" and "ann" are the
+		// same name; the player's own record may already hold it.
+		FirebaseDatabase.DefaultInstance.GetReference("users")
+			.OrderByChild("usernameToLower")
+			.EqualTo(this.username.Value.ToLower())
+			.GetValueAsync().ContinueWith(task =>
+			{
+				if (task.IsFaulted || task.IsCanceled)
+				{
+					this.errorMessage.Value = "Username is not available.";
+					this.OnFailure(task.IsFaulted ? task.Exception.ToString() : "Operation was canceled");
+					return;
+				}
+				foreach (DataSnapshot user in task.Result.Children)
+				{
+					if (user.Key != this.userId.Value)
+					{
+						this.errorMessage.Value = "Username is not available.";
+						this.OnFailure("Username is taken: " + this.username.Value);
+						return;
+					}
+				}
+				this.createUsername();
+			});
 	}
 
 	private void createUsername()

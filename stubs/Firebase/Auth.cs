@@ -64,10 +64,10 @@ namespace Firebase.Auth
 
 		public FirebaseUser CurrentUser { get { lock (gate) return current; } }
 
-		/// <summary>Raised when a user signs in or out, and once when a handler is added.</summary>
+		/// <summary>Raised when a user signs in or out.</summary>
 		public event EventHandler StateChanged
 		{
-			add { lock (gate) stateChanged += value; Task.Run(() => value(this, EventArgs.Empty)); }
+			add { lock (gate) stateChanged += value; }
 			remove { lock (gate) stateChanged -= value; }
 		}
 
@@ -78,7 +78,7 @@ namespace Firebase.Auth
 		/// <summary>Forgets every account and signs out (stand-in call, between tests).</summary>
 		public void Reset()
 		{
-			lock (gate) { users.Clear(); mails.Clear(); current = null; }
+			lock (gate) { users.Clear(); mails.Clear(); current = null; stateChanged = null; }
 		}
 
 		static readonly Regex emailPattern = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");

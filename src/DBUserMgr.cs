@@ -1,0 +1,214 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Firebase.Database;
+
+/// <summary>
+/// The signed-in player's data, kept following the database: the user id, the bank balances and the
+/// profile. One object of its own holds it, made on first use; callbacks handed to it run on the main
+/// thread, in its Update.
+/// </summary>
+public class DBUserMgr : MonoBehaviour
+{
+	static DBUserMgr instance;
+	static readonly object instanceLock = new object();
+
+	/// <summary>
+	/// The player's profile under users/&lt;uid&gt;.
+	/// </summary>
+	public class UserProfile
+	{
+		public string Username;
+		public string Email;
+	}
+
+	public string SelfUserId { get; private set; }
+	public int Coins { get; private set; }
+	public int Gems { get; private set; }
+	public UserProfile SelfUserProfile { get; private set; } = new UserProfile();
+
+	readonly Queue<Action> mainThreadQueue = new Queue<Action>();
+	DatabaseReference bankReference;
+	DatabaseReference profileReference;
+
+	public static DBUserMgr Instance
+	{
+		get
+		{
+			lock (instanceLock)
+			{
+				if (instance == null)
+				{
+					GameObject holder = new GameObject("DBUserMgr");
+					DontDestroyOnLoad(holder);
+					instance = holder.AddComponent<DBUserMgr>();
+				}
+				return instance;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Sets the player and keeps Coins, Gems and SelfUserProfile following bank/&lt;uid&gt; and
+	/// users/&lt;uid&gt;.
+	/// </summary>
+	public void UserIdSet(string userId)
+	{
+		if (userId == SelfUserId)
+		{
+			return;
+		}
+		StopFollowing();
+		SelfUserId = userId;
+		SelfUserProfile = new UserProfile();
+		if (string.IsNullOrEmpty(userId))
+		{
+			return;
+		}
+		bankReference = FirebaseDatabase.DefaultInstance.GetReference("bank/" + userId);
+		bankReference.ValueChanged += OnBankChanged;
+		profileReference = FirebaseDatabase.DefaultInstance.GetReference("users/" + userId);
+		profileReference.ValueChanged += OnProfileChanged;
+	}
+
+	void StopFollowing()
+	{
+		if (bankReference != null)
+		{
+			bankReference.ValueChanged -= OnBankChanged;
+			profileReference.ValueChanged -= OnProfileChanged;
+		}
+		bankReference = null;
+		profileReference = null;
+	}
+
+	void OnBankChanged(object sender, ValueChangedEventArgs args)
+	{
+		if (args.DatabaseError != null || args.Snapshot.Value == null)
+		{
+			return;
+		}
+		UpdateCoinGem(ReadInt(args.Snapshot.Child("coins").Value), ReadInt(args.Snapshot.Child("gems").Value));
+	}
+
+	void OnProfileChanged(object sender, ValueChangedEventArgs args)
+	{
+		if (args.DatabaseError != null || args.Snapshot.Value == null)
+		{
+			return;
+		}
+		UserProfile profile = new UserProfile();
+		profile.Username = args.Snapshot.Child("username").Value as string;
+		profile.Email = args.Snapshot.Child("email").Value as string;
+		SelfUserProfile = profile;
+	}
+
+	static int ReadInt(object value)
+	{
+		return value == null ? 0 : Convert.ToInt32(value);
+	}
+
+	/// <summary>
+	/// Sets the balances; a negative value leaves that balance as it is.
+	/// </summary>
+	public void UpdateCoinGem(int coins, int gems)
+	{
+		if (coins >= 0)
+		{
+			Coins = coins;
+		}
+		if (gems >= 0)
+		{
+			Gems = gems;
+		}
+	}
+
+	public bool IsCoinsEnough(int coins)
+	{
+		return Coins >= coins;
+	}
+
+	public bool IsGemsEnough(int gems)
+	{
+		return Gems >= gems;
+	}
+
+	public void MutateServerBankBalance(int coinChange, int gemChange)
+	{
+		MutateServerBankBalance(coinChange, gemChange, null);
+	}
+
+	/// <summary>
+	/// Adds both changes to bank/&lt;uid&gt; in one transaction. When either balance would fall below 0
+	/// nothing is written and the callback gets the balances with false; otherwise Coins and Gems
+	/// follow and the callback gets the new balances with true.
+	/// </summary>
+	public void MutateServerBankBalance(int coinChange, int gemChange, Action<int, int, bool> onFinish)
+	{
+		int coins = Coins, gems = Gems;
+		bool enough = false;
+		FirebaseDatabase.DefaultInstance.GetReference("bank/" + SelfUserId).RunTransaction(mutableData =>
+		{
+			coins = ReadInt(mutableData.Child("coins").Value);
+			gems = ReadInt(mutableData.Child("gems").Value);
+			enough = coins + coinChange >= 0 && gems + gemChange >= 0;
+			if (!enough)
+			{
+				return TransactionResult.Abort();
+			}
+			coins += coinChange;
+			gems += gemChange;
+			mutableData.Child("coins").Value = coins;
+			mutableData.Child("gems").Value = gems;
+			return TransactionResult.Success(mutableData);
+		}).ContinueWith(task =>
+		{
+			bool done = enough && !task.IsFaulted && !task.IsCanceled;
+			if (done)
+			{
+				UpdateCoinGem(coins, gems);
+			}
+			else
+			{
+				Debug.Log("DBUserMgr::MutateServerBankBalance not done " + (task.Exception == null ? "(not enough)" : task.Exception.ToString()));
+			}
+			if (onFinish != null)
+			{
+				RunOnMainThread(() => onFinish(coins, gems, done));
+			}
+		});
+	}
+
+	/// <summary>
+	/// Queues work for the main thread, where Update runs it.
+	/// </summary>
+	public void RunOnMainThread(Action action)
+	{
+		lock (mainThreadQueue)
+		{
+			mainThreadQueue.Enqueue(action);
+		}
+	}
+
+	void Update()
+	{
+		while (true)
+		{
+			Action next;
+			lock (mainThreadQueue)
+			{
+				if (mainThreadQueue.Count == 0)
+				{
+					return;
+				}
+				next = mainThreadQueue.Dequeue();
+			}
+			next();
+		}
+	}
+
+	void OnDestroy()
+	{
+		StopFollowing();
+	}
+}
