@@ -79,9 +79,9 @@ public class GetUserColors : FsmStateAction
                                     uc.key = key;
                                     uc.color = c;
 
-                                    // AddFirst reverses the stored order, so the last entry in the
-                                    // string ends up as First.
-                                    this.gameDataStore.recentColors.AddFirst(uc);
+                                    // AddLast keeps the stored order, newest first, so the first
+                                    // entry in the string ends up as First.
+                                    this.gameDataStore.recentColors.AddLast(uc);
                                 }
 
                             }
@@ -101,7 +101,7 @@ public class GetUserColors : FsmStateAction
                                 this.gameDataStore.recentColors.AddFirst(uc);
                             }
 
-                            // Taken from First, which is either the last stored entry or the
+                            // Taken from First, which is either the newest stored entry or the
                             // fallback.
                             this.editorContext.currentColor = (Color32)this.gameDataStore.recentColors.First.Value.color;
 

@@ -68,10 +68,10 @@ public class GetUserDrafts : FsmStateAction
                                 userDraft.layerOutline.Clear();
 
                                 string layerBase = string.Empty;
-                                if (dtlSnapshot.Child("layer-base") != null &&
-                                    dtlSnapshot.Child("layer-base").Value != null)
+                                if (dtlSnapshot.Child("layer0-base") != null &&
+                                    dtlSnapshot.Child("layer0-base").Value != null)
                                 {
-                                    layerBase = dtlSnapshot.Child("layer-base").Value.ToString();
+                                    layerBase = dtlSnapshot.Child("layer0-base").Value.ToString();
                                     // Layers are comma-separated integers; any non-numeric part
                                     // throws in Convert.
                                     string[] layerBaseParts = layerBase.Split(',');
@@ -82,10 +82,10 @@ public class GetUserDrafts : FsmStateAction
                                 }
 
                                 string layerEye = string.Empty;
-                                if (dtlSnapshot.Child("layer-eyes") != null &&
-                                    dtlSnapshot.Child("layer-eyes").Value != null)
+                                if (dtlSnapshot.Child("layer1-eyes") != null &&
+                                    dtlSnapshot.Child("layer1-eyes").Value != null)
                                 {
-                                    layerEye = dtlSnapshot.Child("layer-eyes").Value.ToString();
+                                    layerEye = dtlSnapshot.Child("layer1-eyes").Value.ToString();
                                     string[] layerEyeParts = layerEye.Split(',');
                                     foreach (string part in layerEyeParts)
                                     {                                        
@@ -94,10 +94,10 @@ public class GetUserDrafts : FsmStateAction
                                 }
 
                                 string layerOutline = string.Empty;
-                                if (dtlSnapshot.Child("layer-outline") != null &&
-                                    dtlSnapshot.Child("layer-outline").Value != null)
+                                if (dtlSnapshot.Child("layer0-outline") != null &&
+                                    dtlSnapshot.Child("layer0-outline").Value != null)
                                 {
-                                    layerOutline = dtlSnapshot.Child("layer-outline").Value.ToString();
+                                    layerOutline = dtlSnapshot.Child("layer0-outline").Value.ToString();
                                     string[] layerOutlineParts = layerOutline.Split(',');
                                     foreach (string part in layerOutlineParts)
                                     {
