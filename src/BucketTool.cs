@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine;
 
@@ -36,6 +37,8 @@ public class BucketTool : MonoBehaviour
     toolHelper = new ToolHelper();
 
     toolHelper.editorContext = editorContext;
+    // The canvas object carries the Image the other tools paint on.
+    toolHelper.spriteRenderer = spriteRenderer.GetComponent<Image>();
 
 
   }
@@ -95,6 +98,14 @@ public class BucketTool : MonoBehaviour
 
 
                   Color newColor = editorContext.currentColor;
+
+                  // One fill is one undo entry; the flood stays inside the draft.
+                  LinkedListNode<TexturePixelActionList> lastEdit = editorContext.undos.Last;
+                  toolHelper.startRecord();
+                  int size = editorContext.userDraftDict.size;
+                  toolHelper.smartFill(x, y, newColor, true, false, -1, -1, size + 1, size + 1);
+                  toolHelper.stopRecord();
+                  dirty = editorContext.undos.Last != lastEdit;
                 }
               }
 

@@ -71,6 +71,9 @@ public class DropperTool : MonoBehaviour
         int x = (int)((point.x - spriteRenderer.sprite.bounds.min.x) / realPixelWidth);
         int y = (int)((point.y - spriteRenderer.sprite.bounds.min.y) / realPixelHeight);
 
+        editorContext.selectedColor = toolHelper.dropperColor(x, y);
+        didtouch = true;
+
       }
 
 

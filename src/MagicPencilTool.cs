@@ -128,6 +128,8 @@ public class MagicPencilTool : MonoBehaviour
     PlayMakerFSM fsm = firebaseManager.GetComponent<PlayMakerFSM>();
 
     Color newColor = editorContext.currentColor;
+    // Only coloured cells take paint; the change is recorded for undo.
+    toolHelper.pencilFill(x, y, newColor, false);
 
     if (dirty)
     {

@@ -50,8 +50,9 @@ public class UpdateEditorCanvas : FsmStateAction
 
 			SpriteRenderer spriteRenderer = spriteGameObject.Value.GetComponent<SpriteRenderer>();
 			// The sprite reference is assigned, not copied, so the canvas shows the same Sprite
-			// object held by userDraftDict.
+			// object held by userDraftDict; the tools paint through the canvas's Image.
 			spriteRenderer.sprite = editorContext.userDraftDict.sprite;
+			spriteGameObject.Value.GetComponent<Image>().sprite = editorContext.userDraftDict.sprite;
 
 			SpritePalette spritePalette = spritePaletteGameObject.Value.GetComponent<SpritePalette>();
 			// A fresh list replaces any earlier keys, so palettes from a previously loaded draft

@@ -195,9 +195,11 @@ namespace HutongGames.PlayMaker
 			}
 		}
 
-		public void BroadcastEvent(string eventName)
+		public void BroadcastEvent(string eventName) { BroadcastEvent(eventName, false); }
+
+		public void BroadcastEvent(string eventName, bool excludeSelf)
 		{
-			foreach (PlayMakerFSM fsm in PlayMakerFSM.FsmList) fsm.Fsm.Receive(eventName);
+			foreach (PlayMakerFSM fsm in PlayMakerFSM.FsmList) if (!(excludeSelf && fsm.Fsm == this)) fsm.Fsm.Receive(eventName);
 		}
 
 		public void BroadcastEvent(FsmEvent fsmEvent) { if (fsmEvent != null) BroadcastEvent(fsmEvent.Name); }

@@ -147,8 +147,15 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class HideInInspector : Attribute { }
 
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-	public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } }
+	/// <summary>AddComponent adds the required components first, as Unity does.</summary>
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
+	public sealed class RequireComponent : Attribute
+	{
+		public RequireComponent(Type type) { m_Type0 = type; }
+		public RequireComponent(Type type, Type type2) { m_Type0 = type; m_Type1 = type2; }
+		public Type m_Type0;
+		public Type m_Type1;
+	}
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class DisallowMultipleComponent : Attribute { }

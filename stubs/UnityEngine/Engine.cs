@@ -273,6 +273,8 @@ namespace UnityEngine
 			StepCoroutines();
 
 			foreach (MonoBehaviour mb in Behaviours()) if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) Call(mb, "LateUpdate", null);
+			GUI.BeginPass();
+			foreach (MonoBehaviour mb in Behaviours()) if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) Call(mb, "OnGUI", null);
 			if (EndOfFrame != null) EndOfFrame();
 
 			FlushDestroyQueue();

@@ -128,6 +128,13 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			if (typeof(Transform).IsAssignableFrom(type)) return ownTransform;
+			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+			{
+				foreach (Type needed in new[] { r.m_Type0, r.m_Type1 })
+				{
+					if (needed != null && GetComponent(needed) == null) AddComponent(needed);
+				}
+			}
 			Component c = Engine.CreateComponent(type, this);
 			if (c is MonoBehaviour mb && activeInHierarchy) Engine.Wake(mb);
 			return c;

@@ -67,8 +67,6 @@ namespace UnityEngine.UI
 		public Rect uvRect { get { return m_UVRect; } set { m_UVRect = value; } }
 	}
 
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 	public enum HorizontalWrapMode { Wrap, Overflow }
 	public enum VerticalWrapMode { Truncate, Overflow }
 
