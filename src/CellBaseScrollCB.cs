@@ -44,17 +44,14 @@ public class CellBaseScrollCB : MonoBehaviour
         // When there are no drafts, both draft bands stay at -1 and never match, so the list
         // starts directly with the base header.
         if (gameDataStore.drafts.Count > 0){
-            int mod = gameDataStore.drafts.Count % 4;
-            int fl = gameDataStore.drafts.Count / 4;
+            int rows = (gameDataStore.drafts.Count + 3) / 4;
 
             draftsInProgressPos = 0;
             draftsInProgressEndPos = draftsInProgressPos + 4;
 
-            // The base header comes after the 4-cell header plus (fl + mod) rows of 4. For
-            // example, 5 drafts gives fl=1 and mod=1, so 2 rows and the header at 12. The rows
-            // come from fl + mod, not from rounding up, so with 7 drafts (fl=1, mod=3) there are 4
-            // rows and empty cells.
-            draftsBasePos = 4 + ((fl + mod) * 4);
+            // The base header comes after the 4-cell header plus the draft rows of 4, rounded up.
+            // For example, 5 or 7 drafts take 2 rows and put the header at 12; 3 drafts take 1 row.
+            draftsBasePos = 4 + (rows * 4);
             draftsBaseEndPos = draftsBasePos + 4;
         }else{
             draftsBasePos = 0 ;

@@ -55,14 +55,13 @@ public class UpdateCellBaseScrollView : FsmStateAction
 
 		if(gameDataStore.drafts.Count > 0)
 		{
-			// With 6 drafts, g = 2 and i = 1, so cellBaseStartIndex = 4 + (1 + 2) * 4 = 16 and
-			// cellBaseEndIndex = 20.
-			int g = gameDataStore.drafts.Count % 4; // Drafts
-			int i = gameDataStore.drafts.Count / 4;
+			// The drafts fill rows of four, rounded up: with 6 drafts, i = 2, so cellBaseStartIndex =
+			// 4 + 2 * 4 = 12 and cellBaseEndIndex = 16.
+			int i = (gameDataStore.drafts.Count + 3) / 4; // Draft rows
 
 			cellDraftStartIndex = 0;
 			cellDraftEndIndex = cellDraftStartIndex + 4;
-			cellBaseStartIndex = cellDraftStartIndex + 4 + (i + g) * 4; // Cell Base
+			cellBaseStartIndex = cellDraftStartIndex + 4 + i * 4; // Cell Base
 			cellBaseEndIndex = cellBaseStartIndex + 4;
 		}
 		else
@@ -72,7 +71,7 @@ public class UpdateCellBaseScrollView : FsmStateAction
 			cellBaseEndIndex = cellBaseStartIndex + 4;
 		}
 
-		// With no drafts this is 4 + cells.Count. With 6 drafts it is 20 + cells.Count.
+		// With no drafts this is 4 + cells.Count. With 6 drafts it is 16 + cells.Count.
 		loopVerticalScrollRect.totalCount = cellBaseEndIndex + cellBaseStore.cells.Count;
 		// The scroll rect is marked dirty before RefreshCells so the new totalCount is used by the
 		// refresh.

@@ -531,6 +531,60 @@ namespace UnityEngine
 			return copy;
 		}
 
+		/// <summary>Builds an object holding a component of that type as a scene would: each empty
+		/// serialized field of a GameObject, component, Sprite or AudioClip type gets a child object
+		/// named after the field (with that component; a game's own behaviour there is filled the same
+		/// way, one level deep) or a blank asset of that name. The object then wakes.</summary>
+		public static Component Build(Type type, Transform parent = null)
+		{
+			GameObject go = new GameObject(type.Name);
+			go.activeSelfField = false;
+			go.transform.Attach(parent);
+			Component c = go.AddComponent(type);
+			Fill(c, 0);
+			go.activeSelfField = true;
+			if (go.activeInHierarchy) ActiveChanged(go, true);
+			return c;
+		}
+
+		public static T Build<T>(Transform parent = null) where T : Component { return (T)Build(typeof(T), parent); }
+
+		static void Fill(Component c, int depth)
+		{
+			foreach (FieldInfo f in Serialization.Fields(c.GetType(), typeof(MonoBehaviour)))
+			{
+				object current = f.GetValue(c);
+				if (current != null && !(current is Object o && o.destroyed)) continue;
+				Type t = f.FieldType;
+				object value = null;
+				if (t == typeof(GameObject)) value = Child(c, f.Name).gameObject;
+				else if (t == typeof(Transform) || t == typeof(RectTransform)) value = Child(c, f.Name);
+				else if (typeof(Component).IsAssignableFrom(t))
+				{
+					Type make = t.IsAbstract ? (t.IsAssignableFrom(typeof(UI.Image)) ? typeof(UI.Image) : t.IsAssignableFrom(typeof(UI.Button)) ? typeof(UI.Button) : null) : t;
+					bool game = make != null && typeof(MonoBehaviour).IsAssignableFrom(make) && (make.Namespace == null || !make.Namespace.StartsWith("UnityEngine"));
+					if (make == null || (game && depth > 0)) continue;
+					Component made = Child(c, f.Name).gameObject.AddComponent(make);
+					if (game) Fill(made, depth + 1);
+					value = made;
+				}
+				else if (t == typeof(Sprite))
+				{
+					Texture2D tex = new Texture2D(4, 4) { name = f.Name };
+					value = Sprite.Create(tex, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f), 100f);
+				}
+				else if (t == typeof(AudioClip)) value = AudioClip.Create(f.Name, 4410, 1, 44100, false);
+				if (value != null) f.SetValue(c, value);
+			}
+		}
+
+		static Transform Child(Component c, string name)
+		{
+			GameObject child = new GameObject(name);
+			child.transform.Attach(c.transform);
+			return child.transform;
+		}
+
 		/// <summary>True on the thread that runs the frames.</summary>
 		public static bool IsMainThread { get { return Thread.CurrentThread.ManagedThreadId == mainThread; } }
 	}

@@ -9,11 +9,51 @@ namespace UnityEngine.Events
 	public delegate void UnityAction<T0>(T0 arg0);
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-	/// <summary>Listeners added at run time; Instantiate gives a copy none of them.</summary>
+	/// <summary>A listener set in the scene: a method of an object, called by name.</summary>
+	[Serializable]
+	public class PersistentCall
+	{
+		public Object target;
+		public string methodName;
+	}
+
+	/// <summary>Listeners set in the scene (persistent: Instantiate copies them, aimed at the copy) and
+	/// listeners added at run time (Instantiate gives a copy none of them).</summary>
 	[Serializable]
 	public abstract class UnityEventBase
 	{
 		[NonSerialized] internal List<Delegate> listeners = new List<Delegate>();
+		[SerializeField] List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+		/// <summary>Wires the event to a method of an object, as the inspector does in a scene.</summary>
+		public void AddPersistentListener(Object target, string methodName)
+		{
+			m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName });
+		}
+
+		public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
+
+		protected void InvokePersistent(object argument)
+		{
+			foreach (PersistentCall call in m_PersistentCalls.ToArray())
+			{
+				if (call.target == null) continue;
+				System.Reflection.MethodInfo m = FindMethod(call.target.GetType(), call.methodName, argument);
+				if (m == null) { Debug.LogError("Missing method " + call.methodName + " on " + call.target.name); continue; }
+				Run(() => m.Invoke(call.target, m.GetParameters().Length == 0 ? null : new[] { argument }));
+			}
+		}
+
+		static System.Reflection.MethodInfo FindMethod(Type type, string name, object argument)
+		{
+			foreach (System.Reflection.MethodInfo m in type.GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+			{
+				if (m.Name != name) continue;
+				System.Reflection.ParameterInfo[] ps = m.GetParameters();
+				if (ps.Length == 0 || (ps.Length == 1 && argument != null && ps[0].ParameterType.IsInstanceOfType(argument))) return m;
+			}
+			return null;
+		}
 
 		protected List<Delegate> Listeners() { lock (this) return new List<Delegate>(listeners ?? (listeners = new List<Delegate>())); }
 		protected void Add(Delegate d) { lock (this) (listeners ?? (listeners = new List<Delegate>())).Add(d); }
@@ -24,6 +64,7 @@ namespace UnityEngine.Events
 		protected static void Run(Action call)
 		{
 			try { call(); }
+			catch (System.Reflection.TargetInvocationException ex) { Debug.LogException(ex.InnerException); }
 			catch (Exception ex) { Debug.LogException(ex); }
 		}
 	}
@@ -33,7 +74,7 @@ namespace UnityEngine.Events
 	{
 		public void AddListener(UnityAction call) { Add(call); }
 		public void RemoveListener(UnityAction call) { Remove(call); }
-		public void Invoke() { foreach (Delegate d in Listeners()) Run(() => ((UnityAction)d)()); }
+		public void Invoke() { InvokePersistent(null); foreach (Delegate d in Listeners()) Run(() => ((UnityAction)d)()); }
 	}
 
 	[Serializable]
@@ -41,7 +82,7 @@ namespace UnityEngine.Events
 	{
 		public void AddListener(UnityAction<T0> call) { Add(call); }
 		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
-		public void Invoke(T0 arg0) { foreach (Delegate d in Listeners()) Run(() => ((UnityAction<T0>)d)(arg0)); }
+		public void Invoke(T0 arg0) { InvokePersistent(arg0); foreach (Delegate d in Listeners()) Run(() => ((UnityAction<T0>)d)(arg0)); }
 	}
 
 	[Serializable]
@@ -49,7 +90,7 @@ namespace UnityEngine.Events
 	{
 		public void AddListener(UnityAction<T0, T1> call) { Add(call); }
 		public void RemoveListener(UnityAction<T0, T1> call) { Remove(call); }
-		public void Invoke(T0 arg0, T1 arg1) { foreach (Delegate d in Listeners()) Run(() => ((UnityAction<T0, T1>)d)(arg0, arg1)); }
+		public void Invoke(T0 arg0, T1 arg1) { InvokePersistent(null); foreach (Delegate d in Listeners()) Run(() => ((UnityAction<T0, T1>)d)(arg0, arg1)); }
 	}
 }
 

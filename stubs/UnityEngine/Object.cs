@@ -132,7 +132,9 @@ namespace UnityEngine
 			{
 				foreach (Type needed in new[] { r.m_Type0, r.m_Type1 })
 				{
-					if (needed != null && GetComponent(needed) == null) AddComponent(needed);
+					if (needed == null || GetComponent(needed) != null) continue;
+					if (needed.IsAbstract) Debug.LogError("Adding component failed: " + needed.Name + " is abstract (required by " + type.Name + ")");
+					else AddComponent(needed);
 				}
 			}
 			Component c = Engine.CreateComponent(type, this);
