@@ -4,9 +4,9 @@ using UnityEngine;
 using Firebase.Database;
 
 /// <summary>
-/// The signed-in player's data, kept following the database: the user id, the bank balances and the
-/// profile. One object of its own holds it, made on first use; callbacks handed to it run on the main
-/// thread, in its Update.
+/// The signed-in player's data, kept following the database: the user id, the bank balances, the
+/// profile and the furniture owned. One object of its own holds it, made on first use; callbacks
+/// handed to it run on the main thread.
 /// </summary>
 public class DBUserMgr : MonoBehaviour
 {
@@ -26,10 +26,11 @@ public class DBUserMgr : MonoBehaviour
 	public int Coins { get; private set; }
 	public int Gems { get; private set; }
 	public UserProfile SelfUserProfile { get; private set; } = new UserProfile();
+	public Dictionary<string, int> UserOwnedFurniture { get; private set; } = new Dictionary<string, int>();
 
-	readonly Queue<Action> mainThreadQueue = new Queue<Action>();
 	DatabaseReference bankReference;
 	DatabaseReference profileReference;
+	DatabaseReference furnitureReference;
 
 	public static DBUserMgr Instance
 	{
@@ -49,8 +50,8 @@ public class DBUserMgr : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Sets the player and keeps Coins, Gems and SelfUserProfile following bank/&lt;uid&gt; and
-	/// users/&lt;uid&gt;.
+	/// Sets the player and keeps Coins, Gems, SelfUserProfile and UserOwnedFurniture following
+	/// bank/&lt;uid&gt;, users/&lt;uid&gt; and user-data/furniture/&lt;uid&gt;.
 	/// </summary>
 	public void UserIdSet(string userId)
 	{
@@ -61,6 +62,7 @@ public class DBUserMgr : MonoBehaviour
 		StopFollowing();
 		SelfUserId = userId;
 		SelfUserProfile = new UserProfile();
+		UserOwnedFurniture = new Dictionary<string, int>();
 		if (string.IsNullOrEmpty(userId))
 		{
 			return;
@@ -69,6 +71,8 @@ public class DBUserMgr : MonoBehaviour
 		bankReference.ValueChanged += OnBankChanged;
 		profileReference = FirebaseDatabase.DefaultInstance.GetReference("users/" + userId);
 		profileReference.ValueChanged += OnProfileChanged;
+		furnitureReference = DBRef.UserDataReference.Child("furniture/" + userId);
+		furnitureReference.ValueChanged += OnFurnitureChanged;
 	}
 
 	void StopFollowing()
@@ -77,9 +81,11 @@ public class DBUserMgr : MonoBehaviour
 		{
 			bankReference.ValueChanged -= OnBankChanged;
 			profileReference.ValueChanged -= OnProfileChanged;
+			furnitureReference.ValueChanged -= OnFurnitureChanged;
 		}
 		bankReference = null;
 		profileReference = null;
+		furnitureReference = null;
 	}
 
 	void OnBankChanged(object sender, ValueChangedEventArgs args)
@@ -101,6 +107,37 @@ public class DBUserMgr : MonoBehaviour
 		profile.Username = args.Snapshot.Child("username").Value as string;
 		profile.Email = args.Snapshot.Child("email").Value as string;
 		SelfUserProfile = profile;
+	}
+
+	void OnFurnitureChanged(object sender, ValueChangedEventArgs args)
+	{
+		if (args.DatabaseError != null)
+		{
+			return;
+		}
+		Dictionary<string, int> owned = new Dictionary<string, int>();
+		foreach (DataSnapshot item in args.Snapshot.Children)
+		{
+			owned[item.Key] = ReadInt(item.Value);
+		}
+		UserOwnedFurniture = owned;
+	}
+
+	/// <summary>
+	/// Adds count of that furniture to what the player owns, here and in the database.
+	/// </summary>
+	public void AddUserOwnedFurniture(string key, int count)
+	{
+		Dictionary<string, int> owned = new Dictionary<string, int>(UserOwnedFurniture);
+		int current;
+		owned.TryGetValue(key, out current);
+		owned[key] = current + count;
+		UserOwnedFurniture = owned;
+		DBRef.UserDataReference.Child("furniture/" + SelfUserId + "/" + key).RunTransaction(mutableData =>
+		{
+			mutableData.Value = ReadInt(mutableData.Value) + count;
+			return TransactionResult.Success(mutableData);
+		});
 	}
 
 	static int ReadInt(object value)
@@ -174,37 +211,9 @@ public class DBUserMgr : MonoBehaviour
 			}
 			if (onFinish != null)
 			{
-				RunOnMainThread(() => onFinish(coins, gems, done));
+				MainThread.Run(() => onFinish(coins, gems, done));
 			}
 		});
-	}
-
-	/// <summary>
-	/// Queues work for the main thread, where Update runs it.
-	/// </summary>
-	public void RunOnMainThread(Action action)
-	{
-		lock (mainThreadQueue)
-		{
-			mainThreadQueue.Enqueue(action);
-		}
-	}
-
-	void Update()
-	{
-		while (true)
-		{
-			Action next;
-			lock (mainThreadQueue)
-			{
-				if (mainThreadQueue.Count == 0)
-				{
-					return;
-				}
-				next = mainThreadQueue.Dequeue();
-			}
-			next();
-		}
 	}
 
 	void OnDestroy()

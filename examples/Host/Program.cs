@@ -1,6 +1,6 @@
-// The start of the game on the stand-ins: loads the database from a JSON file, builds the object
-// the game's scenes hold (FirebaseManager with its stores, EditorContext and PlayMakerFSM, and a
-// main camera), starts it, then reads typed lines from standard input (see README.md).
+// The start of the game on the stand-ins: loads the database from a JSON file, builds the objects
+// the game's scenes hold (FirebaseManager with its stores, EditorContext and PlayMakerFSM, the sound
+// player and a main camera), starts them, then reads typed lines from standard input (see README.md).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,11 +9,13 @@ using System.Reflection;
 using Firebase.Database;
 using HutongGames.PlayMaker;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static class Program
 {
 	static readonly Assembly game = typeof(FirebaseManager).Assembly;
 	static PlayMakerFSM fsm;
+	static Component screen;
 
 	public static int Main(string[] args)
 	{
@@ -29,6 +31,7 @@ public static class Program
 		GameObject manager = new GameObject("FirebaseManager", typeof(FirebaseManager), typeof(GameDataStore),
 			typeof(CellBaseStore), typeof(CellPaletteStore), typeof(EditorContext), typeof(PlayMakerFSM));
 		fsm = manager.GetComponent<PlayMakerFSM>();
+		new GameObject("AudioManager", typeof(AudioManager));
 		Engine.Frame();
 
 		string line;
@@ -62,6 +65,25 @@ public static class Program
 				Engine.Frames(rest.Length == 0 ? 1 : int.Parse(rest));
 				Console.WriteLine("frame " + Time.frameCount);
 				return;
+			case "screen":
+				screen = Engine.Build(Find(rest, typeof(MonoBehaviour)));
+				Engine.Frame();
+				Console.WriteLine("screen " + screen.GetType().Name);
+				return;
+			case "click":
+				Click(Member(rest));
+				Engine.Frame();
+				Console.WriteLine("clicked " + rest);
+				return;
+			case "type":
+				string[] typed = rest.Split(' ', 2);
+				((InputField)Member(typed[0])).Type(typed.Length > 1 ? typed[1] : string.Empty);
+				Engine.Frame();
+				Console.WriteLine("typed into " + typed[0]);
+				return;
+			case "show":
+				Console.WriteLine(rest + ": " + Describe(Member(rest)));
+				return;
 			default:
 				RunAction(words[0], rest);
 				return;
@@ -72,6 +94,43 @@ public static class Program
 	{
 		return game.GetTypes().FirstOrDefault(t => t.Name == name && baseType.IsAssignableFrom(t) && !t.IsAbstract)
 			?? throw new ArgumentException("no " + baseType.Name + " named " + name);
+	}
+
+	/// <summary>A field of the screen by name, or else an object under it by that name.</summary>
+	static object Member(string name)
+	{
+		if (screen == null) throw new ArgumentException("no screen: use screen ClassName first");
+		for (Type t = screen.GetType(); t != null; t = t.BaseType)
+		{
+			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			if (f != null) return f.GetValue(screen);
+		}
+		Transform found = screen.GetComponentsInChildren<Transform>(true).FirstOrDefault(c => c.name == name);
+		return found != null ? found.gameObject : throw new ArgumentException(screen.GetType().Name + " has no " + name);
+	}
+
+	static void Click(object target)
+	{
+		if (target is GameObject go) target = (object)go.GetComponent<Button>() ?? go.GetComponent<Toggle>();
+		if (target is Button button) button.Click();
+		else if (target is Toggle toggle) toggle.Click();
+		else throw new ArgumentException("not a button or toggle");
+	}
+
+	static string Describe(object value)
+	{
+		switch (value)
+		{
+			case null: return "None";
+			case GameObject go: return go.activeSelf ? "active" : "inactive";
+			case Text text: return "\"" + text.text + "\"" + (text.gameObject.activeInHierarchy ? string.Empty : " (hidden)");
+			case InputField input: return "\"" + input.text + "\"";
+			case Button button: return "button, " + (button.interactable ? "interactable" : "not interactable");
+			case Toggle toggle: return "toggle, " + (toggle.isOn ? "on" : "off");
+			case Image image: return "image " + (image.sprite == null ? "without sprite" : image.sprite.name) + ", " + image.color + (image.enabled ? string.Empty : ", disabled");
+			case Component c: return c.GetType().Name + " on " + c.name + (c.gameObject.activeInHierarchy ? string.Empty : " (inactive)");
+			default: return Convert.ToString(value);
+		}
 	}
 
 	static GameObject FindObject(string name)

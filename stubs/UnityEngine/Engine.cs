@@ -111,6 +111,7 @@ namespace UnityEngine
 				invokes.Clear();
 				destroyQueue.Clear();
 			}
+			SceneManagement.SceneManager.Reset();
 			Time.time = 0f;
 			Time.frameCount = 0;
 			Time.timeScale = 1f;
@@ -534,7 +535,9 @@ namespace UnityEngine
 		/// <summary>Builds an object holding a component of that type as a scene would: each empty
 		/// serialized field of a GameObject, component, Sprite or AudioClip type gets a child object
 		/// named after the field (with that component; a game's own behaviour there is filled the same
-		/// way, one level deep) or a blank asset of that name. The object then wakes.</summary>
+		/// way, one level deep) or a blank asset of that name; an empty string, list, array or
+		/// serializable object becomes an empty one, as Unity's serializer leaves them. The object
+		/// then wakes.</summary>
 		public static Component Build(Type type, Transform parent = null)
 		{
 			GameObject go = new GameObject(type.Name);
@@ -574,6 +577,10 @@ namespace UnityEngine
 					value = Sprite.Create(tex, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f), 100f);
 				}
 				else if (t == typeof(AudioClip)) value = AudioClip.Create(f.Name, 4410, 1, 44100, false);
+				else if (typeof(ScriptableObject).IsAssignableFrom(t) && !t.IsAbstract) value = ScriptableObject.CreateInstance(t);
+				else if (t == typeof(string)) value = string.Empty;
+				else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
+				else if (!typeof(Object).IsAssignableFrom(t)) value = Serialization.Create(t);
 				if (value != null) f.SetValue(c, value);
 			}
 		}

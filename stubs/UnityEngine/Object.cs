@@ -49,7 +49,11 @@ namespace UnityEngine
 		public static void Destroy(Object obj) { Engine.QueueDestroy(obj, 0f); }
 		public static void Destroy(Object obj, float t) { Engine.QueueDestroy(obj, t); }
 		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
-		public static void DontDestroyOnLoad(Object target) { }
+		public static void DontDestroyOnLoad(Object target)
+		{
+			GameObject go = target is GameObject g ? g : target is Component c ? c.gameObject : null;
+			if (go != null) go.transform.root.gameObject.sceneName = "DontDestroyOnLoad";
+		}
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original, null); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Engine.Clone(original, parent); }
@@ -87,6 +91,8 @@ namespace UnityEngine
 
 		public GameObject() : this("New Game Object") { }
 
+		internal string sceneName = SceneManagement.SceneManager.Target;
+
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -103,6 +109,9 @@ namespace UnityEngine
 
 		public Transform transform { get { return ownTransform; } }
 		public GameObject gameObject { get { return this; } }
+
+		/// <summary>The scene the object was made in (the root's, for a child).</summary>
+		public SceneManagement.Scene scene { get { return new SceneManagement.Scene(ownTransform.root.gameObject.sceneName); } }
 		public int layer { get; set; }
 
 		public string tag { get { return tagField; } set { tagField = value; } }

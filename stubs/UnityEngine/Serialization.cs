@@ -13,7 +13,8 @@ using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
-	[AttributeUsage(AttributeTargets.Field)]
+	/// <summary>Marks a private field for serialization; like Unity's it may be placed on anything, and
+	/// counts only on fields.</summary>
 	public sealed class SerializeField : Attribute { }
 
 	internal static class Serialization

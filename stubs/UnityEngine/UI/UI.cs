@@ -94,12 +94,39 @@ namespace UnityEngine.UI
 		public float preferredHeight { get { return m_Text.Split('\n').Length * m_FontSize * lineSpacing; } }
 	}
 
+	[Serializable]
+	public struct ColorBlock
+	{
+		public Color normalColor;
+		public Color highlightedColor;
+		public Color pressedColor;
+		public Color selectedColor;
+		public Color disabledColor;
+		public float colorMultiplier;
+		public float fadeDuration;
+
+		public static ColorBlock defaultColorBlock
+		{
+			get
+			{
+				return new ColorBlock
+				{
+					normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f), pressedColor = new Color(0.78f, 0.78f, 0.78f),
+					selectedColor = new Color(0.96f, 0.96f, 0.96f), disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f), colorMultiplier = 1f, fadeDuration = 0.1f
+				};
+			}
+		}
+	}
+
 	public class Selectable : UIBehaviour
 	{
 		public enum Transition { None, ColorTint, SpriteSwap, Animation }
 
 		[SerializeField] bool m_Interactable = true;
 		[SerializeField] Graphic m_TargetGraphic;
+		[SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
+
+		public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; } }
 
 		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
 		public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }

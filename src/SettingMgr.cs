@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Firebase.Database;
+
+/// <summary>
+/// The game's settings under game-setting, kept following the database: the tables fill once the
+/// first value arrives. One object of its own holds it, made on first use.
+/// </summary>
+public class SettingMgr : MonoBehaviour
+{
+	static SettingMgr instance;
+	static readonly object instanceLock = new object();
+
+	public class ServerStatus
+	{
+		public enum OnlineStatus
+		{
+			Online = 0,
+			Maintenance = 1,
+		}
+
+		public OnlineStatus ServerOnlineStatus;
+	}
+
+	/// <summary>
+	/// Furniture key to price; a price over 1000000 is in gems (1000000 more than the gems).
+	/// </summary>
+	public Dictionary<string, int> FurniturePrices { get; private set; } = new Dictionary<string, int>();
+
+	ServerStatus serverStatus;
+	readonly List<Action<ServerStatus>> serverStatusListeners = new List<Action<ServerStatus>>();
+
+	public static SettingMgr Instance
+	{
+		get
+		{
+			lock (instanceLock)
+			{
+				if (instance == null)
+				{
+					GameObject holder = new GameObject("SettingMgr");
+					DontDestroyOnLoad(holder);
+					instance = holder.AddComponent<SettingMgr>();
+				}
+				return instance;
+			}
+		}
+	}
+
+	void Awake()
+	{
+		DBRef.GameSettingReference.ValueChanged += OnSettingChanged;
+	}
+
+	void OnDestroy()
+	{
+		DBRef.GameSettingReference.ValueChanged -= OnSettingChanged;
+	}
+
+	void OnSettingChanged(object sender, ValueChangedEventArgs args)
+	{
+		if (args.DatabaseError != null)
+		{
+			return;
+		}
+		DataSnapshot setting = args.Snapshot;
+		FurniturePrices = ReadInts(setting.Child("furniture"));
+
+		ServerStatus status = new ServerStatus();
+		status.ServerOnlineStatus = (ServerStatus.OnlineStatus)ReadInt(setting.Child("serverStatus").Value);
+		if (serverStatus == null || serverStatus.ServerOnlineStatus != status.ServerOnlineStatus)
+		{
+			serverStatus = status;
+			Action<ServerStatus>[] listeners;
+			lock (serverStatusListeners)
+			{
+				listeners = serverStatusListeners.ToArray();
+			}
+			foreach (Action<ServerStatus> listener in listeners)
+			{
+				MainThread.Run(() => listener(status));
+			}
+		}
+	}
+
+	static Dictionary<string, int> ReadInts(DataSnapshot table)
+	{
+		Dictionary<string, int> values = new Dictionary<string, int>();
+		foreach (DataSnapshot item in table.Children)
+		{
+			values[item.Key] = ReadInt(item.Value);
+		}
+		return values;
+	}
+
+	static int ReadInt(object value)
+	{
+		return value == null ? 0 : Convert.ToInt32(value);
+	}
+
+	/// <summary>
+	/// Calls onChange with the server's status now (once it is known) and whenever it changes.
+	/// </summary>
+	public void KeepSyncServerStatus(Action<ServerStatus> onChange)
+	{
+		lock (serverStatusListeners)
+		{
+			serverStatusListeners.Add(onChange);
+		}
+		ServerStatus known = serverStatus;
+		if (known != null)
+		{
+			MainThread.Run(() => onChange(known));
+		}
+	}
+}

@@ -1,0 +1,106 @@
+// Stand-in for Unity's animation and physics messages: Animation and Animator record the states
+// played (nothing moves), AnimatorClipInfo, and the Collision and Collider a physics message carries
+// (there is no physics engine: a test or the host sends OnCollisionEnter or OnTriggerEnter itself).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Animation : Behaviour
+	{
+		readonly List<string> played = new List<string>();
+		public bool isPlaying { get; private set; }
+		public List<string> Played() { lock (played) return new List<string>(played); }
+		public bool Play() { isPlaying = true; return true; }
+		public bool Play(string animation) { lock (played) played.Add(animation); isPlaying = true; return true; }
+		public void Stop() { isPlaying = false; }
+	}
+
+	public struct AnimatorClipInfo
+	{
+		public AnimationClip clip { get; internal set; }
+		public float weight { get; internal set; }
+	}
+
+	public class AnimationClip : Object
+	{
+		public float length { get; set; }
+	}
+
+	public class Animator : Behaviour
+	{
+		readonly List<string> played = new List<string>();
+		readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+		string current;
+
+		public float speed { get; set; } = 1f;
+		public List<string> Played() { lock (played) return new List<string>(played); }
+
+		public void Play(string stateName) { Play(stateName, -1, 0f); }
+		public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }
+		public void Play(string stateName, int layer, float normalizedTime) { lock (played) played.Add(stateName); current = stateName; }
+
+		public void SetTrigger(string name) { parameters[name] = true; }
+		public void ResetTrigger(string name) { parameters.Remove(name); }
+		public void SetBool(string name, bool value) { parameters[name] = value; }
+		public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && v is bool b && b; }
+		public void SetFloat(string name, float value) { parameters[name] = value; }
+		public void SetInteger(string name, int value) { parameters[name] = value; }
+
+		/// <summary>The state played last, as one clip of that name.</summary>
+		public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
+		{
+			return current == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clip = new AnimationClip { name = current }, weight = 1f } };
+		}
+	}
+
+	public class Collider : Component
+	{
+		public bool enabled { get; set; } = true;
+		public bool isTrigger { get; set; }
+	}
+
+	public class BoxCollider : Collider { }
+
+	public class Rigidbody : Component
+	{
+		public Vector3 velocity { get; set; }
+		public bool isKinematic { get; set; }
+		public bool useGravity { get; set; } = true;
+		public void AddForce(Vector3 force) { velocity = velocity + force; }
+	}
+
+	/// <summary>What OnCollisionEnter receives: the other object.</summary>
+	public class Collision
+	{
+		public Collision() { }
+		public Collision(GameObject other) { gameObject = other; }
+		public GameObject gameObject { get; private set; }
+		public Transform transform { get { return gameObject == null ? null : gameObject.transform; } }
+		public Collider collider { get { return gameObject == null ? null : gameObject.GetComponent<Collider>(); } }
+	}
+
+	public class ScriptableObject : Object
+	{
+		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
+
+		public static ScriptableObject CreateInstance(System.Type type)
+		{
+			ScriptableObject o = (ScriptableObject)System.Activator.CreateInstance(type, true);
+			o.name = type.Name;
+			return o;
+		}
+	}
+}
+
+namespace UnityEngine.Assertions
+{
+	/// <summary>Unity's assertions: a failed one is logged, as in a player build with asserts on.</summary>
+	public static class Assert
+	{
+		public static void IsTrue(bool condition, string message = null) { if (!condition) Debug.LogError("Assertion failed. " + message); }
+		public static void IsFalse(bool condition, string message = null) { IsTrue(!condition, message); }
+		public static void IsNotNull(object value, string message = null) { IsTrue(value != null && !(value is Object o && !o), message); }
+		public static void IsNull(object value, string message = null) { IsTrue(value == null || (value is Object o && !o), message); }
+		public static void AreEqual<T>(T expected, T actual, string message = null) { IsTrue(EqualityComparer<T>.Default.Equals(expected, actual), message); }
+	}
+}
