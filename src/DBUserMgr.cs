@@ -5,8 +5,8 @@ using Firebase.Database;
 
 /// <summary>
 /// The signed-in player's data, kept following the database: the user id, the bank balances, the
-/// profile and the furniture owned. One object of its own holds it, made on first use; callbacks
-/// handed to it run on the main thread.
+/// profile, the furniture owned and the pets' jobs. One object of its own holds it, made on first
+/// use; callbacks handed to it run on the main thread.
 /// </summary>
 public class DBUserMgr : MonoBehaviour
 {
@@ -27,10 +27,15 @@ public class DBUserMgr : MonoBehaviour
 	public int Gems { get; private set; }
 	public UserProfile SelfUserProfile { get; private set; } = new UserProfile();
 	public Dictionary<string, int> UserOwnedFurniture { get; private set; } = new Dictionary<string, int>();
+	/// <summary>
+	/// Pet id to its job: the job's name and "level;minutes;stars;coins;exp;start ms".
+	/// </summary>
+	public Dictionary<int, KeyValuePair<string, string>> UserCurrentJobz { get; private set; } = new Dictionary<int, KeyValuePair<string, string>>();
 
 	DatabaseReference bankReference;
 	DatabaseReference profileReference;
 	DatabaseReference furnitureReference;
+	DatabaseReference jobzReference;
 
 	public static DBUserMgr Instance
 	{
@@ -50,8 +55,9 @@ public class DBUserMgr : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Sets the player and keeps Coins, Gems, SelfUserProfile and UserOwnedFurniture following
-	/// bank/&lt;uid&gt;, users/&lt;uid&gt; and user-data/furniture/&lt;uid&gt;.
+	/// Sets the player and keeps Coins, Gems, SelfUserProfile, UserOwnedFurniture and UserCurrentJobz
+	/// following bank/&lt;uid&gt;, users/&lt;uid&gt;, user-data/furniture/&lt;uid&gt; and
+	/// user-data/jobz/&lt;uid&gt;.
 	/// </summary>
 	public void UserIdSet(string userId)
 	{
@@ -63,6 +69,7 @@ public class DBUserMgr : MonoBehaviour
 		SelfUserId = userId;
 		SelfUserProfile = new UserProfile();
 		UserOwnedFurniture = new Dictionary<string, int>();
+		UserCurrentJobz = new Dictionary<int, KeyValuePair<string, string>>();
 		if (string.IsNullOrEmpty(userId))
 		{
 			return;
@@ -73,6 +80,8 @@ public class DBUserMgr : MonoBehaviour
 		profileReference.ValueChanged += OnProfileChanged;
 		furnitureReference = DBRef.UserDataReference.Child("furniture/" + userId);
 		furnitureReference.ValueChanged += OnFurnitureChanged;
+		jobzReference = DBRef.UserDataReference.Child("jobz/" + userId);
+		jobzReference.ValueChanged += OnJobzChanged;
 	}
 
 	void StopFollowing()
@@ -82,10 +91,12 @@ public class DBUserMgr : MonoBehaviour
 			bankReference.ValueChanged -= OnBankChanged;
 			profileReference.ValueChanged -= OnProfileChanged;
 			furnitureReference.ValueChanged -= OnFurnitureChanged;
+			jobzReference.ValueChanged -= OnJobzChanged;
 		}
 		bankReference = null;
 		profileReference = null;
 		furnitureReference = null;
+		jobzReference = null;
 	}
 
 	void OnBankChanged(object sender, ValueChangedEventArgs args)
@@ -121,6 +132,87 @@ public class DBUserMgr : MonoBehaviour
 			owned[item.Key] = ReadInt(item.Value);
 		}
 		UserOwnedFurniture = owned;
+	}
+
+	void OnJobzChanged(object sender, ValueChangedEventArgs args)
+	{
+		if (args.DatabaseError != null)
+		{
+			return;
+		}
+		Dictionary<int, KeyValuePair<string, string>> jobz = new Dictionary<int, KeyValuePair<string, string>>();
+		foreach (DataSnapshot job in args.Snapshot.Children)
+		{
+			jobz[int.Parse(job.Key)] = ReadJob(job);
+		}
+		UserCurrentJobz = jobz;
+	}
+
+	static KeyValuePair<string, string> ReadJob(DataSnapshot job)
+	{
+		return new KeyValuePair<string, string>(job.Child("job").Value as string, job.Child("value").Value + ";" + job.Child("time").Value);
+	}
+
+	/// <summary>
+	/// Reads the pet's job back into UserCurrentJobz (or drops it), then calls back on the main thread.
+	/// </summary>
+	void RefreshJob(int petId, Action onFinish)
+	{
+		jobzReference.Child(petId.ToString()).GetValueAsync().ContinueWith(task =>
+		{
+			Dictionary<int, KeyValuePair<string, string>> jobz = new Dictionary<int, KeyValuePair<string, string>>(UserCurrentJobz);
+			if (!task.IsFaulted && task.Result.Value != null)
+			{
+				jobz[petId] = ReadJob(task.Result);
+			}
+			else
+			{
+				jobz.Remove(petId);
+			}
+			UserCurrentJobz = jobz;
+			if (onFinish != null)
+			{
+				MainThread.Run(onFinish);
+			}
+		});
+	}
+
+	/// <summary>
+	/// Starts the job for the pet (user-data/jobz/&lt;uid&gt;/&lt;petId&gt;, started at the server's
+	/// time) and marks the pet working.
+	/// </summary>
+	public void CreateJob(int petId, KeyValuePair<string, string> job, Action onFinish)
+	{
+		Dictionary<string, object> record = new Dictionary<string, object>();
+		record["job"] = job.Key;
+		record["value"] = job.Value;
+		record["time"] = ServerValue.Timestamp;
+		DBPetMgr.Instance.SetJobStatus(petId, true);
+		jobzReference.Child(petId.ToString()).SetValueAsync(record).ContinueWith(task => RefreshJob(petId, onFinish));
+	}
+
+	/// <summary>
+	/// Removes the pet's job and frees the pet.
+	/// </summary>
+	public void DeleteJob(int petId, Action onFinish)
+	{
+		DBPetMgr.Instance.SetJobStatus(petId, false);
+		jobzReference.Child(petId.ToString()).RemoveValueAsync().ContinueWith(task => RefreshJob(petId, onFinish));
+	}
+
+	/// <summary>
+	/// Moves the job's start back by its minutes, so that it reads complete.
+	/// </summary>
+	public void SetJobTimestamp(int petId)
+	{
+		KeyValuePair<string, string> job;
+		if (!UserCurrentJobz.TryGetValue(petId, out job))
+		{
+			return;
+		}
+		long minutes = long.Parse(job.Value.Split(';')[1]);
+		long start = (long)DateTime.UtcNow.Subtract(Utility.EpochStart).TotalMilliseconds - minutes * 60000 - 1000;
+		jobzReference.Child(petId + "/time").SetValueAsync(start).ContinueWith(task => RefreshJob(petId, null));
 	}
 
 	/// <summary>

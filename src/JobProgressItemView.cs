@@ -230,9 +230,9 @@ public class JobProgressItemView : MonoBehaviour
 			int hurryCost = 1;
 			bool watchAd = false;
 			if (timeReqSec - totalsec > 3600) {
-				// Integer division floors before CeilToInt, so 7199 seconds left costs 1 gem, not
-				// 2; anything at or under an hour costs 1.
-				hurryCost = Mathf.CeilToInt ((timeReqSec - totalsec) / 3600);
+				// One gem for each hour left, rounded up: 7199 seconds left costs 2 gems; anything
+				// at or under an hour costs 1.
+				hurryCost = Mathf.CeilToInt ((timeReqSec - totalsec) / 3600f);
 			} else if (timeReqSec - totalsec < 900) {
 				// Under 15 minutes left, about 22% of the time and only if a rewarded video is
 				// ready, hurry uses an ad instead of gems.

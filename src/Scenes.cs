@@ -10,6 +10,9 @@ public enum eScene
 	Settings,
 	Shop_Popup,
 	PetClothing_Popup,
+	ClothesCloset,
+	PetPage,
+	PetBrowser,
 }
 
 /// <summary>

@@ -27,6 +27,26 @@ public class SettingMgr : MonoBehaviour
 	/// Furniture key to price; a price over 1000000 is in gems (1000000 more than the gems).
 	/// </summary>
 	public Dictionary<string, int> FurniturePrices { get; private set; } = new Dictionary<string, int>();
+	/// <summary>
+	/// Job name to "level;minutes;stars;coins;exp".
+	/// </summary>
+	public Dictionary<string, string> JobList { get; private set; } = new Dictionary<string, string>();
+	/// <summary>
+	/// Level to the total experience that reaches it.
+	/// </summary>
+	public Dictionary<int, int> LevelExp { get; private set; } = new Dictionary<int, int>();
+	/// <summary>
+	/// Star to the likes that reach it.
+	/// </summary>
+	public Dictionary<int, int> StarLikes { get; private set; } = new Dictionary<int, int>();
+	/// <summary>
+	/// Title level to "points;...", the points that reach it first.
+	/// </summary>
+	public Dictionary<int, string> TitleDict { get; private set; } = new Dictionary<int, string>();
+	/// <summary>
+	/// Price name (such as PetNewPostCoins) to price.
+	/// </summary>
+	public Dictionary<string, int> PostPrices { get; private set; } = new Dictionary<string, int>();
 
 	ServerStatus serverStatus;
 	readonly List<Action<ServerStatus>> serverStatusListeners = new List<Action<ServerStatus>>();
@@ -66,6 +86,17 @@ public class SettingMgr : MonoBehaviour
 		}
 		DataSnapshot setting = args.Snapshot;
 		FurniturePrices = ReadInts(setting.Child("furniture"));
+		PostPrices = ReadInts(setting.Child("postPrice"));
+		LevelExp = ByLevel(ReadInts(setting.Child("levelExp")));
+		StarLikes = ByLevel(ReadInts(setting.Child("starLikes")));
+		Dictionary<string, string> titles = ReadStrings(setting.Child("title"));
+		Dictionary<int, string> titleDict = new Dictionary<int, string>();
+		foreach (KeyValuePair<string, string> title in titles)
+		{
+			titleDict[int.Parse(title.Key)] = title.Value;
+		}
+		TitleDict = titleDict;
+		JobList = ReadStrings(setting.Child("jobz"));
 
 		ServerStatus status = new ServerStatus();
 		status.ServerOnlineStatus = (ServerStatus.OnlineStatus)ReadInt(setting.Child("serverStatus").Value);
@@ -90,6 +121,26 @@ public class SettingMgr : MonoBehaviour
 		foreach (DataSnapshot item in table.Children)
 		{
 			values[item.Key] = ReadInt(item.Value);
+		}
+		return values;
+	}
+
+	static Dictionary<string, string> ReadStrings(DataSnapshot table)
+	{
+		Dictionary<string, string> values = new Dictionary<string, string>();
+		foreach (DataSnapshot item in table.Children)
+		{
+			values[item.Key] = Convert.ToString(item.Value);
+		}
+		return values;
+	}
+
+	static Dictionary<int, int> ByLevel(Dictionary<string, int> table)
+	{
+		Dictionary<int, int> values = new Dictionary<int, int>();
+		foreach (KeyValuePair<string, int> item in table)
+		{
+			values[int.Parse(item.Key)] = item.Value;
 		}
 		return values;
 	}

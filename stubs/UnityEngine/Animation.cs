@@ -69,12 +69,21 @@ namespace UnityEngine
 		public void AddForce(Vector3 force) { velocity = velocity + force; }
 	}
 
-	/// <summary>What OnCollisionEnter receives: the other object.</summary>
+	public struct ContactPoint
+	{
+		public Vector3 point { get; internal set; }
+		public Vector3 normal { get; internal set; }
+	}
+
+	/// <summary>What OnCollisionEnter receives: the other object and the contact, with its normal
+	/// (up unless given).</summary>
 	public class Collision
 	{
-		public Collision() { }
-		public Collision(GameObject other) { gameObject = other; }
+		public Collision() : this(null) { }
+		public Collision(GameObject other) : this(other, Vector3.up) { }
+		public Collision(GameObject other, Vector3 normal) { gameObject = other; contacts = new[] { new ContactPoint { normal = normal } }; }
 		public GameObject gameObject { get; private set; }
+		public ContactPoint[] contacts { get; private set; }
 		public Transform transform { get { return gameObject == null ? null : gameObject.transform; } }
 		public Collider collider { get { return gameObject == null ? null : gameObject.GetComponent<Collider>(); } }
 	}

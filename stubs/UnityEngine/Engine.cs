@@ -120,7 +120,18 @@ namespace UnityEngine
 
 		internal static void Register(GameObject go) { lock (gate) objects.Add(go); }
 
-		public static List<GameObject> Objects() { lock (gate) return objects.Where(g => !g.destroyed).ToList(); }
+		/// <summary>The live objects of the scenes (prefabs left out), oldest first.</summary>
+		public static List<GameObject> Objects() { lock (gate) return objects.Where(g => !g.destroyed && !g.transform.root.gameObject.isPrefab).ToList(); }
+
+		/// <summary>Makes the object a prefab, as an asset is: outside the scenes, its behaviours asleep,
+		/// and copies made by Instantiate are scene objects that keep its active flag.</summary>
+		public static GameObject MakePrefab(GameObject go)
+		{
+			if (go.activeInHierarchy) ActiveChanged(go, false);
+			go.transform.Attach(null);
+			go.isPrefab = true;
+			return go;
+		}
 
 		internal static IEnumerable<Object> FindObjects(Type type)
 		{

@@ -119,9 +119,12 @@ namespace UnityEngine
 
 		public bool activeSelf { get { return activeSelfField; } }
 
+		/// <summary>True for a prefab: an asset outside every scene (see Engine.MakePrefab).</summary>
+		internal bool isPrefab;
+
 		public bool activeInHierarchy
 		{
-			get { return !destroyed && activeSelfField && (ownTransform.parentTransform == null || ownTransform.parentTransform.gameObject.activeInHierarchy); }
+			get { return !destroyed && activeSelfField && (ownTransform.parentTransform == null ? !isPrefab : ownTransform.parentTransform.gameObject.activeInHierarchy); }
 		}
 
 		public void SetActive(bool value)
