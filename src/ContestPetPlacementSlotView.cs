@@ -188,7 +188,8 @@ public class ContestPetPlacementSlotView : MonoBehaviour
         popupTitles.Add("Good effort!");
         collectPopupTitle.text = popupTitles[rank];
         
-        collectRibbon.sprite = this.CollectButton.transform.Find("trophy").gameObject.GetComponentInChildren<Image>().sprite;
+        // The collect button was just hidden, so its trophy image is looked up among inactive objects.
+        collectRibbon.sprite = this.CollectButton.transform.Find("trophy").gameObject.GetComponentInChildren<Image>(true).sprite;
 
         if (rank >= 5)
         {

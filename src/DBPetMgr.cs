@@ -135,10 +135,21 @@ public class DBPetMgr : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Loads the pet's PNG into PetImageData[petId], then calls back.
+	/// Loads the pet's PNG into PetImageData[petId], then calls back (at once when it is there).
 	/// </summary>
 	public void GetPetImage(int petId, Action onFinish)
 	{
+		lock (PetImageData)
+		{
+			if (PetImageData.ContainsKey(petId))
+			{
+				if (onFinish != null)
+				{
+					onFinish();
+				}
+				return;
+			}
+		}
 		LoadImage(string.Format("gs://pet-app-bucket.example/PetImage/{0}.png", petId), 512, bytes =>
 		{
 			lock (PetImageData)

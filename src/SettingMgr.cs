@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Firebase.Database;
+using Newtonsoft.Json;
 
 /// <summary>
 /// The game's settings under game-setting, kept following the database: the tables fill once the
@@ -47,6 +48,11 @@ public class SettingMgr : MonoBehaviour
 	/// Price name (such as PetNewPostCoins) to price.
 	/// </summary>
 	public Dictionary<string, int> PostPrices { get; private set; } = new Dictionary<string, int>();
+	public Dictionary<string, ContestSetting> ContestSettings { get; private set; } = new Dictionary<string, ContestSetting>();
+	/// <summary>
+	/// Reward key to the rewards by rank, first place first.
+	/// </summary>
+	public Dictionary<string, List<ContestReward>> ContestRewards { get; private set; } = new Dictionary<string, List<ContestReward>>();
 
 	ServerStatus serverStatus;
 	readonly List<Action<ServerStatus>> serverStatusListeners = new List<Action<ServerStatus>>();
@@ -97,6 +103,24 @@ public class SettingMgr : MonoBehaviour
 		}
 		TitleDict = titleDict;
 		JobList = ReadStrings(setting.Child("jobz"));
+
+		Dictionary<string, ContestSetting> contests = new Dictionary<string, ContestSetting>();
+		foreach (DataSnapshot contest in setting.Child("contest").Children)
+		{
+			contests[contest.Key] = JsonConvert.DeserializeObject<ContestSetting>(contest.GetRawJsonValue());
+		}
+		ContestSettings = contests;
+		Dictionary<string, List<ContestReward>> rewards = new Dictionary<string, List<ContestReward>>();
+		foreach (DataSnapshot reward in setting.Child("contestReward").Children)
+		{
+			List<ContestReward> ranks = new List<ContestReward>();
+			foreach (DataSnapshot rank in reward.Children)
+			{
+				ranks.Add(JsonConvert.DeserializeObject<ContestReward>(rank.GetRawJsonValue()));
+			}
+			rewards[reward.Key] = ranks;
+		}
+		ContestRewards = rewards;
 
 		ServerStatus status = new ServerStatus();
 		status.ServerOnlineStatus = (ServerStatus.OnlineStatus)ReadInt(setting.Child("serverStatus").Value);

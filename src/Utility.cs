@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
 /// <summary>
@@ -16,12 +17,36 @@ public enum ePostType
 	Post,
 }
 
+public enum TimeSpanFormat
+{
+	ThreeLargestUnit,
+}
+
 public static class Utility
 {
 	/// <summary>
 	/// 1970-01-01 UTC, from which the database's times count milliseconds.
 	/// </summary>
 	public static readonly DateTime EpochStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+	/// <summary>
+	/// The time span in words: with ThreeLargestUnit, its three largest units that are not zero,
+	/// such as "1 day 2 hours 3 minutes" ("0 seconds" for none).
+	/// </summary>
+	public static string FormatTimeSpan(TimeSpan span, TimeSpanFormat format)
+	{
+		long[] values = { span.Days, span.Hours, span.Minutes, span.Seconds };
+		string[] units = { "day", "hour", "minute", "second" };
+		List<string> parts = new List<string>();
+		for (int i = 0; i < values.Length && parts.Count < 3; i++)
+		{
+			if (values[i] > 0)
+			{
+				parts.Add(values[i] + " " + units[i] + (values[i] == 1 ? string.Empty : "s"));
+			}
+		}
+		return parts.Count == 0 ? "0 seconds" : string.Join(" ", parts);
+	}
 
 	/// <summary>
 	/// Adds a property to a JSON object that the database replaces with its own time when it

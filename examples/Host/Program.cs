@@ -32,6 +32,7 @@ public static class Program
 			typeof(CellBaseStore), typeof(CellPaletteStore), typeof(EditorContext), typeof(PlayMakerFSM));
 		fsm = manager.GetComponent<PlayMakerFSM>();
 		new GameObject("AudioManager", typeof(AudioManager));
+		SettingMgr settings = SettingMgr.Instance; // starts following the game's settings
 		Engine.Frame();
 
 		string line;
@@ -66,7 +67,9 @@ public static class Program
 				Console.WriteLine("frame " + Time.frameCount);
 				return;
 			case "screen":
-				screen = Engine.Build(Find(rest, typeof(MonoBehaviour)));
+				string[] parts = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+				screen = Engine.Build(Find(parts[0], typeof(MonoBehaviour)));
+				foreach (string prefab in parts.Skip(1)) SetPrefab(prefab);
 				Engine.Frame();
 				Console.WriteLine("screen " + screen.GetType().Name);
 				return;
@@ -96,10 +99,19 @@ public static class Program
 			?? throw new ArgumentException("no " + baseType.Name + " named " + name);
 	}
 
-	/// <summary>A field of the screen by name, or else an object under it by that name.</summary>
+	/// <summary>A field of the screen by name, or else an object under it by that name; a dotted
+	/// name goes on through the fields of what the first part holds.</summary>
 	static object Member(string name)
 	{
 		if (screen == null) throw new ArgumentException("no screen: use screen ClassName first");
+		int dot = name.IndexOf('.');
+		if (dot > 0)
+		{
+			object value = Member(name.Substring(0, dot));
+			foreach (string part in name.Substring(dot + 1).Split('.'))
+				value = value.GetType().GetField(part)?.GetValue(value) ?? value.GetType().GetProperty(part)?.GetValue(value) ?? throw new ArgumentException("no " + part + " in " + name);
+			return value;
+		}
 		for (Type t = screen.GetType(); t != null; t = t.BaseType)
 		{
 			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
@@ -107,6 +119,19 @@ public static class Program
 		}
 		Transform found = screen.GetComponentsInChildren<Transform>(true).FirstOrDefault(c => c.name == name);
 		return found != null ? found.gameObject : throw new ArgumentException(screen.GetType().Name + " has no " + name);
+	}
+
+	/// <summary>field=ClassName: sets that field (dotted as in Member) to a prefab holding that
+	/// MonoBehaviour, built as Engine.Build builds it, as a scene's prefab reference would be.</summary>
+	static void SetPrefab(string assignment)
+	{
+		string[] sides = assignment.Split('=', 2);
+		Component prefab = Engine.Build(Find(sides[1], typeof(MonoBehaviour)));
+		Engine.MakePrefab(prefab.gameObject);
+		int dot = sides[0].LastIndexOf('.');
+		object owner = dot < 0 ? screen : Member(sides[0].Substring(0, dot));
+		FieldInfo f = owner.GetType().GetField(sides[0].Substring(dot + 1)) ?? throw new ArgumentException("no field " + sides[0]);
+		f.SetValue(owner, prefab);
 	}
 
 	static void Click(object target)
@@ -122,7 +147,7 @@ public static class Program
 		switch (value)
 		{
 			case null: return "None";
-			case GameObject go: return go.activeSelf ? "active" : "inactive";
+			case GameObject go: return go.GetComponent<Text>() != null ? Describe(go.GetComponent<Text>()) : go.activeSelf ? "active" : "inactive";
 			case Text text: return "\"" + text.text + "\"" + (text.gameObject.activeInHierarchy ? string.Empty : " (hidden)");
 			case InputField input: return "\"" + input.text + "\"";
 			case Button button: return "button, " + (button.interactable ? "interactable" : "not interactable");

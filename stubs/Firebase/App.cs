@@ -23,7 +23,7 @@ namespace Firebase
 		/// <summary>The URL set through SetEditorDatabaseUrl, or null.</summary>
 		public string DatabaseUrl { get; internal set; }
 
-		public static Task<DependencyStatus> CheckAndFixDependenciesAsync() { return Task.Run(() => DependencyStatus.Available); }
+		public static Task<DependencyStatus> CheckAndFixDependenciesAsync() { return PendingWork.Run(() => DependencyStatus.Available); }
 		public static Task<DependencyStatus> CheckDependenciesAsync() { return CheckAndFixDependenciesAsync(); }
 	}
 }
@@ -36,5 +36,45 @@ namespace Firebase.Unity.Editor
 		public static void SetEditorP12FileName(this FirebaseApp app, string fileName) { }
 		public static void SetEditorServiceAccountEmail(this FirebaseApp app, string email) { }
 		public static void SetEditorP12Password(this FirebaseApp app, string password) { }
+	}
+}
+
+namespace Firebase
+{
+	/// <summary>Stand-in bookkeeping: the tasks the Firebase stand-ins have started and not finished,
+	/// and when the last one started or finished, so that a host or a test can wait until the
+	/// callbacks have settled.</summary>
+	public static class PendingWork
+	{
+		static int pending;
+		static long lastActivity = DateTime.UtcNow.Ticks;
+
+		internal static System.Threading.Tasks.Task Run(Action action) { return Track(System.Threading.Tasks.Task.Run(action)); }
+		internal static System.Threading.Tasks.Task<T> Run<T>(Func<T> function) { return Track(System.Threading.Tasks.Task.Run(function)); }
+
+		internal static T Track<T>(T task) where T : System.Threading.Tasks.Task
+		{
+			Begin();
+			task.ContinueWith(t => End(), System.Threading.Tasks.TaskContinuationOptions.ExecuteSynchronously);
+			return task;
+		}
+
+		internal static void Begin()
+		{
+			System.Threading.Interlocked.Increment(ref pending);
+			System.Threading.Interlocked.Exchange(ref lastActivity, DateTime.UtcNow.Ticks);
+		}
+
+		internal static void End()
+		{
+			System.Threading.Interlocked.Decrement(ref pending);
+			System.Threading.Interlocked.Exchange(ref lastActivity, DateTime.UtcNow.Ticks);
+		}
+
+		/// <summary>True when no task is running and none has started or finished for that long.</summary>
+		public static bool IsQuiet(TimeSpan settle)
+		{
+			return System.Threading.Volatile.Read(ref pending) == 0 && DateTime.UtcNow.Ticks - System.Threading.Interlocked.Read(ref lastActivity) > settle.Ticks;
+		}
 	}
 }

@@ -33,14 +33,14 @@ namespace Firebase.Auth
 		/// <summary>Records a verification mail to this user's address.</summary>
 		public Task SendEmailVerificationAsync()
 		{
-			return Task.Run(() =>
+			return PendingWork.Run(() =>
 			{
 				if (string.IsNullOrEmpty(Email)) throw new FirebaseException((int)AuthError.MissingEmail, "An email address must be provided.");
 				FirebaseAuth.DefaultInstance.Record("verify", Email);
 			});
 		}
 
-		public Task<string> TokenAsync(bool forceRefresh) { return Task.Run(() => "token-" + UserId); }
+		public Task<string> TokenAsync(bool forceRefresh) { return PendingWork.Run(() => "token-" + UserId); }
 	}
 
 	/// <summary>A mail the service would have sent: its kind ("reset" or "verify") and address.</summary>
@@ -98,7 +98,7 @@ namespace Firebase.Auth
 
 		public Task<FirebaseUser> CreateUserWithEmailAndPasswordAsync(string email, string password)
 		{
-			return Task.Run(() =>
+			return PendingWork.Run(() =>
 			{
 				FirebaseUser user;
 				lock (gate)
@@ -118,7 +118,7 @@ namespace Firebase.Auth
 
 		public Task<FirebaseUser> SignInWithEmailAndPasswordAsync(string email, string password)
 		{
-			return Task.Run(() =>
+			return PendingWork.Run(() =>
 			{
 				FirebaseUser user;
 				lock (gate)
@@ -135,7 +135,7 @@ namespace Firebase.Auth
 
 		public Task<FirebaseUser> SignInAnonymouslyAsync()
 		{
-			return Task.Run(() =>
+			return PendingWork.Run(() =>
 			{
 				FirebaseUser user = new FirebaseUser(NewId(), null, true);
 				lock (gate) users.Add(user);
@@ -147,7 +147,7 @@ namespace Firebase.Auth
 		/// <summary>Records a reset mail; an address with no account fails.</summary>
 		public Task SendPasswordResetEmailAsync(string email)
 		{
-			return Task.Run(() =>
+			return PendingWork.Run(() =>
 			{
 				lock (gate)
 				{
@@ -160,7 +160,7 @@ namespace Firebase.Auth
 
 		public Task<IEnumerable<string>> FetchProvidersForEmailAsync(string email)
 		{
-			return Task.Run(() => { lock (gate) return (IEnumerable<string>)(Find(email) == null ? new string[0] : new[] { "password" }); });
+			return PendingWork.Run(() => { lock (gate) return (IEnumerable<string>)(Find(email) == null ? new string[0] : new[] { "password" }); });
 		}
 
 		public void SignOut() { SignIn(null); }

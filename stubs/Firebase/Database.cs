@@ -334,7 +334,11 @@ namespace Firebase.Database
 				t.Start();
 			}
 
-			public void Post(Action a) { queue.Add(a); }
+			public void Post(Action a)
+			{
+				PendingWork.Begin();
+				queue.Add(() => { try { a(); } finally { PendingWork.End(); } });
+			}
 		}
 	}
 
@@ -579,8 +583,8 @@ namespace Firebase.Database
 		{
 			DataSnapshot snap;
 			try { snap = Snapshot(); }
-			catch (Exception ex) { return Task.Run(new Func<DataSnapshot>(() => { throw ex; })); }
-			return Task.Run(() => snap);
+			catch (Exception ex) { return PendingWork.Run(new Func<DataSnapshot>(() => { throw ex; })); }
+			return PendingWork.Run(() => snap);
 		}
 
 		public event EventHandler<ValueChangedEventArgs> ValueChanged
@@ -611,8 +615,8 @@ namespace Firebase.Database
 		static Task Run(Action write)
 		{
 			try { write(); }
-			catch (Exception ex) { return Task.Run(() => { throw ex; }); }
-			return Task.Run(() => { });
+			catch (Exception ex) { return PendingWork.Run(() => { throw ex; }); }
+			return PendingWork.Run(() => { });
 		}
 
 		public Task SetValueAsync(object value) { return Run(() => db.tree.Write(path, Tree.ToToken(value))); }
@@ -620,7 +624,7 @@ namespace Firebase.Database
 		public Task SetRawJsonValueAsync(string json) { return Run(() => db.tree.Write(path, Tree.Normalize(JToken.Parse(json)))); }
 		public Task SetRawJsonValueAsync(string json, object priority) { return SetRawJsonValueAsync(json); }
 		public Task RemoveValueAsync() { return SetValueAsync(null); }
-		public Task SetPriorityAsync(object priority) { return Task.Run(() => { }); }
+		public Task SetPriorityAsync(object priority) { return PendingWork.Run(() => { }); }
 
 		/// <summary>Writes every path (relative to this reference) in one step; a null value removes.</summary>
 		public Task UpdateChildrenAsync(IDictionary<string, object> update) { return Run(() => db.tree.Update(path, update)); }
@@ -628,7 +632,7 @@ namespace Firebase.Database
 		/// <summary>Aborting faults the task; a committed transaction gives the new snapshot.</summary>
 		public Task<DataSnapshot> RunTransaction(Func<MutableData, TransactionResult> transaction)
 		{
-			return Task.Run(() => db.tree.Transact(this, transaction));
+			return PendingWork.Run(() => db.tree.Transact(this, transaction));
 		}
 
 		public Task<DataSnapshot> RunTransaction(Func<MutableData, TransactionResult> transaction, bool fireLocalEvents) { return RunTransaction(transaction); }

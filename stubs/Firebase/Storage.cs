@@ -54,13 +54,13 @@ namespace Firebase.Storage
 		public Task<StorageMetadata> PutBytesAsync(byte[] bytes, object metadata, IProgress<object> progress, CancellationToken token)
 		{
 			byte[] copy = (byte[])bytes.Clone();
-			return Task.Run(() => { storage.PutBytes(Url, copy); return new StorageMetadata(Path, copy.Length); });
+			return PendingWork.Run(() => { storage.PutBytes(Url, copy); return new StorageMetadata(Path, copy.Length); });
 		}
 
 		/// <summary>The stored bytes; a missing object, or one over maxDownloadSizeBytes, fails.</summary>
 		public Task<byte[]> GetBytesAsync(long maxDownloadSizeBytes)
 		{
-			return Task.Run(() =>
+			return PendingWork.Run(() =>
 			{
 				byte[] b = storage.GetBytes(Url);
 				if (b == null) throw new StorageException(StorageException.ErrorObjectNotFound, "Not Found.  Could not get object");
@@ -71,13 +71,13 @@ namespace Firebase.Storage
 
 		public Task<Uri> GetDownloadUrlAsync()
 		{
-			return Task.Run(() =>
+			return PendingWork.Run(() =>
 			{
 				if (storage.GetBytes(Url) == null) throw new StorageException(StorageException.ErrorObjectNotFound, "Not Found.  Could not get object");
 				return new Uri(Url);
 			});
 		}
 
-		public Task DeleteAsync() { return Task.Run(() => { }); }
+		public Task DeleteAsync() { return PendingWork.Run(() => { }); }
 	}
 }

@@ -331,8 +331,13 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the game object '" + mb.name + "' is inactive!");
 				return co;
 			}
-			lock (gate) coroutines.Add(co);
-			Step(co);
+			// The first step runs here, before the frames can see the coroutine, so that two threads
+			// never step it at once.
+			lock (co)
+			{
+				Step(co);
+				if (!co.finished) lock (gate) coroutines.Add(co);
+			}
 			return co;
 		}
 
@@ -392,7 +397,7 @@ namespace UnityEngine
 			{
 				if (co.finished) continue;
 				if (co.owner.destroyed || !co.owner.gameObject.activeInHierarchy) { Finish(co); continue; }
-				Step(co);
+				lock (co) Step(co);
 			}
 		}
 

@@ -75,6 +75,9 @@ public abstract class GameTest : IDisposable
 
 	public virtual void Dispose()
 	{
+		// The callbacks still running settle first, so that none reaches the next test.
+		Engine.RunUntil(() => Firebase.PendingWork.IsQuiet(TimeSpan.FromMilliseconds(30)), 3);
+		Engine.Frames(2);
 		Engine.Reset();
 		if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
 	}

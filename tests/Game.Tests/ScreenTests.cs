@@ -165,6 +165,7 @@ public class ScreenTests : GameTest
 		Assert.True(Engine.RunUntil(() => sofas[1].tag == "Untagged"));
 		Assert.Equal(("Comfy", 1, 50), (Label(sofas[1]), PlayerPrefs.GetInt("sofa"), (int)Read("bank/u1/coins")));
 		Assert.Equal("50", popup.ButtonCoin.GetComponentInChildren<Text>().text);
+		Assert.True(Engine.RunUntil(() => Read("user-data/furniture/u1/01;01;01;Comfy").Type == JTokenType.Integer));
 		Assert.Equal(1, (int)Read("user-data/furniture/u1/01;01;01;Comfy"));
 		Assert.False(popup.PreviewMode.activeSelf);
 
