@@ -2,12 +2,15 @@
 // the game's scenes hold (FirebaseManager with its stores, EditorContext and PlayMakerFSM, the sound
 // player and a main camera), starts them, then reads typed lines from standard input (see README.md).
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Reflection;
 using Firebase.Database;
 using HutongGames.PlayMaker;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -87,6 +90,14 @@ public static class Program
 			case "show":
 				Console.WriteLine(rest + ": " + Describe(Member(rest)));
 				return;
+			case "wire":
+				string[] wiring = rest.Split(' ', 2);
+				((UnityEngine.Events.UnityEventBase)Member(wiring[0])).AddPersistentListener((UnityEngine.Object)screen, wiring[1].Trim());
+				Console.WriteLine("wired " + wiring[0] + " to " + wiring[1].Trim());
+				return;
+			case "call":
+				Call(rest);
+				return;
 			default:
 				RunAction(words[0], rest);
 				return;
@@ -156,6 +167,40 @@ public static class Program
 			case Component c: return c.GetType().Name + " on " + c.name + (c.gameObject.activeInHierarchy ? string.Empty : " (inactive)");
 			default: return Convert.ToString(value);
 		}
+	}
+
+	/// <summary>Calls a static method of the game, its words converted to its parameters and each
+	/// callback parameter given one that records what it receives; runs frames until every callback
+	/// has answered and the stand-ins' work is done, then prints the answers as JSON.</summary>
+	static void Call(string text)
+	{
+		string[] words = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		int dot = words[0].LastIndexOf('.');
+		Type type = game.GetTypes().FirstOrDefault(t => t.Name == words[0].Substring(0, dot)) ?? throw new ArgumentException("no class " + words[0].Substring(0, dot));
+		string[] given = words.Skip(1).ToArray();
+		MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Static).Where(m => m.Name == words[0].Substring(dot + 1))
+			.FirstOrDefault(m => m.GetParameters().Count(p => !typeof(Delegate).IsAssignableFrom(p.ParameterType) && !p.IsOptional) <= given.Length)
+			?? throw new ArgumentException("no static method " + words[0] + " taking " + given.Length + " words");
+		ConcurrentQueue<object[]> answers = new ConcurrentQueue<object[]>();
+		int callbacks = 0, next = 0;
+		object[] arguments = method.GetParameters().Select(p =>
+		{
+			if (typeof(Delegate).IsAssignableFrom(p.ParameterType))
+			{
+				callbacks++;
+				ParameterExpression[] ps = p.ParameterType.GetMethod("Invoke").GetParameters().Select(q => Expression.Parameter(q.ParameterType, q.Name)).ToArray();
+				NewArrayExpression received = Expression.NewArrayInit(typeof(object), ps.Select(q => Expression.Convert(q, typeof(object))));
+				return Expression.Lambda(p.ParameterType, Expression.Call(Expression.Constant(answers), typeof(ConcurrentQueue<object[]>).GetMethod("Enqueue"), received), ps).Compile();
+			}
+			if (next >= given.Length) return p.DefaultValue;
+			string word = given[next++];
+			return p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, word) : Convert.ChangeType(word, p.ParameterType);
+		}).ToArray();
+		object returned = method.Invoke(null, arguments);
+		bool settled = Engine.RunUntil(() => answers.Count >= callbacks && Firebase.PendingWork.IsQuiet(TimeSpan.FromMilliseconds(50)), 10);
+		Console.WriteLine(method.ReturnType != typeof(void) ? "returned " + JsonConvert.SerializeObject(returned) : "called " + words[0]);
+		foreach (object[] answer in answers) Console.WriteLine("callback " + JsonConvert.SerializeObject(answer));
+		if (!settled) Console.WriteLine("(timed out waiting)");
 	}
 
 	static GameObject FindObject(string name)
