@@ -98,6 +98,29 @@ public static class Program
 			case "call":
 				Call(rest);
 				return;
+			case "prefab":
+				string[] cellWords = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+				Component cell = Engine.Build(Find(cellWords[1], typeof(MonoBehaviour)));
+				cell.gameObject.name = cellWords[0];
+				cell.gameObject.SetActive(false);
+				Resources.Register(cellWords[0], cell.gameObject);
+				Console.WriteLine("prefab " + rest);
+				return;
+			case "set":
+				string[] setting = rest.Split(' ', 2);
+				int last = setting[0].LastIndexOf('.');
+				object holder = last < 0 ? screen : Member(setting[0].Substring(0, last));
+				FieldInfo field = holder.GetType().GetField(setting[0].Substring(last + 1)) ?? throw new ArgumentException("no field " + setting[0]);
+				field.SetValue(holder, Convert.ChangeType(setting[1], field.FieldType));
+				Console.WriteLine("set " + setting[0]);
+				return;
+			case "object":
+				string[] kinds = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+				new GameObject(kinds[0], kinds.Skip(1).Select(k => game.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes())
+					.FirstOrDefault(t => t.Name == k && typeof(Component).IsAssignableFrom(t)) ?? throw new ArgumentException("no component " + k)).ToArray());
+				Engine.Frame();
+				Console.WriteLine("object " + rest);
+				return;
 			default:
 				RunAction(words[0], rest);
 				return;
@@ -169,18 +192,26 @@ public static class Program
 		}
 	}
 
-	/// <summary>Calls a static method of the game, its words converted to its parameters and each
+	/// <summary>Calls a static method of the game (or a method of what a static member holds, as in
+	/// DBPetMgr.Instance.GetOnePet), its words converted to its parameters and each
 	/// callback parameter given one that records what it receives; runs frames until every callback
 	/// has answered and the stand-ins' work is done, then prints the answers as JSON.</summary>
 	static void Call(string text)
 	{
 		string[] words = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-		int dot = words[0].LastIndexOf('.');
-		Type type = game.GetTypes().FirstOrDefault(t => t.Name == words[0].Substring(0, dot)) ?? throw new ArgumentException("no class " + words[0].Substring(0, dot));
+		string[] path = words[0].Split('.');
+		Type type = game.GetTypes().FirstOrDefault(t => t.Name == path[0]) ?? throw new ArgumentException("no class " + path[0]);
+		object target = null;
+		foreach (string part in path.Skip(1).Take(path.Length - 2))
+		{
+			BindingFlags flags = BindingFlags.Public | (target == null ? BindingFlags.Static : BindingFlags.Instance);
+			target = (object)type.GetProperty(part, flags)?.GetValue(target) ?? type.GetField(part, flags)?.GetValue(target) ?? throw new ArgumentException("no " + part + " in " + words[0]);
+			type = target.GetType();
+		}
 		string[] given = words.Skip(1).ToArray();
-		MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Static).Where(m => m.Name == words[0].Substring(dot + 1))
+		MethodInfo method = type.GetMethods(BindingFlags.Public | (target == null ? BindingFlags.Static : BindingFlags.Instance)).Where(m => m.Name == path[path.Length - 1])
 			.FirstOrDefault(m => m.GetParameters().Count(p => !typeof(Delegate).IsAssignableFrom(p.ParameterType) && !p.IsOptional) <= given.Length)
-			?? throw new ArgumentException("no static method " + words[0] + " taking " + given.Length + " words");
+			?? throw new ArgumentException("no method " + words[0] + " taking " + given.Length + " words");
 		ConcurrentQueue<object[]> answers = new ConcurrentQueue<object[]>();
 		int callbacks = 0, next = 0;
 		object[] arguments = method.GetParameters().Select(p =>
@@ -196,7 +227,7 @@ public static class Program
 			string word = given[next++];
 			return p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, word) : Convert.ChangeType(word, p.ParameterType);
 		}).ToArray();
-		object returned = method.Invoke(null, arguments);
+		object returned = method.Invoke(target, arguments);
 		bool settled = Engine.RunUntil(() => answers.Count >= callbacks && Firebase.PendingWork.IsQuiet(TimeSpan.FromMilliseconds(50)), 10);
 		Console.WriteLine(method.ReturnType != typeof(void) ? "returned " + JsonConvert.SerializeObject(returned) : "called " + words[0]);
 		foreach (object[] answer in answers) Console.WriteLine("callback " + JsonConvert.SerializeObject(answer));
