@@ -194,10 +194,11 @@ public class PetContestResultPanelView : MonoBehaviour
 		{
 			int place = i;
 			KeyValuePair<int, int> each = ranked[i];
-			lines[place] = "#" + (place + 1) + " " + each.Key + " - " + each.Value;
+			Func<string, string> line = petName => "#" + (place + 1) + " " + petName + " - " + each.Value;
+			lines[place] = line(each.Key.ToString());
 			DBPetMgr.Instance.GetOnePet(each.Key, false, pet =>
 			{
-				lines[place] = "#" + (place + 1) + " " + (pet == null ? each.Key.ToString() : pet.Name) + " - " + each.Value;
+				lines[place] = line(pet == null ? each.Key.ToString() : pet.Name);
 				RankText.text = string.Join("\n", lines);
 			});
 		}

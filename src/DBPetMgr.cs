@@ -233,8 +233,7 @@ public class DBPetMgr : MonoBehaviour
 				sum[i] = (have + more).ToString();
 			}
 			mutableData.Child("ribbonz").Value = string.Join(";", sum);
-			object points = mutableData.Child("sp").Value;
-			mutableData.Child("sp").Value = (points == null ? 0 : Convert.ToInt32(points)) + showpoint;
+			mutableData.Child("sp").Value = Utility.ReadInt(mutableData.Child("sp").Value) + showpoint;
 			return TransactionResult.Success(mutableData);
 		});
 	}

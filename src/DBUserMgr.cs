@@ -105,7 +105,7 @@ public class DBUserMgr : MonoBehaviour
 		{
 			return;
 		}
-		UpdateCoinGem(ReadInt(args.Snapshot.Child("coins").Value), ReadInt(args.Snapshot.Child("gems").Value));
+		UpdateCoinGem(Utility.ReadInt(args.Snapshot.Child("coins").Value), Utility.ReadInt(args.Snapshot.Child("gems").Value));
 	}
 
 	void OnProfileChanged(object sender, ValueChangedEventArgs args)
@@ -129,7 +129,7 @@ public class DBUserMgr : MonoBehaviour
 		Dictionary<string, int> owned = new Dictionary<string, int>();
 		foreach (DataSnapshot item in args.Snapshot.Children)
 		{
-			owned[item.Key] = ReadInt(item.Value);
+			owned[item.Key] = Utility.ReadInt(item.Value);
 		}
 		UserOwnedFurniture = owned;
 	}
@@ -227,14 +227,9 @@ public class DBUserMgr : MonoBehaviour
 		UserOwnedFurniture = owned;
 		DBRef.UserDataReference.Child("furniture/" + SelfUserId + "/" + key).RunTransaction(mutableData =>
 		{
-			mutableData.Value = ReadInt(mutableData.Value) + count;
+			mutableData.Value = Utility.ReadInt(mutableData.Value) + count;
 			return TransactionResult.Success(mutableData);
 		});
-	}
-
-	static int ReadInt(object value)
-	{
-		return value == null ? 0 : Convert.ToInt32(value);
 	}
 
 	/// <summary>
@@ -278,8 +273,8 @@ public class DBUserMgr : MonoBehaviour
 		bool enough = false;
 		FirebaseDatabase.DefaultInstance.GetReference("bank/" + SelfUserId).RunTransaction(mutableData =>
 		{
-			coins = ReadInt(mutableData.Child("coins").Value);
-			gems = ReadInt(mutableData.Child("gems").Value);
+			coins = Utility.ReadInt(mutableData.Child("coins").Value);
+			gems = Utility.ReadInt(mutableData.Child("gems").Value);
 			enough = coins + coinChange >= 0 && gems + gemChange >= 0;
 			if (!enough)
 			{

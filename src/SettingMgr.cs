@@ -95,13 +95,7 @@ public class SettingMgr : MonoBehaviour
 		PostPrices = ReadInts(setting.Child("postPrice"));
 		LevelExp = ByLevel(ReadInts(setting.Child("levelExp")));
 		StarLikes = ByLevel(ReadInts(setting.Child("starLikes")));
-		Dictionary<string, string> titles = ReadStrings(setting.Child("title"));
-		Dictionary<int, string> titleDict = new Dictionary<int, string>();
-		foreach (KeyValuePair<string, string> title in titles)
-		{
-			titleDict[int.Parse(title.Key)] = title.Value;
-		}
-		TitleDict = titleDict;
+		TitleDict = ByLevel(ReadStrings(setting.Child("title")));
 		JobList = ReadStrings(setting.Child("jobz"));
 
 		Dictionary<string, ContestSetting> contests = new Dictionary<string, ContestSetting>();
@@ -123,7 +117,7 @@ public class SettingMgr : MonoBehaviour
 		ContestRewards = rewards;
 
 		ServerStatus status = new ServerStatus();
-		status.ServerOnlineStatus = (ServerStatus.OnlineStatus)ReadInt(setting.Child("serverStatus").Value);
+		status.ServerOnlineStatus = (ServerStatus.OnlineStatus)Utility.ReadInt(setting.Child("serverStatus").Value);
 		if (serverStatus == null || serverStatus.ServerOnlineStatus != status.ServerOnlineStatus)
 		{
 			serverStatus = status;
@@ -144,7 +138,7 @@ public class SettingMgr : MonoBehaviour
 		Dictionary<string, int> values = new Dictionary<string, int>();
 		foreach (DataSnapshot item in table.Children)
 		{
-			values[item.Key] = ReadInt(item.Value);
+			values[item.Key] = Utility.ReadInt(item.Value);
 		}
 		return values;
 	}
@@ -159,19 +153,14 @@ public class SettingMgr : MonoBehaviour
 		return values;
 	}
 
-	static Dictionary<int, int> ByLevel(Dictionary<string, int> table)
+	static Dictionary<int, T> ByLevel<T>(Dictionary<string, T> table)
 	{
-		Dictionary<int, int> values = new Dictionary<int, int>();
-		foreach (KeyValuePair<string, int> item in table)
+		Dictionary<int, T> values = new Dictionary<int, T>();
+		foreach (KeyValuePair<string, T> item in table)
 		{
 			values[int.Parse(item.Key)] = item.Value;
 		}
 		return values;
-	}
-
-	static int ReadInt(object value)
-	{
-		return value == null ? 0 : Convert.ToInt32(value);
 	}
 
 	/// <summary>

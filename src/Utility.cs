@@ -30,6 +30,14 @@ public static class Utility
 	public static readonly DateTime EpochStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
 	/// <summary>
+	/// A number the database holds as an int, 0 when there is none.
+	/// </summary>
+	public static int ReadInt(object value)
+	{
+		return value == null ? 0 : Convert.ToInt32(value);
+	}
+
+	/// <summary>
 	/// The time span in words: with ThreeLargestUnit, its three largest units that are not zero,
 	/// such as "1 day 2 hours 3 minutes" ("0 seconds" for none).
 	/// </summary>
