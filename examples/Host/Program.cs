@@ -108,16 +108,12 @@ public static class Program
 				return;
 			case "set":
 				string[] setting = rest.Split(' ', 2);
-				int last = setting[0].LastIndexOf('.');
-				object holder = last < 0 ? screen : Member(setting[0].Substring(0, last));
-				FieldInfo field = holder.GetType().GetField(setting[0].Substring(last + 1)) ?? throw new ArgumentException("no field " + setting[0]);
-				field.SetValue(holder, Convert.ChangeType(setting[1], field.FieldType));
+				SetField(setting[0], setting[1]);
 				Console.WriteLine("set " + setting[0]);
 				return;
 			case "object":
 				string[] kinds = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-				new GameObject(kinds[0], kinds.Skip(1).Select(k => game.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes())
-					.FirstOrDefault(t => t.Name == k && typeof(Component).IsAssignableFrom(t)) ?? throw new ArgumentException("no component " + k)).ToArray());
+				new GameObject(kinds[0], kinds.Skip(1).Select(k => Find(k, typeof(Component))).ToArray());
 				Engine.Frame();
 				Console.WriteLine("object " + rest);
 				return;
@@ -127,9 +123,10 @@ public static class Program
 		}
 	}
 
+	/// <summary>The game's class of that name, or else the stand-ins' (Unity's components).</summary>
 	static Type Find(string name, Type baseType)
 	{
-		return game.GetTypes().FirstOrDefault(t => t.Name == name && baseType.IsAssignableFrom(t) && !t.IsAbstract)
+		return game.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes()).FirstOrDefault(t => t.Name == name && baseType.IsAssignableFrom(t) && !t.IsAbstract)
 			?? throw new ArgumentException("no " + baseType.Name + " named " + name);
 	}
 
@@ -162,10 +159,16 @@ public static class Program
 		string[] sides = assignment.Split('=', 2);
 		Component prefab = Engine.Build(Find(sides[1], typeof(MonoBehaviour)));
 		Engine.MakePrefab(prefab.gameObject);
-		int dot = sides[0].LastIndexOf('.');
-		object owner = dot < 0 ? screen : Member(sides[0].Substring(0, dot));
-		FieldInfo f = owner.GetType().GetField(sides[0].Substring(dot + 1)) ?? throw new ArgumentException("no field " + sides[0]);
-		f.SetValue(owner, prefab);
+		SetField(sides[0], prefab);
+	}
+
+	/// <summary>Sets the screen's field of that name (dotted as in Member) to the value.</summary>
+	static void SetField(string path, object value)
+	{
+		int dot = path.LastIndexOf('.');
+		object owner = dot < 0 ? screen : Member(path.Substring(0, dot));
+		FieldInfo f = owner.GetType().GetField(path.Substring(dot + 1)) ?? throw new ArgumentException("no field " + path);
+		f.SetValue(owner, value is string text ? Convert.ChangeType(text, f.FieldType) : value);
 	}
 
 	static void Click(object target)
