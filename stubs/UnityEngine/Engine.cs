@@ -554,16 +554,29 @@ namespace UnityEngine
 		/// way, one level deep) or a blank asset of that name; an empty string, list, array or
 		/// serializable object becomes an empty one, as Unity's serializer leaves them. The object
 		/// then wakes.</summary>
-		public static Component Build(Type type, Transform parent = null)
+		public static Component Build(Type type, Transform parent = null) { return Build(parent, true, type); }
+
+		/// <summary>Builds as above an object holding these components, the first one returned; each
+		/// game behaviour among them is filled. Unless asked to wake, the object stays inactive until
+		/// SetActive(true), so that its fields can be set before its Awake.</summary>
+		public static Component Build(Transform parent, bool wake, params Type[] types)
 		{
-			GameObject go = new GameObject(type.Name);
+			GameObject go = new GameObject(types[0].Name);
 			go.activeSelfField = false;
 			go.transform.Attach(parent);
-			Component c = go.AddComponent(type);
-			Fill(c, 0);
-			go.activeSelfField = true;
-			if (go.activeInHierarchy) ActiveChanged(go, true);
+			Component c = Add(go, types[0], true);
+			foreach (Type type in types.Skip(1)) Add(go, type);
+			if (wake) go.SetActive(true);
 			return c;
+		}
+
+		/// <summary>Adds a component as a scene holds it: a game behaviour (or, when asked, any
+		/// component) gets its empty serialized fields filled as Build fills them.</summary>
+		public static Component Add(GameObject go, Type type, bool fill = false)
+		{
+			Component added = go.AddComponent(type);
+			if (fill || type.Namespace == null || !type.Namespace.StartsWith("UnityEngine")) Fill(added, 0);
+			return added;
 		}
 
 		public static T Build<T>(Transform parent = null) where T : Component { return (T)Build(typeof(T), parent); }

@@ -2,6 +2,7 @@
 // pointer event data and the handler interfaces the scripts implement.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Events
 {
@@ -15,6 +16,7 @@ namespace UnityEngine.Events
 	{
 		public Object target;
 		public string methodName;
+		public string argument;
 	}
 
 	/// <summary>Listeners set in the scene (persistent: Instantiate copies them, aimed at the copy) and
@@ -31,6 +33,13 @@ namespace UnityEngine.Events
 			m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName });
 		}
 
+		/// <summary>Wires the event to a method taking one fixed argument (an int, float, bool,
+		/// string or enum), which it is called with whatever the event carries.</summary>
+		public void AddPersistentListener(Object target, string methodName, string argument)
+		{
+			m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName, argument = argument });
+		}
+
 		public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
 
 		protected void InvokePersistent(object argument)
@@ -38,9 +47,16 @@ namespace UnityEngine.Events
 			foreach (PersistentCall call in m_PersistentCalls.ToArray())
 			{
 				if (call.target == null) continue;
-				System.Reflection.MethodInfo m = FindMethod(call.target.GetType(), call.methodName, argument);
+				System.Reflection.MethodInfo m = call.argument == null ? FindMethod(call.target.GetType(), call.methodName, argument)
+					: call.target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).FirstOrDefault(x => x.Name == call.methodName && x.GetParameters().Length == 1);
 				if (m == null) { Debug.LogError("Missing method " + call.methodName + " on " + call.target.name); continue; }
-				Run(() => m.Invoke(call.target, m.GetParameters().Length == 0 ? null : new[] { argument }));
+				object given = argument;
+				if (call.argument != null)
+				{
+					Type p = m.GetParameters()[0].ParameterType;
+					given = p.IsEnum ? Enum.Parse(p, call.argument) : Convert.ChangeType(call.argument, p, System.Globalization.CultureInfo.InvariantCulture);
+				}
+				Run(() => m.Invoke(call.target, m.GetParameters().Length == 0 ? null : new[] { given }));
 			}
 		}
 
