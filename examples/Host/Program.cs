@@ -43,7 +43,7 @@ public static class Program
 		}
 		FirebaseDatabase.DefaultInstance.LoadJson(File.ReadAllText(args[0]));
 
-		GameObject camera = new GameObject("Main Camera", typeof(Camera));
+		GameObject camera = new GameObject("Main Camera", typeof(Camera), typeof(InputManager), typeof(PanCamera)); // as the home scene's camera
 		camera.tag = "MainCamera";
 		GameObject manager = new GameObject("FirebaseManager", typeof(FirebaseManager), typeof(GameDataStore),
 			typeof(CellBaseStore), typeof(CellPaletteStore), typeof(EditorContext), typeof(PlayMakerFSM));
@@ -147,6 +147,31 @@ public static class Program
 				Engine.Frame();
 				Console.WriteLine("object " + w[0]);
 				break;
+			case "key":
+				KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), rest, true);
+				Input.SetKey(key, true);
+				Engine.Frame();
+				Input.SetKey(key, false);
+				Console.WriteLine("key " + key);
+				break;
+			case "input":
+				PlayInput(w);
+				break;
+			case "pointer":
+				GameObject pressed = AsObject(Resolve(w[1], screen)) ?? throw new ArgumentException(w[1] + " is no object");
+				UnityEngine.EventSystems.PointerEventData pointer = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = Input.mousePosition, pointerPress = pressed };
+				if (w[0] == "down") foreach (UnityEngine.EventSystems.IPointerDownHandler h in pressed.GetComponents<UnityEngine.EventSystems.IPointerDownHandler>()) h.OnPointerDown(pointer);
+				else foreach (UnityEngine.EventSystems.IPointerUpHandler h in pressed.GetComponents<UnityEngine.EventSystems.IPointerUpHandler>()) h.OnPointerUp(pointer);
+				Engine.Frame();
+				Console.WriteLine("pointer " + w[0] + " on " + pressed.name);
+				break;
+			case "message":
+				GameObject receiver = AsObject(Resolve(w[0], screen)) ?? throw new ArgumentException(w[0] + " is no object");
+				MethodInfo handler = receiver.GetComponents<MonoBehaviour>().SelectMany(b => Methods(b.GetType(), false)).FirstOrDefault(m => m.Name == w[1] && m.GetParameters().Length == 1);
+				receiver.SendMessage(w[1], w.Length > 2 && handler != null ? Value(w[2], handler.GetParameters()[0].ParameterType, screen) : null);
+				Engine.Frame();
+				Console.WriteLine("sent " + w[1] + " to " + receiver.name);
+				break;
 			case "storage":
 				Firebase.Storage.FirebaseStorage.DefaultInstance.PutBytes(w[0], new Texture2D(int.Parse(w[1]), int.Parse(w[2])).EncodeToPNG());
 				Console.WriteLine("stored a blank " + w[1] + " x " + w[2] + " PNG at " + w[0]);
@@ -157,6 +182,38 @@ public static class Program
 				return;
 		}
 		Report(true);
+	}
+
+	/// <summary>input mouse X Y [down|up], input touch x,y,dx,dy ..., input screen W H.</summary>
+	static void PlayInput(string[] w)
+	{
+		float[] n = w.Skip(1).Where(x => float.TryParse(x, NumberStyles.Float, CultureInfo.InvariantCulture, out float _)).Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+		switch (w[0])
+		{
+			case "screen":
+				Screen.width = (int)n[0];
+				Screen.height = (int)n[1];
+				Console.WriteLine("screen " + Screen.width + " x " + Screen.height);
+				return;
+			case "mouse":
+				Input.mousePosition = new Vector3(n[0], n[1], 0);
+				if (w.Length > 3) Input.SetMouseButton(0, w[3] == "down");
+				Engine.Frame();
+				Console.WriteLine("mouse at " + n[0] + "," + n[1] + (Input.GetMouseButton(0) ? ", pressed" : string.Empty));
+				return;
+			case "touch":
+				Input.SetTouches(w.Skip(1).Select((t, i) =>
+				{
+					Vector2 position = (Vector2)Value(string.Join(",", t.Split(',').Take(2)), typeof(Vector2), null), delta = (Vector2)Value(string.Join(",", t.Split(',').Skip(2)), typeof(Vector2), null);
+					return new Touch { fingerId = i, position = position, deltaPosition = delta, phase = delta == Vector2.zero ? TouchPhase.Stationary : TouchPhase.Moved };
+				}).ToArray());
+				Engine.Frame();
+				Input.SetTouches();
+				Console.WriteLine("touched with " + (w.Length - 1) + " fingers");
+				return;
+			default:
+				throw new ArgumentException("input mouse, touch or screen");
+		}
 	}
 
 	/// <summary>The words of a line: split at spaces, but not inside {json} or quotes.</summary>
@@ -356,6 +413,7 @@ public static class Program
 			try { return Resolve(word, root); } catch (ArgumentException) { return word; }
 		}
 		if (type.IsEnum) return Enum.Parse(type, word, true);
+		if (type == typeof(Collision)) return new Collision((GameObject)ObjectValue(word, typeof(GameObject), root));
 		if (typeof(Delegate).IsAssignableFrom(type)) return Recorder(type, word);
 		float[] n = type.Namespace == "UnityEngine" && type.IsValueType ? word.Split(',').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray() : null;
 		if (type == typeof(Color32) || type == typeof(Color))
@@ -509,10 +567,28 @@ public static class Program
 			case Image image: return "image " + (image.sprite == null ? "without sprite" : image.sprite.name) + ", " + image.color + (image.enabled ? string.Empty : ", disabled");
 			case Component c: return c.GetType().Name + " on " + c.name + (c.gameObject.activeInHierarchy ? string.Empty : " (inactive)");
 			case Delegate d: return "callback " + d.GetType().Name;
+			case Sprite sprite: return Pixels(sprite.texture, sprite.rect, sprite.name);
+			case Texture2D texture: return Pixels(texture, new Rect(0, 0, texture.width, texture.height), texture.name);
 			case string s: return s;
 			case IEnumerable items: return "[" + string.Join(", ", items.Cast<object>().Select(Describe)) + "]";
 			default: return Convert.ToString(value, CultureInfo.InvariantCulture);
 		}
+	}
+
+	/// <summary>The size, then each pixel's colour (RRGGBBAA), a row a line from the top.</summary>
+	static string Pixels(Texture2D texture, Rect rect, string name)
+	{
+		System.Text.StringBuilder text = new System.Text.StringBuilder(name + ", " + (int)rect.width + " x " + (int)rect.height);
+		for (int y = (int)rect.yMax - 1; y >= (int)rect.y; y--)
+		{
+			text.Append("\n ");
+			for (int x = (int)rect.x; x < (int)rect.xMax; x++)
+			{
+				Color32 c = texture.GetPixel(x, y);
+				text.Append(" " + c.r.ToString("x2") + c.g.ToString("x2") + c.b.ToString("x2") + c.a.ToString("x2"));
+			}
+		}
+		return text.ToString();
 	}
 
 	/// <summary>A value as JSON; Unity objects and callbacks as Describe gives them.</summary>
