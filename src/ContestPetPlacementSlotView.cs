@@ -121,7 +121,7 @@ public class ContestPetPlacementSlotView : MonoBehaviour
                 string stemPath = "Sprites/ico_main/ico_contestribbonz";
                 Sprite[] possibleSprites = Resources.LoadAll<Sprite>(stemPath);
                 string ribbonSpriteName = "ico_contestribbonz_"+rank;
-                this.CollectButton.transform.Find("trophy").gameObject.GetComponentInChildren<Image>().sprite 
+                this.CollectButton.transform.Find("trophy").gameObject.GetComponentInChildren<Image>(true).sprite 
                     = possibleSprites.Single(s => s.name == ribbonSpriteName);
                 this.CollectButton.transform.Find("trophy").gameObject.SetActive(true);
                 this.CollectButton.transform.Find("check").gameObject.SetActive(false);

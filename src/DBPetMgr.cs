@@ -76,7 +76,8 @@ public class DBPetMgr : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The signed-in player's collection; it starts following the player when first asked for.
+	/// The signed-in player's collection; DBUserMgr.UserIdSet asks for it at sign-in, so that it
+	/// follows the player from then on.
 	/// </summary>
 	public PetCollection SelfPetCollection
 	{

@@ -74,6 +74,7 @@ public class DBUserMgr : MonoBehaviour
 		{
 			return;
 		}
+		_ = DBPetMgr.Instance.SelfPetCollection; // the pickers read the player's pets as data already there
 		bankReference = FirebaseDatabase.DefaultInstance.GetReference("bank/" + userId);
 		bankReference.ValueChanged += OnBankChanged;
 		profileReference = FirebaseDatabase.DefaultInstance.GetReference("users/" + userId);
@@ -257,6 +258,9 @@ public class DBUserMgr : MonoBehaviour
 		return Gems >= gems;
 	}
 
+	readonly object bankLock = new object();
+	int bankCommits;
+
 	public void MutateServerBankBalance(int coinChange, int gemChange)
 	{
 		MutateServerBankBalance(coinChange, gemChange, null);
@@ -269,7 +273,7 @@ public class DBUserMgr : MonoBehaviour
 	/// </summary>
 	public void MutateServerBankBalance(int coinChange, int gemChange, Action<int, int, bool> onFinish)
 	{
-		int coins = Coins, gems = Gems;
+		int coins = Coins, gems = Gems, commit = 0;
 		bool enough = false;
 		FirebaseDatabase.DefaultInstance.GetReference("bank/" + SelfUserId).RunTransaction(mutableData =>
 		{
@@ -284,13 +288,24 @@ public class DBUserMgr : MonoBehaviour
 			gems += gemChange;
 			mutableData.Child("coins").Value = coins;
 			mutableData.Child("gems").Value = gems;
+			lock (bankLock)
+			{
+				commit = ++bankCommits;
+			}
 			return TransactionResult.Success(mutableData);
 		}).ContinueWith(task =>
 		{
 			bool done = enough && !task.IsFaulted && !task.IsCanceled;
 			if (done)
 			{
-				UpdateCoinGem(coins, gems);
+				// Continuations run in no fixed order: the balance of the last committed change stands.
+				lock (bankLock)
+				{
+					if (commit == bankCommits)
+					{
+						UpdateCoinGem(coins, gems);
+					}
+				}
 			}
 			else
 			{

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -22,6 +23,28 @@ public class MyHomeViewController : ViewController
 	public int HavePopups;
 
 	public List<GameObject> CachePet3D = new List<GameObject>();
+
+	/// <summary>
+	/// Opening the home puts out the player's pets that are in box 0, at most three.
+	/// </summary>
+	void Start()
+	{
+		Dictionary<int, int> pets = DBPetMgr.Instance.SelfPetCollection.PetIdDict;
+		if (pets == null)
+		{
+			return;
+		}
+		foreach (int petId in pets.Where(p => p.Value == 0).Select(p => p.Key).Take(3).ToList())
+		{
+			DBPetMgr.Instance.GetOnePet(petId, false, pet =>
+			{
+				if (pet != null)
+				{
+					SpawnSinglePet3D(pet);
+				}
+			});
+		}
+	}
 
 	/// <summary>
 	/// Puts the pet out in the home (box 0).

@@ -570,7 +570,7 @@ public static class Program
 			case Sprite sprite: return Pixels(sprite.texture, sprite.rect, sprite.name);
 			case Texture2D texture: return Pixels(texture, new Rect(0, 0, texture.width, texture.height), texture.name);
 			case string s: return s;
-			case IEnumerable items: return "[" + string.Join(", ", items.Cast<object>().Select(Describe)) + "]";
+			case IEnumerable items: return "[" + string.Join(", ", items.Cast<object>().Select(x => x is GameObject g ? g.name : Describe(x))) + "]";
 			default: return Convert.ToString(value, CultureInfo.InvariantCulture);
 		}
 	}

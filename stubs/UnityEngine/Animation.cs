@@ -1,6 +1,7 @@
 // Stand-in for Unity's animation and physics messages: Animation and Animator record the states
 // played (nothing moves), AnimatorClipInfo, and the Collision and Collider a physics message carries
-// (there is no physics engine: a test or the host sends OnCollisionEnter or OnTriggerEnter itself).
+// (there is no physics engine: a test or the host sends OnCollisionEnter or OnTriggerEnter itself;
+// Physics.Raycast meets colliders as boxes).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -57,6 +58,40 @@ namespace UnityEngine
 	{
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
+
+		/// <summary>The collider's box in the world: the object's unit box, scaled, as a default box collider's.</summary>
+		internal Bounds Box() { return new Bounds(transform.position, transform.lossyScale); }
+	}
+
+	public struct Ray
+	{
+		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction; }
+		public Vector3 origin { get; private set; }
+		public Vector3 direction { get; private set; }
+	}
+
+	public struct RaycastHit
+	{
+		public Collider collider { get; internal set; }
+		public Transform transform { get { return collider == null ? null : collider.transform; } }
+	}
+
+	/// <summary>No physics engine: a ray (the cameras here look along z) meets the nearest enabled
+	/// collider of an active object whose box holds the ray's x and y ahead of its origin.</summary>
+	public static class Physics
+	{
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo)
+		{
+			hitInfo = new RaycastHit();
+			float nearest = float.MaxValue;
+			foreach (Collider c in Object.FindObjectsOfType<Collider>())
+			{
+				Bounds box = c.Box();
+				if (!c.enabled || box.max.z < ray.origin.z || ray.origin.x < box.min.x || ray.origin.x > box.max.x || ray.origin.y < box.min.y || ray.origin.y > box.max.y) continue;
+				if (box.min.z - ray.origin.z < nearest) { nearest = box.min.z - ray.origin.z; hitInfo.collider = c; }
+			}
+			return hitInfo.collider != null;
+		}
 	}
 
 	public class BoxCollider : Collider { }

@@ -61,6 +61,13 @@ namespace UnityEngine
 			return new Vector3((w.x - c.x) / unit + Screen.width / 2f, (w.y - c.y) / unit + Screen.height / 2f, w.z - c.z);
 		}
 
+		/// <summary>The ray from the screen point along the camera's view (z).</summary>
+		public Ray ScreenPointToRay(Vector3 p)
+		{
+			Vector3 origin = ScreenToWorldPoint(p);
+			return new Ray(new Vector3(origin.x, origin.y, transform.position.z), Vector3.forward);
+		}
+
 		public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / Screen.width, p.y / Screen.height, p.z); }
 		public void Render() { }
 	}

@@ -293,9 +293,6 @@ public class ContestTests : HomeTest
 	[Fact]
 	public void ResultsRankThePetsAndCollectingPaysTheRanksReward()
 	{
-		bool shownAtHome = false;
-		DBPetMgr.Instance.GetPetImage(1, () => shownAtHome = true);
-		Assert.True(Engine.RunUntil(() => shownAtHome));
 		PetContestViewController screen = Screen();
 		PetContestInfoView view = Shown(screen, screen.ButonResults);
 		Contest contest = (Contest)typeof(PetContestInfoView).GetField("ContestCache", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(view);

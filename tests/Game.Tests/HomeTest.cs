@@ -38,7 +38,7 @@ public abstract class HomeTest : GameTest
 		DBUserMgr.Instance.UserIdSet("u1");
 		Camera.main.gameObject.AddComponent<InputManager>();
 		Camera.main.gameObject.AddComponent<PanCamera>();
-		Assert.True(Engine.RunUntil(() => DBUserMgr.Instance.Coins == 500 && SettingMgr.Instance.JobList.Count == 6 && DBPetMgr.Instance.SelfPetCollection.PetIdDict.Count == 3));
+		Assert.True(Engine.RunUntil(() => DBUserMgr.Instance.Coins == 500 && SettingMgr.Instance.JobList.Count == 6));
 	}
 
 	protected static PetInfo Load(int petId)

@@ -25,6 +25,7 @@ public class PetTests : HomeTest
 		Fix(jc.jobProgressView, jc);
 
 		jc.mc.Pet3DPrefab.AddComponent<PetAI>();
+		jc.mc.Pet3DPrefab.AddComponent<BoxCollider>();
 		jc.mc.Pet3DPrefab.SetActive(false);
 		foreach (GameObject popup in new[] { jc.TooManyPopup, jc.StatzHolder, jc.PetzOptionsMenu.gameObject }) popup.SetActive(false);
 		Engine.Frame();
@@ -244,6 +245,7 @@ public class PetTests : HomeTest
 		Assert.True((long)Read("post/user/u1/" + key) > 0 && (long)Read("post/pets/1/" + key) > 0);
 		Texture2D stored = new Texture2D(2, 2);
 		Assert.True(stored.LoadImage(FirebaseStorage.DefaultInstance.GetBytes("gs://pet-app-bucket.example/PetPost/" + key + ".png")));
+		Assert.Equal((300, 300), (stored.width, stored.height));
 		Assert.Equal(Color.red, stored.GetPixel(0, 0));
 	}
 
@@ -315,29 +317,37 @@ public class PetTests : HomeTest
 
 		swapper.PetPool.GetComponentInChildren<Button>().Click();
 		Assert.False(swapper.gameObject.activeSelf);
-		Assert.Equal(("4", 0), (jc.mc.CachePet3D.Single().name, jc.mc.HavePopups));
+		Assert.Equal(new[] { "1", "4" }, jc.mc.CachePet3D.Select(p => p.name).OrderBy(n => n));
+		Assert.Equal(0, jc.mc.HavePopups);
 		Assert.True(Engine.RunUntil(() => Read("user-data/pets/u1/4").Type == JTokenType.Integer && (int)Read("user-data/pets/u1/4") == 0));
+	}
+
+	static TutorialView Tutorial(JobMainController jc)
+	{
+		TutorialView tutorial = Engine.Build<TutorialView>();
+		tutorial.gameObject.AddComponent<Image>();
+		tutorial.vc = jc.mc;
+		tutorial.jc = jc;
+		foreach (string[] area in new[] { new[] { "Newbie", "Welcome3", "Pet", "PetSuccess" }, new[] { "Normal", "NoPet" } })
+		{
+			GameObject a = new GameObject(area[0]);
+			a.transform.SetParent(tutorial.TutorialHolder.transform);
+			foreach (string arrow in area.Skip(1)) new GameObject(arrow).transform.SetParent(a.transform);
+			a.SetActive(false);
+			foreach (Transform arrow in a.transform) arrow.gameObject.SetActive(false);
+		}
+		Engine.Frame();
+		return tutorial;
 	}
 
 	[Fact]
 	public void TutorialStepsShowTheirAreaAndFallBackWithoutAPet()
 	{
+		Put("user-data/pets/u1/1", "1");
+		Assert.True(Engine.RunUntil(() => DBPetMgr.Instance.SelfPetCollection.PetIdDict[1] == 1));
 		JobMainController jc = Jobs();
-		TutorialView tutorial = Engine.Build<TutorialView>();
-		tutorial.gameObject.AddComponent<Image>();
-		tutorial.vc = jc.mc;
-		tutorial.jc = jc;
-		GameObject Area(string area, params string[] arrows)
-		{
-			GameObject a = new GameObject(area);
-			a.transform.SetParent(tutorial.TutorialHolder.transform);
-			foreach (string arrow in arrows) new GameObject(arrow).transform.SetParent(a.transform);
-			a.SetActive(false);
-			foreach (Transform arrow in a.transform) arrow.gameObject.SetActive(false);
-			return a;
-		}
-		GameObject newbie = Area("Newbie", "Welcome3", "Pet"), normal = Area("Normal", "NoPet");
-		Engine.Frame();
+		TutorialView tutorial = Tutorial(jc);
+		GameObject newbie = tutorial.TutorialHolder.transform.Find("Newbie").gameObject, normal = tutorial.TutorialHolder.transform.Find("Normal").gameObject;
 
 		tutorial.doAdvanceTutorial("Newbie;Welcome3;0;0");
 		Assert.True(newbie.activeSelf && newbie.transform.Find("Welcome3").gameObject.activeSelf);
@@ -357,6 +367,48 @@ public class PetTests : HomeTest
 		bool faq = tutorial.FAQHolder.activeSelf;
 		tutorial.HamQHelpButton.Click();
 		Assert.Equal(!faq, tutorial.FAQHolder.activeSelf);
+	}
+
+	static void Press(float x, bool down) { Input.mousePosition = new Vector3(x, UnityEngine.Screen.height / 2f); Input.SetMouseButton(0, down); Engine.Frame(); }
+
+	[Fact]
+	public void TheHomePutsOutItsPetsWhichAreCalledPickedUpAndPettedUnlessTheCameraIsFrozen()
+	{
+		Put("pet/publishedPet/5", Pet("Five", "u1", 1, 1, 0, 0));
+		Put("pet/publishedPet/6", Pet("Six", "u1", 1, 1, 0, 0));
+		Put("user-data/pets/u1", "{\"1\":0,\"2\":1,\"4\":0,\"5\":0,\"6\":0}");
+		Assert.True(Engine.RunUntil(() => DBPetMgr.Instance.SelfPetCollection.PetIdDict.Count == 5));
+		JobMainController jc = Jobs();
+		Assert.True(Engine.RunUntil(() => jc.mc.CachePet3D.Count == 3));
+		Engine.Frames(5);
+		Assert.Equal(3, jc.mc.CachePet3D.Count);
+		foreach (GameObject other in jc.mc.CachePet3D.Skip(1)) other.transform.position = new Vector3(3, 0, 0);
+		PetAI pet = jc.mc.CachePet3D[0].GetComponent<PetAI>();
+		float centre = UnityEngine.Screen.width / 2f;
+
+		Press(centre, true);
+		Assert.True(pet.didPickUp);
+		Press(centre, false);
+		Assert.False(pet.didPickUp || pet.userDoubleClicked);
+		Press(centre, true);
+		Press(centre, false);
+		Assert.True(pet.userDoubleClicked);
+
+		TutorialView tutorial = Tutorial(jc);
+		Transform newbie = tutorial.TutorialHolder.transform.Find("Newbie");
+		tutorial.doAdvanceTutorial("Newbie;Pet;0;0");
+		Assert.True(newbie.Find("Pet").gameObject.activeSelf);
+		Press(centre, true);
+		Press(centre + 15, true);
+		Press(centre + 15, false);
+		Assert.False(pet.pettingMode);
+
+		tutorial.doAdvanceTutorial("0;0;Newbie;Pet");
+		Press(centre, true);
+		Press(centre + 15, true);
+		Press(centre + 15, false);
+		Assert.True(pet.pettingMode);
+		Assert.True(Engine.RunUntil(() => newbie.Find("PetSuccess").gameObject.activeSelf));
 	}
 
 	[Fact]
