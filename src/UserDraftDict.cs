@@ -64,7 +64,8 @@ public class UserDraftDict
 
 	/// <summary>
 	/// Writes the texture back into layerBase in the layer format; a pixel with alpha under 0.5 is
-	/// written as -1,-1,-1.
+	/// written as -1,-1,-1. The upper layers keep their shapes, their opaque pixels taking the
+	/// painted colours, so that makeSprite gives back the picture as painted.
 	/// </summary>
 	public void updateLayers(Texture2D texture)
 	{
@@ -85,6 +86,18 @@ public class UserDraftDict
 					layerBase.Add(c.r);
 					layerBase.Add(c.g);
 					layerBase.Add(c.b);
+				}
+			}
+		}
+		foreach (List<int> layer in new[] { layerOutline, layerEyes, layerMain, layerShadow, layerPattern1, layerPattern2 })
+		{
+			for (int i = 0; i + 2 < layer.Count && i + 2 < layerBase.Count; i += 3)
+			{
+				if (layer[i] != -1)
+				{
+					layer[i] = layerBase[i];
+					layer[i + 1] = layerBase[i + 1];
+					layer[i + 2] = layerBase[i + 2];
 				}
 			}
 		}

@@ -454,5 +454,16 @@ public class EditorTests : GameTest
 		Assert.Equal((body, Color.red), (Cell(20, 10), Cell(8, 10)));
 		Redo();
 		Assert.Equal((Color.blue, Color.red), (Cell(20, 10), Cell(8, 10)));
+
+		// a pixel painted under the eyes layer stays painted once saved and opened again
+		Object.Destroy(tools.GetComponent<BucketTool>());
+		Pencil();
+		editor.currentColor = new Color32(255, 0, 0, 255);
+		Press(13, 8);
+		Release();
+		Assert.Equal("dataSaveEvent", Run(new SaveUserDraft { userId = "u1", draftId = create.draftId.Value, spriteGameObject = canvas, spritePaletteGameObject = canvas }));
+		Assert.Equal("dataFoundEvent", Run(new EditUserDraft { userId = "u1", draftId = create.draftId.Value }));
+		Assert.Equal("succeedEvent", Run(new UpdateEditorCanvas { spriteGameObject = canvas, spritePaletteGameObject = canvas }));
+		Assert.Equal((Color.red, Color.blue, (Color)new Color32(20, 20, 60, 255)), (Cell(13, 8), Cell(20, 10), Cell(12, 8)));
 	}
 }

@@ -303,7 +303,7 @@ public class ScreenTests : GameTest
 	[Fact]
 	public void TheWelcomePackCyclesItsIconsThenShowsTheGift()
 	{
-		new GameObject("Audio").AddComponent<AudioManager>();
+		AudioManager audio = new GameObject("Audio").AddComponent<AudioManager>();
 		WelcomePackPrefabController pack = Engine.Build<WelcomePackPrefabController>();
 		pack.ico2.SetActive(false);
 		pack.ico3.SetActive(false);
@@ -317,6 +317,7 @@ public class ScreenTests : GameTest
 		Assert.True(Engine.RunUntil(() => pack.ButtonOK.gameObject.activeSelf));
 		Assert.Equal((false, true, false), (pack.ico1.activeSelf, pack.ico2.activeSelf, pack.ico3.activeSelf));
 		Assert.Equal("You received x1 Winged Body!", pack.TextReceived.text);
+		Assert.Equal(new[] { "sfxpetpublish", "sfxpopin" }, audio.GetComponent<AudioSource>().Played().Distinct().OrderBy(n => n));
 
 		pack.ButtonOK.Click();
 		Assert.False(pack.gameObject.activeSelf);
