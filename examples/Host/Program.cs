@@ -388,7 +388,7 @@ public static class Program
 	static UnityEngine.Object Listener(object owner, string method)
 	{
 		GameObject go = AsObject(owner) ?? throw new ArgumentException("no object holds " + method);
-		return go.GetComponents<Component>().OrderBy(c => c == owner ? 0 : 1).FirstOrDefault(c => Methods(c.GetType(), false).Any(m => m.Name == method))
+		return go.GetComponents<Component>().OrderBy(c => ReferenceEquals(c, owner) ? 0 : 1).FirstOrDefault(c => Methods(c.GetType(), false).Any(m => m.Name == method))
 			?? throw new ArgumentException("no method " + method + " on " + go.name);
 	}
 

@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 
 namespace Firebase
 {
-	public enum DependencyStatus { Available, UnavailableDisabled, UnavailableInvalid, UnavilableMissing, UnavailablePermission, UnavailableUpdaterequired, UnavailableUpdating, UnavailableOther }
-
 	public class FirebaseException : Exception
 	{
 		public FirebaseException(int errorCode, string message) : base(message) { ErrorCode = errorCode; }
@@ -22,9 +20,6 @@ namespace Firebase
 
 		/// <summary>The URL set through SetEditorDatabaseUrl, or null.</summary>
 		public string DatabaseUrl { get; internal set; }
-
-		public static Task<DependencyStatus> CheckAndFixDependenciesAsync() { return PendingWork.Run(() => DependencyStatus.Available); }
-		public static Task<DependencyStatus> CheckDependenciesAsync() { return CheckAndFixDependenciesAsync(); }
 	}
 }
 
@@ -33,9 +28,6 @@ namespace Firebase.Unity.Editor
 	public static class FirebaseEditorExtensions
 	{
 		public static void SetEditorDatabaseUrl(this FirebaseApp app, string url) { app.DatabaseUrl = url; }
-		public static void SetEditorP12FileName(this FirebaseApp app, string fileName) { }
-		public static void SetEditorServiceAccountEmail(this FirebaseApp app, string email) { }
-		public static void SetEditorP12Password(this FirebaseApp app, string password) { }
 	}
 }
 

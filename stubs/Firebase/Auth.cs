@@ -27,8 +27,6 @@ namespace Firebase.Auth
 		public string Email { get; internal set; }
 		public string DisplayName { get; internal set; } = string.Empty;
 		public bool IsAnonymous { get; private set; }
-		public bool IsEmailVerified { get; internal set; }
-		public string ProviderId { get { return "firebase"; } }
 
 		/// <summary>Records a verification mail to this user's address.</summary>
 		public Task SendEmailVerificationAsync()
@@ -39,8 +37,6 @@ namespace Firebase.Auth
 				FirebaseAuth.DefaultInstance.Record("verify", Email);
 			});
 		}
-
-		public Task<string> TokenAsync(bool forceRefresh) { return PendingWork.Run(() => "token-" + UserId); }
 	}
 
 	/// <summary>A mail the service would have sent: its kind ("reset" or "verify") and address.</summary>
@@ -60,7 +56,6 @@ namespace Firebase.Auth
 		EventHandler stateChanged;
 
 		public static FirebaseAuth DefaultInstance { get { return instance; } }
-		public static FirebaseAuth GetAuth(FirebaseApp app) { return instance; }
 
 		public FirebaseUser CurrentUser { get { lock (gate) return current; } }
 
@@ -156,11 +151,6 @@ namespace Firebase.Auth
 				}
 				Record("reset", email);
 			});
-		}
-
-		public Task<IEnumerable<string>> FetchProvidersForEmailAsync(string email)
-		{
-			return PendingWork.Run(() => { lock (gate) return (IEnumerable<string>)(Find(email) == null ? new string[0] : new[] { "password" }); });
 		}
 
 		public void SignOut() { SignIn(null); }

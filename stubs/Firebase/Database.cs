@@ -24,7 +24,6 @@ namespace Firebase.Database
 		internal DatabaseError(string message) { Message = message; }
 		public string Message { get; private set; }
 		public int Code { get { return -1; } }
-		public DatabaseException ToException() { return new DatabaseException(Message); }
 		public override string ToString() { return Message; }
 	}
 
@@ -72,9 +71,6 @@ namespace Firebase.Database
 			return GetReference(Uri.UnescapeDataString(uri.AbsolutePath));
 		}
 
-		public void SetPersistenceEnabled(bool enabled) { }
-		public void GoOnline() { }
-		public void GoOffline() { }
 
 		/// <summary>Replaces the whole tree with this JSON (stand-in call).</summary>
 		public void LoadJson(string json) { tree.Load(json); }
@@ -482,7 +478,7 @@ namespace Firebase.Database
 		string childPath;
 		JToken start, end;
 		string startKey, endKey;
-		int limitFirst, limitLast;
+		int limitLast;
 
 		internal Query(FirebaseDatabase db, string[] path) { this.db = db; this.path = path; }
 
@@ -490,18 +486,17 @@ namespace Firebase.Database
 		{
 			Query q = new Query(db, path);
 			q.order = order; q.childPath = childPath; q.start = start; q.end = end; q.startKey = startKey; q.endKey = endKey;
-			q.limitFirst = limitFirst; q.limitLast = limitLast;
+			q.limitLast = limitLast;
 			return q;
 		}
 
-		internal bool Same(Query q) { return order == q.order && childPath == q.childPath && JToken.DeepEquals(start, q.start) && JToken.DeepEquals(end, q.end) && limitFirst == q.limitFirst && limitLast == q.limitLast; }
+		internal bool Same(Query q) { return order == q.order && childPath == q.childPath && JToken.DeepEquals(start, q.start) && JToken.DeepEquals(end, q.end) && limitLast == q.limitLast; }
 
 		public DatabaseReference Reference { get { return new DatabaseReference(db, path); } }
 
 		public Query OrderByChild(string path) { Query q = Copy(); q.order = Order.Child; q.childPath = path; return q; }
 		public Query OrderByKey() { Query q = Copy(); q.order = Order.Key; return q; }
 		public Query OrderByValue() { Query q = Copy(); q.order = Order.Value; return q; }
-		public Query OrderByPriority() { return OrderByKey(); }
 
 		public Query StartAt(string value) { return Start(new JValue(value), null); }
 		public Query StartAt(double value) { return Start(new JValue(value), null); }
@@ -517,13 +512,12 @@ namespace Firebase.Database
 		public Query EqualTo(double value) { return Start(new JValue(value), null).End(new JValue(value), null); }
 		public Query EqualTo(bool value) { return Start(new JValue(value), null).End(new JValue(value), null); }
 		public Query EqualTo(string value, string key) { return Start(new JValue(value), key).End(new JValue(value), key); }
-		public Query LimitToFirst(int limit) { Query q = Copy(); q.limitFirst = limit; q.limitLast = 0; return q; }
-		public Query LimitToLast(int limit) { Query q = Copy(); q.limitLast = limit; q.limitFirst = 0; return q; }
+		public Query LimitToLast(int limit) { Query q = Copy(); q.limitLast = limit; return q; }
 
 		Query Start(JToken v, string key) { Query q = Copy(); q.start = v; q.startKey = key; return q; }
 		Query End(JToken v, string key) { Query q = Copy(); q.end = v; q.endKey = key; return q; }
 
-		bool Filtered { get { return order != Order.Key || start != null || end != null || limitFirst > 0 || limitLast > 0; } }
+		bool Filtered { get { return order != Order.Key || start != null || end != null || limitLast > 0; } }
 
 		internal DataSnapshot Snapshot()
 		{
@@ -533,7 +527,6 @@ namespace Firebase.Database
 			List<KeyValuePair<string, JToken>> items = o.Properties().Select(p => new KeyValuePair<string, JToken>(p.Name, OrderValue(p.Name, p.Value))).ToList();
 			items.Sort((a, b) => { int c = Compare(a.Value, b.Value); return c != 0 ? c : KeyOrder.Instance.Compare(a.Key, b.Key); });
 			items = items.Where(i => (start == null || Compare(i, start, startKey) >= 0) && (end == null || Compare(i, end, endKey) <= 0)).ToList();
-			if (limitFirst > 0) items = items.Take(limitFirst).ToList();
 			if (limitLast > 0) items = items.Skip(Math.Max(0, items.Count - limitLast)).ToList();
 			JObject result = new JObject();
 			foreach (KeyValuePair<string, JToken> i in items) result[i.Key] = o[i.Key];
@@ -592,8 +585,6 @@ namespace Firebase.Database
 			add { db.tree.AddListener(this, value); }
 			remove { db.tree.RemoveListener(this, value); }
 		}
-
-		public void KeepSynced(bool keepSynced) { }
 	}
 
 	public sealed class DatabaseReference : Query
@@ -624,7 +615,6 @@ namespace Firebase.Database
 		public Task SetRawJsonValueAsync(string json) { return Run(() => db.tree.Write(path, Tree.Normalize(JToken.Parse(json)))); }
 		public Task SetRawJsonValueAsync(string json, object priority) { return SetRawJsonValueAsync(json); }
 		public Task RemoveValueAsync() { return SetValueAsync(null); }
-		public Task SetPriorityAsync(object priority) { return PendingWork.Run(() => { }); }
 
 		/// <summary>Writes every path (relative to this reference) in one step; a null value removes.</summary>
 		public Task UpdateChildrenAsync(IDictionary<string, object> update) { return Run(() => db.tree.Update(path, update)); }

@@ -68,16 +68,5 @@ namespace Firebase.Storage
 				return b;
 			});
 		}
-
-		public Task<Uri> GetDownloadUrlAsync()
-		{
-			return PendingWork.Run(() =>
-			{
-				if (storage.GetBytes(Url) == null) throw new StorageException(StorageException.ErrorObjectNotFound, "Not Found.  Could not get object");
-				return new Uri(Url);
-			});
-		}
-
-		public Task DeleteAsync() { return PendingWork.Run(() => { }); }
 	}
 }

@@ -4,7 +4,6 @@ namespace I2.Loc
 {
 	public static class LocalizationManager
 	{
-		public static string CurrentLanguage { get; set; } = "English";
 
 		public static string GetTranslation(string Term, bool FixForRTL = true, int maxLineLengthForRTL = 0, bool ignoreRTLnumbers = true, bool applyParameters = false, UnityEngine.GameObject localParametersRoot = null, string overrideLanguage = null)
 		{

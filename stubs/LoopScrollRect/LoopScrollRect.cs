@@ -15,7 +15,6 @@ namespace UnityEngine.UI
 		public int totalCount;
 		public LoopScrollDataSource dataSource = LoopScrollSendIndexSource.Instance;
 		public float threshold = 0;
-		public bool reverseDirection = false;
 		public RectTransform content;
 		public RectTransform viewport;
 

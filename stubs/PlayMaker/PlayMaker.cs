@@ -40,7 +40,6 @@ namespace HutongGames.PlayMaker
 	public abstract class NamedVariable
 	{
 		public string Name { get; set; }
-		public bool UseVariable { get; set; }
 		public abstract object RawValue { get; set; }
 	}
 
@@ -111,9 +110,7 @@ namespace HutongGames.PlayMaker
 	{
 		public FsmEvent(string name) { Name = name; }
 		public string Name { get; private set; }
-		public bool IsGlobal { get; set; }
 		public static FsmEvent Finished { get; } = new FsmEvent("FINISHED");
-		public static FsmEvent GetFsmEvent(string name) { return new FsmEvent(name); }
 		public override string ToString() { return Name; }
 	}
 
@@ -139,7 +136,6 @@ namespace HutongGames.PlayMaker
 		public virtual void Awake() { }
 		public virtual void OnEnter() { }
 		public virtual void OnUpdate() { }
-		public virtual void OnLateUpdate() { }
 		public virtual void OnExit() { }
 
 		/// <summary>Ends the action; when every action of the state has finished the state sends FINISHED.</summary>
@@ -167,12 +163,10 @@ namespace HutongGames.PlayMaker
 		public PlayMakerFSM Owner { get; private set; }
 		public GameObject GameObject { get { return Owner == null ? null : Owner.gameObject; } }
 		public string Name { get; set; } = "FSM";
-		public FsmState ActiveState { get { return active; } }
 
 		/// <summary>Every event this FSM has received, oldest first.</summary>
 		public List<string> Events() { lock (events) return new List<string>(events); }
 		public string LastEvent() { lock (events) return events.Count == 0 ? null : events[events.Count - 1]; }
-		public void ClearEvents() { lock (events) events.Clear(); }
 
 		internal void Receive(string name) { lock (events) events.Add(name); }
 
@@ -277,11 +271,6 @@ namespace HutongGames.PlayMaker
 	{
 		readonly Dictionary<string, NamedVariable> vars = new Dictionary<string, NamedVariable>();
 		T Get<T>(string name) where T : NamedVariable, new() { lock (vars) { if (!vars.TryGetValue(name, out NamedVariable v)) vars[name] = v = new T { Name = name }; return (T)v; } }
-		public FsmString GetFsmString(string name) { return Get<FsmString>(name); }
-		public FsmInt GetFsmInt(string name) { return Get<FsmInt>(name); }
-		public FsmFloat GetFsmFloat(string name) { return Get<FsmFloat>(name); }
-		public FsmBool GetFsmBool(string name) { return Get<FsmBool>(name); }
-		public FsmGameObject GetFsmGameObject(string name) { return Get<FsmGameObject>(name); }
 	}
 }
 
@@ -302,7 +291,6 @@ public class PlayMakerFSM : MonoBehaviour
 	void OnDestroy() { lock (all) all.Remove(this); }
 	void Update() { Fsm.Update(); }
 
-	public void SendEvent(string eventName) { Fsm.Event(eventName); }
 
 	public static void BroadcastEvent(string eventName)
 	{

@@ -124,16 +124,8 @@ namespace UIWidgets
 		}
 	}
 
-	/// <summary>Pull-to-refresh events of a ScrollRect, raised by the stand-in's Pull calls.</summary>
+	/// <summary>The pull-to-refresh events of a ScrollRect (none is raised here).</summary>
 	public class ScrollRectEvents : MonoBehaviour
 	{
-		public UnityEvent OnPullUp = new UnityEvent();
-		public UnityEvent OnPullDown = new UnityEvent();
-		public UnityEvent OnPullLeft = new UnityEvent();
-		public UnityEvent OnPullRight = new UnityEvent();
-		public float RequiredMovement = 50f;
-
-		public void PullUp() { OnPullUp.Invoke(); }
-		public void PullDown() { OnPullDown.Invoke(); }
 	}
 }

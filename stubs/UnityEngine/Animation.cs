@@ -19,7 +19,6 @@ namespace UnityEngine
 	public struct AnimatorClipInfo
 	{
 		public AnimationClip clip { get; internal set; }
-		public float weight { get; internal set; }
 	}
 
 	public class AnimationClip : Object
@@ -31,33 +30,19 @@ namespace UnityEngine
 	{
 		readonly List<string> played = new List<string>();
 		readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-		string current;
 
-		public float speed { get; set; } = 1f;
 		public List<string> Played() { lock (played) return new List<string>(played); }
 
 		public void Play(string stateName) { Play(stateName, -1, 0f); }
 		public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }
-		public void Play(string stateName, int layer, float normalizedTime) { lock (played) played.Add(stateName); current = stateName; }
+		public void Play(string stateName, int layer, float normalizedTime) { lock (played) played.Add(stateName); }
 
-		public void SetTrigger(string name) { parameters[name] = true; }
-		public void ResetTrigger(string name) { parameters.Remove(name); }
-		public void SetBool(string name, bool value) { parameters[name] = value; }
-		public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && v is bool b && b; }
 		public void SetFloat(string name, float value) { parameters[name] = value; }
-		public void SetInteger(string name, int value) { parameters[name] = value; }
-
-		/// <summary>The state played last, as one clip of that name.</summary>
-		public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
-		{
-			return current == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clip = new AnimationClip { name = current }, weight = 1f } };
-		}
 	}
 
 	public class Collider : Component
 	{
 		public bool enabled { get; set; } = true;
-		public bool isTrigger { get; set; }
 
 		/// <summary>The collider's box in the world: the object's unit box, scaled, as a default box collider's.</summary>
 		internal Bounds Box() { return new Bounds(transform.position, transform.lossyScale); }
@@ -99,9 +84,6 @@ namespace UnityEngine
 	public class Rigidbody : Component
 	{
 		public Vector3 velocity { get; set; }
-		public bool isKinematic { get; set; }
-		public bool useGravity { get; set; } = true;
-		public void AddForce(Vector3 force) { velocity = velocity + force; }
 	}
 
 	public struct ContactPoint
@@ -142,8 +124,6 @@ namespace UnityEngine.Assertions
 	public static class Assert
 	{
 		public static void IsTrue(bool condition, string message = null) { if (!condition) Debug.LogError("Assertion failed. " + message); }
-		public static void IsFalse(bool condition, string message = null) { IsTrue(!condition, message); }
-		public static void IsNotNull(object value, string message = null) { IsTrue(value != null && !(value is Object o && !o), message); }
 		public static void IsNull(object value, string message = null) { IsTrue(value == null || (value is Object o && !o), message); }
 		public static void AreEqual<T>(T expected, T actual, string message = null) { IsTrue(EqualityComparer<T>.Default.Equals(expected, actual), message); }
 	}

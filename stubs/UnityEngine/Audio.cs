@@ -26,10 +26,7 @@ namespace UnityEngine
 
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
-		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
-		public bool playOnAwake { get; set; } = true;
 
 		/// <summary>True while the last clip started is still playing.</summary>
 		public bool isPlaying { get { return loop && clip != null && playingUntil >= 0f || Time.time < playingUntil; } }
@@ -57,7 +54,6 @@ namespace UnityEngine
 
 		public void Play() { if (clip != null) Start(clip); }
 		public void Stop() { playingUntil = -1f; }
-		public void Pause() { playingUntil = -1f; }
 	}
 
 	public class AudioListener : Behaviour

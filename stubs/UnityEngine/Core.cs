@@ -35,17 +35,13 @@ namespace UnityEngine
 		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
 		public static void LogWarning(object message) { Write(LogType.Warning, message); }
 		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
-		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
 		public static void LogError(object message) { Write(LogType.Error, message); }
 		public static void LogError(object message, Object context) { Write(LogType.Error, message); }
-		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
 		public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
 		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
 		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
 	}
 
-	public enum RuntimePlatform { WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
 	public static class Application
 	{
@@ -72,21 +68,13 @@ namespace UnityEngine
 			}
 		}
 
-		public static string temporaryCachePath { get { return Path.GetTempPath(); } }
 		public static string dataPath => AppContext.BaseDirectory;
 		public static string version { get; set; } = "1.0";
-		public static string productName { get; set; } = "Game";
-		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
-		public static bool isMobilePlatform { get { return false; } }
-		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-		public static int targetFrameRate { get; set; } = -1;
-		public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
 
 		/// <summary>Records the address; nothing is opened.</summary>
 		public static void OpenURL(string url) { lock (opened) opened.Add(url); }
 		public static List<string> OpenedUrls() { lock (opened) return new List<string>(opened); }
-		public static void Quit() { }
 	}
 
 	public enum ScreenOrientation { Portrait = 1, LandscapeLeft = 3, AutoRotation = 5 }
@@ -95,12 +83,8 @@ namespace UnityEngine
 	{
 		public static int width { get; set; } = 750;
 		public static int height { get; set; } = 1334;
-		public static float dpi { get; set; } = 326f;
 		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
-		public static int sleepTimeout { get; set; }
 	}
-
-	public static class SleepTimeout { public const int NeverSleep = -1; }
 
 	public static class SystemInfo
 	{
@@ -111,7 +95,6 @@ namespace UnityEngine
 		}
 
 		public static string deviceModel { get { return "StandIn"; } }
-		public static string deviceName { get { return Environment.MachineName; } }
 		public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
 	}
 
@@ -122,12 +105,9 @@ namespace UnityEngine
 
 		public static void SetInt(string key, int value) { lock (values) values[key] = value; }
 		public static void SetFloat(string key, float value) { lock (values) values[key] = value; }
-		public static void SetString(string key, string value) { lock (values) values[key] = value; }
 		public static int GetInt(string key, int defaultValue = 0) { lock (values) return values.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
-		public static float GetFloat(string key, float defaultValue = 0f) { lock (values) return values.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
 		public static string GetString(string key, string defaultValue = "") { lock (values) return values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
 		public static bool HasKey(string key) { lock (values) return values.ContainsKey(key); }
-		public static void DeleteKey(string key) { lock (values) values.Remove(key); }
 		public static void DeleteAll() { lock (values) values.Clear(); }
 		public static void Save() { }
 	}

@@ -14,12 +14,8 @@ namespace UnityEngine
 	{
 		public static float time { get; internal set; }
 		public static float deltaTime { get; internal set; } = 1f / 60f;
-		public static float unscaledDeltaTime { get { return deltaTime; } }
-		public static float unscaledTime { get { return time; } }
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; internal set; }
-		public static float realtimeSinceStartup { get { return (float)Engine.clock.Elapsed.TotalSeconds; } }
-		public static float fixedDeltaTime { get; set; } = 0.02f;
 	}
 
 	public class YieldInstruction { }
@@ -67,7 +63,6 @@ namespace UnityEngine
 	{
 		public virtual bool isDone { get; internal set; }
 		public float progress { get { return isDone ? 1f : 0f; } }
-		public bool allowSceneActivation { get; set; } = true;
 		public event Action<AsyncOperation> completed;
 		internal void Complete() { isDone = true; if (completed != null) completed(this); }
 	}
@@ -92,8 +87,6 @@ namespace UnityEngine
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
 		static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
-		static int mainThread = Thread.CurrentThread.ManagedThreadId;
-
 		class InvokeEntry { public MonoBehaviour mb; public string method; public float at; public float repeat; }
 
 		/// <summary>Raised at the end of each frame, after LateUpdate; stand-ins that finish work per frame hook in here.</summary>
@@ -115,7 +108,6 @@ namespace UnityEngine
 			Time.time = 0f;
 			Time.frameCount = 0;
 			Time.timeScale = 1f;
-			mainThread = Thread.CurrentThread.ManagedThreadId;
 		}
 
 		internal static void Register(GameObject go) { lock (gate) objects.Add(go); }
@@ -264,7 +256,6 @@ namespace UnityEngine
 		/// <summary>Runs one frame: Start of new behaviours, Update, due Invokes, coroutines, LateUpdate, then destruction.</summary>
 		public static void Frame(float deltaTime = 1f / 60f)
 		{
-			mainThread = Thread.CurrentThread.ManagedThreadId;
 			Time.deltaTime = deltaTime * Time.timeScale;
 			Time.time += Time.deltaTime;
 			Time.frameCount++;
@@ -620,8 +611,5 @@ namespace UnityEngine
 			child.transform.Attach(c.transform);
 			return child.transform;
 		}
-
-		/// <summary>True on the thread that runs the frames.</summary>
-		public static bool IsMainThread { get { return Thread.CurrentThread.ManagedThreadId == mainThread; } }
 	}
 }

@@ -40,7 +40,6 @@ namespace UnityEngine.Events
 			m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName, argument = argument });
 		}
 
-		public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
 
 		protected void InvokePersistent(object argument)
 		{
@@ -129,7 +128,6 @@ namespace UnityEngine.EventSystems
 	public class BaseEventData
 	{
 		public BaseEventData(EventSystem eventSystem) { }
-		public GameObject selectedObject { get; set; }
 	}
 
 	public class PointerEventData : BaseEventData
@@ -140,12 +138,9 @@ namespace UnityEngine.EventSystems
 
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
-		public Vector2 pressPosition { get; set; }
 		public int pointerId { get; set; }
-		public int clickCount { get; set; }
 		public InputButton button { get; set; }
 		public GameObject pointerPress { get; set; }
-		public GameObject pointerEnter { get; set; }
 	}
 
 	public interface IEventSystemHandler { }

@@ -13,7 +13,6 @@ namespace UnityEngine
 		public Vector2 position { get; set; }
 		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
-		public int tapCount { get; set; }
 	}
 
 	public enum KeyCode
@@ -30,13 +29,10 @@ namespace UnityEngine
 	{
 		static readonly object gate = new object();
 		static readonly HashSet<int> buttons = new HashSet<int>(), buttonsDown = new HashSet<int>(), buttonsUp = new HashSet<int>();
-		static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
+		static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>();
 		static List<Touch> touchList = new List<Touch>();
 
 		public static Vector3 mousePosition { get; set; }
-		public static Vector2 mouseScrollDelta { get; set; }
-		public static bool touchSupported { get { return true; } }
-		public static bool multiTouchEnabled { get; set; } = true;
 
 		/// <summary>Presses or releases a mouse button (0 left, 1 right, 2 middle).</summary>
 		public static void SetMouseButton(int button, bool pressed)
@@ -53,7 +49,7 @@ namespace UnityEngine
 			lock (gate)
 			{
 				if (pressed && keys.Add(key)) keysDown.Add(key);
-				if (!pressed && keys.Remove(key)) keysUp.Add(key);
+				if (!pressed) keys.Remove(key);
 			}
 		}
 
@@ -65,15 +61,11 @@ namespace UnityEngine
 		public static bool GetMouseButtonUp(int button) { lock (gate) return buttonsUp.Contains(button); }
 		public static bool GetKey(KeyCode key) { lock (gate) return keys.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { lock (gate) return keysDown.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { lock (gate) return keysUp.Contains(key); }
-		public static bool anyKey { get { lock (gate) return keys.Count > 0 || buttons.Count > 0; } }
-		public static bool anyKeyDown { get { lock (gate) return keysDown.Count > 0 || buttonsDown.Count > 0; } }
 
 		public static int touchCount { get { lock (gate) return touchList.Count; } }
 		public static Touch[] touches { get { lock (gate) return touchList.ToArray(); } }
 		public static Touch GetTouch(int index) { lock (gate) return touchList[index]; }
 
-		public static float GetAxis(string axisName) { return 0f; }
 
 		/// <summary>Clears every input, as between tests.</summary>
 		public static void ResetAll()
@@ -81,7 +73,7 @@ namespace UnityEngine
 			lock (gate)
 			{
 				buttons.Clear(); buttonsDown.Clear(); buttonsUp.Clear();
-				keys.Clear(); keysDown.Clear(); keysUp.Clear();
+				keys.Clear(); keysDown.Clear();
 				touchList = new List<Touch>();
 				mousePosition = Vector3.zero;
 			}
@@ -92,7 +84,7 @@ namespace UnityEngine
 			lock (gate)
 			{
 				buttonsDown.Clear(); buttonsUp.Clear();
-				keysDown.Clear(); keysUp.Clear();
+				keysDown.Clear();
 			}
 		}
 	}

@@ -37,8 +37,6 @@ namespace UnityEngine.Networking
 				return tex;
 			}
 		}
-
-		public static Texture2D GetContent(UnityWebRequest www) { return ((DownloadHandlerTexture)www.downloadHandler).texture; }
 	}
 
 	public class UnityWebRequestAsyncOperation : AsyncOperation
@@ -60,7 +58,6 @@ namespace UnityEngine.Networking
 		public Result result { get; private set; }
 		public long responseCode { get; private set; }
 		public bool isNetworkError { get { return result == Result.ConnectionError; } }
-		public bool isHttpError { get { return result == Result.ProtocolError; } }
 		public int timeout { get; set; }
 
 		public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() }; }
@@ -97,11 +94,6 @@ namespace UnityEngine.Networking
 		public UnityWebRequestAsyncOperation Send() { return SendWebRequest(); }
 		public void Abort() { }
 		public void Dispose() { }
-	}
-
-	public static class UnityWebRequestTexture
-	{
-		public static UnityWebRequest GetTexture(string uri) { return new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerTexture() }; }
 	}
 
 	internal static class WebFiles
@@ -155,11 +147,9 @@ namespace UnityEngine
 			}
 		}
 
-		public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(bytes); }
 
 		/// <summary>Escapes as a URL form value: spaces become '+'.</summary>
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s).Replace("%20", "+"); }
-		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s.Replace("+", " ")); }
 
 		public void Dispose() { }
 	}
@@ -167,6 +157,5 @@ namespace UnityEngine
 	public static class Caching
 	{
 		public static bool ready { get { return true; } }
-		public static bool ClearCache() { return true; }
 	}
 }

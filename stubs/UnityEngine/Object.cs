@@ -9,7 +9,6 @@ using System.Threading;
 namespace UnityEngine
 {
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-	public enum HideFlags { None = 0, HideAndDontSave = 61 }
 
 	public class Object
 	{
@@ -19,7 +18,6 @@ namespace UnityEngine
 		internal bool destroyed;
 
 		public virtual string name { get { return objectName; } set { objectName = value; } }
-		public HideFlags hideFlags { get; set; }
 
 		public int GetInstanceID() { return instanceId; }
 
@@ -48,7 +46,6 @@ namespace UnityEngine
 		/// <summary>Destroys at the end of the current (or next) frame, as Unity does.</summary>
 		public static void Destroy(Object obj) { Engine.QueueDestroy(obj, 0f); }
 		public static void Destroy(Object obj, float t) { Engine.QueueDestroy(obj, t); }
-		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 		public static void DontDestroyOnLoad(Object target)
 		{
 			GameObject go = target is GameObject g ? g : target is Component c ? c.gameObject : null;
@@ -236,8 +233,6 @@ namespace UnityEngine
 			return Engine.Objects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 		}
 
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-		public static GameObject FindGameObjectWithTag(string tag) { return Engine.Objects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
 		public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.Objects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
 	}
 
@@ -290,7 +285,6 @@ namespace UnityEngine
 	{
 		internal bool awoken, started, onEnableCalled;
 
-		public bool useGUILayout { get; set; }
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
 
@@ -306,12 +300,9 @@ namespace UnityEngine
 		public void StopAllCoroutines() { Engine.StopCoroutines(this); }
 
 		public void Invoke(string methodName, float time) { Engine.Invoke(this, methodName, time, -1f); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.Invoke(this, methodName, time, repeatRate); }
 		public void CancelInvoke() { Engine.CancelInvoke(this, null); }
 		public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
 		public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public enum Space { World, Self }
@@ -378,7 +369,6 @@ namespace UnityEngine
 			return t;
 		}
 
-		public int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.Children().IndexOf(this); }
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
@@ -392,13 +382,9 @@ namespace UnityEngine
 			}
 		}
 
-		public void DetachChildren() { foreach (Transform c in Children()) c.SetParent(null); }
-		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentTransform) if (t == p) return true; return false; }
 
 		public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
-		public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
 		public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
-		public Vector3 localEulerAngles { get { return m_LocalRotation.eulerAngles; } set { m_LocalRotation = Quaternion.Euler(value); } }
 
 		public Vector3 lossyScale { get { return parentTransform == null ? m_LocalScale : Vector3.Scale(parentTransform.lossyScale, m_LocalScale); } }
 
@@ -426,7 +412,6 @@ namespace UnityEngine
 	public class RectTransform : Transform
 	{
 		public enum Axis { Horizontal, Vertical }
-		public enum Edge { Left, Right, Top, Bottom }
 
 		[SerializeField] Vector2 m_SizeDelta = new Vector2(100, 100);
 		[SerializeField] Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
@@ -445,7 +430,6 @@ namespace UnityEngine
 			set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
 		}
 
-		public Vector3 anchoredPosition3D { get { return localPosition; } set { localPosition = value; } }
 
 		public Rect rect { get { return new Rect(-m_Pivot.x * m_SizeDelta.x, -m_Pivot.y * m_SizeDelta.y, m_SizeDelta.x, m_SizeDelta.y); } }
 
@@ -464,21 +448,6 @@ namespace UnityEngine
 		public void SetSizeWithCurrentAnchors(Axis axis, float size)
 		{
 			if (axis == Axis.Horizontal) m_SizeDelta.x = size; else m_SizeDelta.y = size;
-		}
-
-		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-		{
-			SetSizeWithCurrentAnchors(edge == Edge.Left || edge == Edge.Right ? Axis.Horizontal : Axis.Vertical, size);
-		}
-
-		public void GetWorldCorners(Vector3[] corners)
-		{
-			Rect r = rect;
-			Vector3 p = position;
-			corners[0] = p + new Vector3(r.xMin, r.yMin);
-			corners[1] = p + new Vector3(r.xMin, r.yMax);
-			corners[2] = p + new Vector3(r.xMax, r.yMax);
-			corners[3] = p + new Vector3(r.xMax, r.yMin);
 		}
 	}
 

@@ -19,7 +19,6 @@ namespace UnityEngine
 
 	public class Font : Object { }
 
-	public enum CameraClearFlags { Skybox = 1, Color = 2, Depth = 3, Nothing = 4 }
 
 	public class Camera : Behaviour
 	{
@@ -31,11 +30,6 @@ namespace UnityEngine
 		public float fieldOfView { get; set; } = 60f;
 		public float depth { get; set; }
 		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
-		public Color backgroundColor { get; set; }
-		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-		public int pixelWidth { get { return Screen.width; } }
-		public int pixelHeight { get { return Screen.height; } }
 		public float aspect { get { return Screen.height == 0 ? 1f : (float)Screen.width / Screen.height; } }
 
 		/// <summary>The first enabled camera tagged MainCamera.</summary>
@@ -44,7 +38,6 @@ namespace UnityEngine
 			get { return Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera")); }
 		}
 
-		public static Camera[] allCameras { get { return Object.FindObjectsOfType<Camera>(); } }
 
 		/// <summary>Orthographic mapping: the screen's height spans twice orthographicSize around the camera.</summary>
 		public Vector3 ScreenToWorldPoint(Vector3 p)
@@ -67,18 +60,13 @@ namespace UnityEngine
 			Vector3 origin = ScreenToWorldPoint(p);
 			return new Ray(new Vector3(origin.x, origin.y, transform.position.z), Vector3.forward);
 		}
-
-		public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / Screen.width, p.y / Screen.height, p.z); }
-		public void Render() { }
 	}
 
 	public class Renderer : Component
 	{
 		[SerializeField] bool m_Enabled = true;
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-		public bool isVisible { get { return m_Enabled && gameObject.activeInHierarchy; } }
 		public int sortingOrder { get; set; }
-		public string sortingLayerName { get; set; } = "Default";
 		public Material material { get; set; }
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 	}
@@ -90,8 +78,6 @@ namespace UnityEngine
 
 		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
 		public Color color { get { return m_Color; } set { m_Color = value; } }
-		public bool flipX { get; set; }
-		public bool flipY { get; set; }
 
 		/// <summary>The sprite's bounds placed at the object's position and scaled by its scale.</summary>
 		public override Bounds bounds

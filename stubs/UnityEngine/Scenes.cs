@@ -16,8 +16,6 @@ namespace UnityEngine.SceneManagement
 
 		public string name { get; private set; }
 		public string path { get { return "Assets/Scenes/" + name + ".unity"; } }
-		public bool isLoaded { get { return SceneManager.IsLoaded(name); } }
-		public int buildIndex { get { return -1; } }
 		public bool IsValid() { return name != null; }
 
 		public static bool operator ==(Scene a, Scene b) { return a.name == b.name; }
@@ -44,7 +42,6 @@ namespace UnityEngine.SceneManagement
 		/// <summary>The scene the objects made now belong to: the one loaded last.</summary>
 		internal static string Target { get { lock (gate) return target; } }
 
-		internal static bool IsLoaded(string name) { lock (gate) return loaded.Contains(name); }
 
 		internal static void Reset()
 		{
@@ -57,9 +54,7 @@ namespace UnityEngine.SceneManagement
 			}
 		}
 
-		public static int sceneCount { get { lock (gate) return loaded.Count; } }
 		public static Scene GetActiveScene() { lock (gate) return new Scene(active); }
-		public static Scene GetSceneAt(int index) { lock (gate) return new Scene(loaded[index]); }
 		public static Scene GetSceneByName(string name) { lock (gate) return loaded.Contains(name) ? new Scene(name) : new Scene(); }
 
 		/// <summary>Records the scene; Single makes it the active scene. The objects of other scenes stay

@@ -184,11 +184,6 @@ namespace UnityEngine
 			return target;
 		}
 
-		public static void FromJsonOverwrite(string json, object objectToOverwrite)
-		{
-			Serialization.Fill(objectToOverwrite, Parse(json));
-		}
-
 		static JObject Parse(string json)
 		{
 			JToken token = JToken.Parse(json);

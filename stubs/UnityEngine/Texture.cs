@@ -17,7 +17,6 @@ namespace UnityEngine
 		public virtual int height { get; protected set; }
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 		public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-		public int anisoLevel { get; set; }
 	}
 
 	public class Texture2D : Texture
@@ -76,13 +75,6 @@ namespace UnityEngine
 			return block;
 		}
 
-		public Color32[] GetPixels32()
-		{
-			Color32[] c = new Color32[pixels.Length];
-			for (int i = 0; i < c.Length; i++) c[i] = pixels[i];
-			return c;
-		}
-
 		public void SetPixels(Color[] colors) { SetPixels(0, 0, width, height, colors); }
 
 		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
@@ -91,11 +83,6 @@ namespace UnityEngine
 			for (int j = 0; j < blockHeight; j++)
 				for (int i = 0; i < blockWidth; i++)
 					SetPixel(x + i, y + j, colors[j * blockWidth + i]);
-		}
-
-		public void SetPixels32(Color32[] colors)
-		{
-			for (int i = 0; i < Math.Min(colors.Length, pixels.Length); i++) pixels[i] = Store(colors[i]);
 		}
 
 		public void Apply() { }
@@ -212,31 +199,12 @@ namespace UnityEngine
 				return stream.ToArray();
 			}
 		}
-
-		/// <summary>Reads from the screen; there is no renderer, so the area reads as transparent.</summary>
-		public void ReadPixels(Rect source, int destX, int destY)
-		{
-			for (int y = 0; y < (int)source.height; y++)
-				for (int x = 0; x < (int)source.width; x++)
-					SetPixel(destX + x, destY + y, Color.clear);
-		}
-
-		public static Texture2D whiteTexture
-		{
-			get
-			{
-				Texture2D t = new Texture2D(4, 4);
-				for (int i = 0; i < t.pixels.Length; i++) t.pixels[i] = Color.white;
-				return t;
-			}
-		}
 	}
 
 	public sealed class Sprite : Object
 	{
 		public Texture2D texture { get; private set; }
 		public Rect rect { get; private set; }
-		public Rect textureRect { get { return rect; } }
 		public Vector2 pivot { get; private set; }
 		public float pixelsPerUnit { get; private set; }
 

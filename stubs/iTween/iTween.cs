@@ -46,6 +46,5 @@ public class iTween : MonoBehaviour
 
 	public static void PunchScale(GameObject target, Vector3 amount, float time) { }
 	public static void PunchPosition(GameObject target, Vector3 amount, float time) { }
-	public static void PunchRotation(GameObject target, Vector3 amount, float time) { }
 	public static void Stop(GameObject target) { }
 }

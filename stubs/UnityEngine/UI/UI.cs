@@ -12,46 +12,29 @@ namespace UnityEngine.UI
 	public abstract class Graphic : UIBehaviour
 	{
 		[SerializeField] Color m_Color = Color.white;
-		[SerializeField] bool m_RaycastTarget = true;
 		[SerializeField] Material m_Material;
 
 		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
-		public bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
 		public virtual Material material { get { return m_Material; } set { m_Material = value; } }
 		public RectTransform rectTransform { get { return (RectTransform)transform; } }
 		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 
-		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { Color c = m_Color; c.a = alpha; m_Color = c; }
-		public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { m_Color = targetColor; }
-		public virtual void SetAllDirty() { }
-		public virtual void SetVerticesDirty() { }
 		public virtual void SetNativeSize() { }
 	}
 
 	public abstract class MaskableGraphic : Graphic
 	{
-		public bool maskable { get; set; } = true;
 	}
 
 	public class Image : MaskableGraphic
 	{
 		public enum Type { Simple, Sliced, Tiled, Filled }
-		public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 
 		[SerializeField] Sprite m_Sprite;
-		[SerializeField] Sprite m_OverrideSprite;
 		[SerializeField] Type m_Type;
-		[SerializeField] float m_FillAmount = 1f;
-		[SerializeField] bool m_PreserveAspect;
-		[SerializeField] FillMethod m_FillMethod;
 
 		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
-		public Sprite overrideSprite { get { return m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; } set { m_OverrideSprite = value; } }
 		public Type type { get { return m_Type; } set { m_Type = value; } }
-		public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
-		public bool preserveAspect { get { return m_PreserveAspect; } set { m_PreserveAspect = value; } }
-		public FillMethod fillMethod { get { return m_FillMethod; } set { m_FillMethod = value; } }
-		public Texture mainTexture { get { return m_Sprite == null ? null : m_Sprite.texture; } }
 
 		public override void SetNativeSize()
 		{
@@ -62,13 +45,8 @@ namespace UnityEngine.UI
 	public class RawImage : MaskableGraphic
 	{
 		[SerializeField] Texture m_Texture;
-		[SerializeField] Rect m_UVRect = new Rect(0, 0, 1, 1);
 		public Texture texture { get { return m_Texture; } set { m_Texture = value; } }
-		public Rect uvRect { get { return m_UVRect; } set { m_UVRect = value; } }
 	}
-
-	public enum HorizontalWrapMode { Wrap, Overflow }
-	public enum VerticalWrapMode { Truncate, Overflow }
 
 	public class Text : MaskableGraphic
 	{
@@ -83,10 +61,6 @@ namespace UnityEngine.UI
 		public TextAnchor alignment { get { return m_Alignment; } set { m_Alignment = value; } }
 		public FontStyle fontStyle { get { return m_FontStyle; } set { m_FontStyle = value; } }
 		public Font font { get { return m_Font; } set { m_Font = value; } }
-		public bool supportRichText { get; set; } = true;
-		public bool resizeTextForBestFit { get; set; }
-		public HorizontalWrapMode horizontalOverflow { get; set; }
-		public VerticalWrapMode verticalOverflow { get; set; }
 		public float lineSpacing { get; set; } = 1f;
 
 		/// <summary>An estimate: half the font size a character on one line, a font size a line.</summary>
@@ -168,13 +142,11 @@ namespace UnityEngine.UI
 
 	public class Toggle : Selectable, IPointerClickHandler
 	{
-		public enum ToggleTransition { None, Fade }
 		[Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
 		[SerializeField] bool m_IsOn;
 		[SerializeField] ToggleGroup m_Group;
 		public Graphic graphic;
-		public ToggleTransition toggleTransition = ToggleTransition.Fade;
 		public ToggleEvent onValueChanged = new ToggleEvent();
 
 		public ToggleGroup group
@@ -242,42 +214,21 @@ namespace UnityEngine.UI
 		}
 
 		public bool AnyTogglesOn() { return toggles.Any(t => t.isOn); }
-		public IEnumerable<Toggle> ActiveToggles() { return toggles.Where(t => t.isOn).ToList(); }
-
-		public void SetAllTogglesOff(bool sendCallback = true)
-		{
-			bool old = m_AllowSwitchOff;
-			m_AllowSwitchOff = true;
-			foreach (Toggle t in toggles.ToList()) { if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
-			m_AllowSwitchOff = old;
-		}
 	}
 
 	public class Slider : Selectable
 	{
 		[Serializable] public class SliderEvent : UnityEvent<float> { }
 
-		[SerializeField] float m_MinValue;
-		[SerializeField] float m_MaxValue = 1f;
-		[SerializeField] bool m_WholeNumbers;
 		[SerializeField] float m_Value;
 		[SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
-		public RectTransform fillRect;
-		public RectTransform handleRect;
 
-		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, true); } }
-		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
-		public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value, true); } }
-		public float value { get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; } set { Set(value, true); } }
-		public float normalizedValue { get { return m_MaxValue == m_MinValue ? 0f : (value - m_MinValue) / (m_MaxValue - m_MinValue); } set { this.value = m_MinValue + (m_MaxValue - m_MinValue) * value; } }
+		public float value { get { return m_Value; } set { Set(value, true); } }
 		public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-
-		public void SetValueWithoutNotify(float input) { Set(input, false); }
 
 		void Set(float input, bool sendCallback)
 		{
-			float v = Mathf.Clamp(input, Math.Min(m_MinValue, m_MaxValue), Math.Max(m_MinValue, m_MaxValue));
-			if (m_WholeNumbers) v = Mathf.Round(v);
+			float v = Mathf.Clamp01(input);
 			if (m_Value == v) return;
 			m_Value = v;
 			if (sendCallback) m_OnValueChanged.Invoke(v);
@@ -286,45 +237,33 @@ namespace UnityEngine.UI
 
 	public class InputField : Selectable
 	{
-		public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-		public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
 		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
 		[Serializable] public class SubmitEvent : UnityEvent<string> { }
 
 		[SerializeField] string m_Text = string.Empty;
-		[SerializeField] int m_CharacterLimit;
 		[SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 		[SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
 		public Text textComponent;
 		public Graphic placeholder;
 
-		public ContentType contentType { get; set; }
-		public LineType lineType { get; set; }
-		public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = value; } }
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
 		public bool isFocused { get; private set; }
 		public bool readOnly { get; set; }
 
-		/// <summary>Setting it keeps the character limit and raises onValueChanged when it changes.</summary>
+		/// <summary>Setting it raises onValueChanged when it changes.</summary>
 		public string text
 		{
 			get { return m_Text; }
 			set
 			{
 				string v = value ?? string.Empty;
-				if (m_CharacterLimit > 0 && v.Length > m_CharacterLimit) v = v.Substring(0, m_CharacterLimit);
 				if (v == m_Text) return;
 				m_Text = v;
 				if (textComponent != null) textComponent.text = v;
 				m_OnValueChanged.Invoke(v);
 			}
 		}
-
-		public void SetTextWithoutNotify(string input) { m_Text = input ?? string.Empty; }
-
-		public void ActivateInputField() { isFocused = true; }
-		public void DeactivateInputField() { isFocused = false; }
 
 		/// <summary>A user typing into the field and leaving it: the text changes, then onEndEdit.</summary>
 		public void Type(string input)
@@ -345,42 +284,19 @@ namespace UnityEngine.UI
 
 	public class ScrollRect : UIBehaviour
 	{
-		public enum MovementType { Unrestricted, Elastic, Clamped }
-		public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
 		[Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 
 		[SerializeField] RectTransform m_Content;
 		[SerializeField] RectTransform m_Viewport;
 		[SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
-		[SerializeField] Vector2 m_Normalized = new Vector2(0f, 1f);
 
 		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
 		public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
 		public bool horizontal { get; set; } = true;
 		public bool vertical { get; set; } = true;
 		public bool inertia { get; set; } = true;
-		public float decelerationRate { get; set; } = 0.135f;
-		public float scrollSensitivity { get; set; } = 1f;
-		public MovementType movementType { get; set; } = MovementType.Elastic;
 		public Vector2 velocity { get; set; }
-		public Scrollbar verticalScrollbar { get; set; }
-		public Scrollbar horizontalScrollbar { get; set; }
 		public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-
-		/// <summary>0 to 1 on each axis (1 vertical is the top); setting it raises onValueChanged.</summary>
-		public Vector2 normalizedPosition
-		{
-			get { return m_Normalized; }
-			set
-			{
-				if (m_Normalized == value) return;
-				m_Normalized = value;
-				m_OnValueChanged.Invoke(value);
-			}
-		}
-
-		public float horizontalNormalizedPosition { get { return m_Normalized.x; } set { normalizedPosition = new Vector2(value, m_Normalized.y); } }
-		public float verticalNormalizedPosition { get { return m_Normalized.y; } set { normalizedPosition = new Vector2(m_Normalized.x, value); } }
 
 		public void StopMovement() { velocity = Vector2.zero; }
 	}
@@ -390,10 +306,7 @@ namespace UnityEngine.UI
 	public class Shadow : BaseMeshEffect
 	{
 		[SerializeField] Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
-		[SerializeField] Vector2 m_EffectDistance = new Vector2(1f, -1f);
 		public Color effectColor { get { return m_EffectColor; } set { m_EffectColor = value; } }
-		public Vector2 effectDistance { get { return m_EffectDistance; } set { m_EffectDistance = value; } }
-		public bool useGraphicAlpha { get; set; } = true;
 	}
 
 	public class Outline : Shadow { }
@@ -407,15 +320,11 @@ namespace UnityEngine.UI
 	public class LayoutElement : UIBehaviour, ILayoutElement
 	{
 		[SerializeField] bool m_IgnoreLayout;
-		[SerializeField] float m_MinWidth = -1, m_MinHeight = -1, m_PreferredWidth = -1, m_PreferredHeight = -1, m_FlexibleWidth = -1, m_FlexibleHeight = -1;
+		[SerializeField] float m_PreferredWidth = -1, m_PreferredHeight = -1;
 
 		public bool ignoreLayout { get { return m_IgnoreLayout; } set { m_IgnoreLayout = value; } }
-		public float minWidth { get { return m_MinWidth; } set { m_MinWidth = value; } }
-		public float minHeight { get { return m_MinHeight; } set { m_MinHeight = value; } }
 		public float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; } }
 		public float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; } }
-		public float flexibleWidth { get { return m_FlexibleWidth; } set { m_FlexibleWidth = value; } }
-		public float flexibleHeight { get { return m_FlexibleHeight; } set { m_FlexibleHeight = value; } }
 	}
 
 	public class RectOffset
@@ -433,9 +342,7 @@ namespace UnityEngine.UI
 	public abstract class LayoutGroup : UIBehaviour
 	{
 		[SerializeField] protected RectOffset m_Padding = new RectOffset();
-		[SerializeField] protected TextAnchor m_ChildAlignment;
 		public RectOffset padding { get { return m_Padding; } set { m_Padding = value; } }
-		public TextAnchor childAlignment { get { return m_ChildAlignment; } set { m_ChildAlignment = value; } }
 
 		protected List<RectTransform> LaidOut()
 		{
@@ -449,10 +356,6 @@ namespace UnityEngine.UI
 	{
 		[SerializeField] protected float m_Spacing;
 		public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
-		public bool childForceExpandWidth { get; set; } = true;
-		public bool childForceExpandHeight { get; set; } = true;
-		public bool childControlWidth { get; set; }
-		public bool childControlHeight { get; set; }
 	}
 
 	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
@@ -460,8 +363,6 @@ namespace UnityEngine.UI
 
 	public class GridLayoutGroup : LayoutGroup
 	{
-		public enum Corner { UpperLeft, UpperRight, LowerLeft, LowerRight }
-		public enum Axis { Horizontal, Vertical }
 		public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
 
 		[SerializeField] Vector2 m_CellSize = new Vector2(100, 100);
@@ -473,8 +374,6 @@ namespace UnityEngine.UI
 		public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; } }
 		public Constraint constraint { get { return m_Constraint; } set { m_Constraint = value; } }
 		public int constraintCount { get { return m_ConstraintCount; } set { m_ConstraintCount = Math.Max(1, value); } }
-		public Corner startCorner { get; set; }
-		public Axis startAxis { get; set; }
 	}
 
 	public class ContentSizeFitter : UIBehaviour
@@ -484,19 +383,15 @@ namespace UnityEngine.UI
 		public FitMode verticalFit { get; set; }
 	}
 
-	public class Mask : UIBehaviour { public bool showMaskGraphic { get; set; } = true; }
+	public class Mask : UIBehaviour { }
 	public class RectMask2D : UIBehaviour { }
-
-	public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
 
 	public class CanvasGroup : Behaviour
 	{
 		[SerializeField] float m_Alpha = 1f;
 		[SerializeField] bool m_Interactable = true;
-		[SerializeField] bool m_BlocksRaycasts = true;
 		public float alpha { get { return m_Alpha; } set { m_Alpha = Mathf.Clamp01(value); } }
 		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
-		public bool blocksRaycasts { get { return m_BlocksRaycasts; } set { m_BlocksRaycasts = value; } }
 		public bool ignoreParentGroups { get; set; }
 	}
 
@@ -505,15 +400,12 @@ namespace UnityEngine.UI
 	public static class LayoutRebuilder
 	{
 		public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { LayoutUtility.Arrange(layoutRoot); }
-		public static void MarkLayoutForRebuild(RectTransform rect) { LayoutUtility.Arrange(rect); }
 	}
 
 	public static class LayoutUtility
 	{
 		public static float GetPreferredWidth(RectTransform rect) { return GetPreferredSize(rect, 0); }
 		public static float GetPreferredHeight(RectTransform rect) { return GetPreferredSize(rect, 1); }
-		public static float GetMinWidth(RectTransform rect) { LayoutElement e = rect.GetComponent<LayoutElement>(); return e != null && e.minWidth >= 0 ? e.minWidth : 0f; }
-		public static float GetMinHeight(RectTransform rect) { LayoutElement e = rect.GetComponent<LayoutElement>(); return e != null && e.minHeight >= 0 ? e.minHeight : 0f; }
 
 		/// <summary>axis 0 is the width, 1 the height: a LayoutElement's preferred size, a layout group's
 		/// content, a Text's text, else the rect's own size.</summary>
@@ -588,24 +480,12 @@ namespace UnityEngine.UI
 
 	public class Canvas : Behaviour
 	{
-		public RenderMode renderMode { get; set; }
 		public int sortingOrder { get; set; }
 		public float scaleFactor { get; set; } = 1f;
-		public Camera worldCamera { get; set; }
-		public bool overrideSorting { get; set; }
-		public static void ForceUpdateCanvases() { }
 	}
 
 	public class CanvasScaler : UIBehaviour
 	{
-		public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-		public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
-
-		public ScaleMode uiScaleMode { get; set; }
-		public ScreenMatchMode screenMatchMode { get; set; }
-		public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
-		public float matchWidthOrHeight { get; set; }
 		public float scaleFactor { get; set; } = 1f;
-		public float referencePixelsPerUnit { get; set; } = 100f;
 	}
 }
