@@ -2,7 +2,6 @@
 // pointer event data and the handler interfaces the scripts implement.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine.Events
 {
@@ -46,8 +45,7 @@ namespace UnityEngine.Events
 			foreach (PersistentCall call in m_PersistentCalls.ToArray())
 			{
 				if (call.target == null) continue;
-				System.Reflection.MethodInfo m = call.argument == null ? FindMethod(call.target.GetType(), call.methodName, argument)
-					: call.target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).FirstOrDefault(x => x.Name == call.methodName && x.GetParameters().Length == 1);
+				System.Reflection.MethodInfo m = FindMethod(call.target.GetType(), call.methodName, argument, call.argument != null);
 				if (m == null) { Debug.LogError("Missing method " + call.methodName + " on " + call.target.name); continue; }
 				object given = argument;
 				if (call.argument != null)
@@ -59,13 +57,14 @@ namespace UnityEngine.Events
 			}
 		}
 
-		static System.Reflection.MethodInfo FindMethod(Type type, string name, object argument)
+		/// <summary>The method taking nothing or what the event carries; with a fixed argument, the one taking one parameter.</summary>
+		static System.Reflection.MethodInfo FindMethod(Type type, string name, object argument, bool fixedArgument)
 		{
 			foreach (System.Reflection.MethodInfo m in type.GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
 			{
 				if (m.Name != name) continue;
 				System.Reflection.ParameterInfo[] ps = m.GetParameters();
-				if (ps.Length == 0 || (ps.Length == 1 && argument != null && ps[0].ParameterType.IsInstanceOfType(argument))) return m;
+				if (fixedArgument ? ps.Length == 1 : ps.Length == 0 || (ps.Length == 1 && argument != null && ps[0].ParameterType.IsInstanceOfType(argument))) return m;
 			}
 			return null;
 		}
