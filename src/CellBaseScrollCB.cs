@@ -99,6 +99,7 @@ public class CellBaseScrollCB : MonoBehaviour
                 infoPanel.SetActive(true);
             }else{
                 infoPanel.SetActive(false);
+                currentType = String.Empty;
             }
         }
 

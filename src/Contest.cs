@@ -145,7 +145,7 @@ public class Contest
 
                 // 回傳工作
                 if (onGetContest != null)
-                    onGetContest(contestList);
+                    MainThread.Run(() => onGetContest(contestList));
             });
     }
 

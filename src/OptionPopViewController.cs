@@ -38,7 +38,7 @@ public class OptionPopViewController : ViewController, ICollectionViewDelegate
 	/// </summary>
 	private List<UI.eOptionButton> KeyOrder { get { return CurrentSceneInfo.KeyOrder; } }
 	private Dictionary<eOptionButton, System.Action<object>> AllButton { get { return CurrentSceneInfo != null ? CurrentSceneInfo.ButtonPair : null; } }
-	private PetInfo PetInfo { get { return null; } }
+	private PetInfo PetInfo { get { return CurrentSceneInfo.PetInfo; } }
 	private OptionSceneType OptionType { get { return CurrentSceneInfo.SceneType; } }
 	private eOptionButton ReresponseTradeType { get { return CurrentSceneInfo.ReresponseTradeType; } }
 	#endregion

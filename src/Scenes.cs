@@ -48,6 +48,7 @@ public class OptionScene : SceneInfo
 	public Dictionary<eOptionButton, Action<object>> ButtonPair = new Dictionary<eOptionButton, Action<object>>();
 	public OptionSceneType SceneType;
 	public eOptionButton ReresponseTradeType;
+	public PetInfo PetInfo;
 }
 
 namespace UI

@@ -161,6 +161,15 @@ public class ContestTests : HomeTest
 	}
 
 	[Fact]
+	public void AStagesContestListIsAnsweredOnTheMainThread()
+	{
+		int answeredOn = 0;
+		Contest.GetContest(Contest.eContestStages.Voting, list => answeredOn = Environment.CurrentManagedThreadId);
+		Assert.True(Engine.RunUntil(() => answeredOn != 0));
+		Assert.Equal(Environment.CurrentManagedThreadId, answeredOn);
+	}
+
+	[Fact]
 	public void AnEnteringContestShowsItsCountdownStarsAndAnEmptySlotWithThePrice()
 	{
 		PetContestInfoView view = Shown(Screen());

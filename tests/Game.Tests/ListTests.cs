@@ -70,7 +70,15 @@ public class ListTests : GameTest
 			Assert.Equal("Draft 0", Cell(list, 4).nameBase.text);
 			Assert.Same(store.drafts[0].sprite, Cell(list, 4).imgBase.sprite);
 			Assert.Equal(new Vector2(64, 64), Cell(list, 4).imgBase.rectTransform.sizeDelta);
-			if (drafts % 4 != 0) Assert.False(Cell(list, 4 + drafts).infoPanel.activeSelf);
+			if (drafts % 4 != 0)
+			{
+				CellBaseScrollCB blank = Cell(list, 4 + drafts);
+				Assert.False(blank.infoPanel.activeSelf);
+				int events = fsm.Fsm.Events().Count;
+				blank.toggle.Click();
+				Assert.Equal((4 + drafts, "", events), (bases.selectedCellIdx, bases.selectedType, fsm.Fsm.Events().Count));
+				Assert.DoesNotContain(Debug.Logs(), l => l.Contains("Exception"));
+			}
 		}
 		Assert.True(Cell(list, shopHeader).hintBasePanel.activeSelf);
 		CellBaseScrollCB cat = Cell(list, shopHeader + 4), dog = Cell(list, shopHeader + 5), dragon = Cell(list, shopHeader + 6);

@@ -195,11 +195,12 @@ public class ScreenTests : GameTest
 	public void OptionButtonsFollowTheSceneAndDeleteAsksOnce()
 	{
 		int deleted = 0, edited = 0;
-		OptionScene scene = new OptionScene { SceneType = OptionSceneType.PetOption };
+		OptionScene scene = new OptionScene { SceneType = OptionSceneType.PetOption, PetInfo = new PetInfo { Name = "Mochi" } };
 		scene.KeyOrder.AddRange(new[] { eOptionButton.EditPet, eOptionButton.Delete });
 		scene.ButtonPair[eOptionButton.EditPet] = o => edited++;
 		scene.ButtonPair[eOptionButton.Delete] = o => deleted++;
 		OptionPopViewController popup = Options(scene, out Receiver opener);
+		Assert.Equal(("Mochi", "What would you like to do with Mochi?"), (popup.PetView.Title.text, popup.PetView.Description.text));
 
 		OptionButtonView[] buttons = popup.view.Cells().Select(c => c.GetComponent<OptionButtonView>()).ToArray();
 		Assert.Equal(new[] { "EDIT INFO", "DELETE" }, buttons.Select(b => b.PrefixText.text));
@@ -211,6 +212,9 @@ public class ScreenTests : GameTest
 		Assert.Contains("FadeOut", popup.BackGroundAnimation.Played());
 		Engine.Frame();
 		Assert.True(popup == null);
+
+		scene.PetInfo.Name = string.Empty;
+		Assert.Equal("What would you like to do with no name?", Options(scene, out opener).PetView.Description.text);
 	}
 
 	[Fact]
