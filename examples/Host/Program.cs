@@ -93,7 +93,7 @@ public static class Program
 			case "wait":
 				StartWaiting();
 				Engine.Frame();
-				bool quiet = Engine.RunUntil(() => Firebase.PendingWork.IsQuiet(TimeSpan.FromMilliseconds(50)), 10);
+				bool quiet = Engine.RunUntil(Settled, 10);
 				Console.WriteLine("frame " + Time.frameCount + (quiet ? string.Empty : " (timed out waiting)"));
 				break;
 			case "screen":
@@ -615,23 +615,52 @@ public static class Program
 		string name = words[0].Substring(dot + 1);
 		string[] given = words.Skip(1).ToArray();
 		IEnumerable<object> owners = target is GameObject go ? new object[] { go }.Concat(go.GetComponents<Component>()) : new[] { target };
-		var chosen = owners.SelectMany(o => Methods(o is Static s ? s.Type : o.GetType(), o is Static).Where(m => m.Name == name && Fits(m, given.Length)).Select(m => new { owner = o, method = m }))
-			.OrderByDescending(c => c.method.GetParameters().Length).FirstOrDefault()
-			?? throw new ArgumentException("no method " + words[0] + " taking " + given.Length + " words");
-		List<int> mine = new List<int>();
+		var candidates = owners.SelectMany(o => Methods(o is Static s ? s.Type : o.GetType(), o is Static).Where(m => m.Name == name && Fits(m, given.Length)).Select(m => new { owner = o, method = m }))
+			.OrderByDescending(c => c.method.GetParameters().Length).ToList();
+		if (candidates.Count == 0) throw new ArgumentException("no method " + words[0] + " taking " + given.Length + " words");
+		List<int> mine = null;
+		object[] arguments = null;
+		Exception unread = null;
+		// Overloads are tried in turn until one reads all the words.
+		var chosen = candidates.FirstOrDefault(c =>
+		{
+			try { arguments = Arguments(c.method.GetParameters(), given, mine = new List<int>()); return true; }
+			catch (Exception ex) { unread = unread ?? ex; return false; }
+		}) ?? throw unread;
+		object returned = chosen.method.Invoke(chosen.method.IsStatic ? null : chosen.owner, arguments);
+		if (returned is IEnumerator routine && chosen.owner is MonoBehaviour mb) mb.StartCoroutine(routine);
+		bool settled = Engine.RunUntil(() => mine.All(id => answered.ContainsKey(id)) && Settled(), 10);
+		Console.WriteLine(chosen.method.ReturnType != typeof(void) ? "returned " + (returned is UnityEngine.Object || returned is IEnumerable && !(returned is string) ? Describe(returned) : Json(returned)) : "called " + words[0]);
+		if (!settled) Console.WriteLine("(timed out waiting)");
+	}
+
+	static object[] Arguments(ParameterInfo[] ps, string[] given, List<int> mine)
+	{
 		int next = 0;
-		ParameterInfo[] ps = chosen.method.GetParameters();
-		object[] arguments = ps.Select((p, i) =>
+		return ps.Select((p, i) =>
 		{
 			if (IsCallback(p)) return Recorder(p.ParameterType, p.Name, mine);
 			if (IsRest(p, i, ps.Length)) return given.Skip(next).Select(x => Value(x, typeof(object), screen)).ToArray();
 			return next < given.Length ? Value(given[next++], p.ParameterType, screen) : p.DefaultValue;
 		}).ToArray();
-		object returned = chosen.method.Invoke(chosen.method.IsStatic ? null : chosen.owner, arguments);
-		if (returned is IEnumerator routine && chosen.owner is MonoBehaviour mb) mb.StartCoroutine(routine);
-		bool settled = Engine.RunUntil(() => mine.All(id => answered.ContainsKey(id)) && Firebase.PendingWork.IsQuiet(TimeSpan.FromMilliseconds(50)), 10);
-		Console.WriteLine(chosen.method.ReturnType != typeof(void) ? "returned " + (returned is UnityEngine.Object || returned is IEnumerable && !(returned is string) ? Describe(returned) : Json(returned)) : "called " + words[0]);
-		if (!settled) Console.WriteLine("(timed out waiting)");
+	}
+
+	static long idleSince, lastCompleted = -1;
+	static readonly FieldInfo mainThreadQueue = typeof(MainThread).GetField("queue", BindingFlags.NonPublic | BindingFlags.Static);
+
+	/// <summary>True once, for 50 ms, the stand-ins' tasks, the thread pool's queued and running work
+	/// (the continuations on those tasks) and the main-thread queue have all been idle.</summary>
+	static bool Settled()
+	{
+		System.Threading.ThreadPool.GetMaxThreads(out int most, out _);
+		System.Threading.ThreadPool.GetAvailableThreads(out int free, out _);
+		long completed = System.Threading.ThreadPool.CompletedWorkItemCount;
+		bool idle = Firebase.PendingWork.IsQuiet(TimeSpan.FromMilliseconds(50)) && System.Threading.ThreadPool.PendingWorkItemCount == 0 && free == most
+			&& completed == lastCompleted && ((ICollection)mainThreadQueue.GetValue(null)).Count == 0;
+		lastCompleted = completed;
+		long now = System.Diagnostics.Stopwatch.GetTimestamp();
+		if (!idle) idleSince = now;
+		return idle && now - idleSince > System.Diagnostics.Stopwatch.Frequency / 20;
 	}
 
 	static bool IsCallback(ParameterInfo p) { return typeof(Delegate).IsAssignableFrom(p.ParameterType); }
