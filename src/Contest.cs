@@ -134,7 +134,7 @@ public class Contest
             ContinueWith((recordTask) =>
             {
                 // 取用及解析比賽列表資料
-                if (recordTask.IsCompleted && recordTask.Result != null && recordTask.Result.Value != null)
+                if (recordTask.IsCompletedSuccessfully && recordTask.Result != null && recordTask.Result.Value != null)
                 {
                     foreach (DataSnapshot ds in recordTask.Result.Children)
                     {
@@ -159,14 +159,14 @@ public class Contest
             {
                 // 取用及解析比賽資料
                 Contest contest = null;
-                if (recordTask.IsCompleted && recordTask.Result != null && recordTask.Result.Value != null)
+                if (recordTask.IsCompletedSuccessfully && recordTask.Result != null && recordTask.Result.Value != null)
                 {
                     contest = JsonConvert.DeserializeObject<Contest>(recordTask.Result.GetRawJsonValue());
                 }
 
                 // 回傳工作
                 if (onGetContest != null)
-                    onGetContest(contest);
+                    MainThread.Run(() => onGetContest(contest));
             });
     }
 
@@ -267,12 +267,13 @@ public class Contest
     public void VotePet(Dictionary<int, int> petIdVoteCountPair, Action<bool> onFinishVote)
     {
         string selfUserId = DBUserMgr.Instance.SelfUserId;
+        string deviceId = SystemInfo.deviceUniqueIdentifier;
 
         // 先確認是否該裝置剛剛投過票
-        DBRef.ContestReference.Child(string.Format("vote/{0}/device/{1}", Key, SystemInfo.deviceUniqueIdentifier)).
+        DBRef.ContestReference.Child(string.Format("vote/{0}/device/{1}", Key, deviceId)).
             GetValueAsync().ContinueWith((checkVoteHistory) =>
             {
-                if (checkVoteHistory != null && checkVoteHistory.IsCompleted)
+                if (checkVoteHistory != null && checkVoteHistory.IsCompletedSuccessfully)
                 {
                     if (checkVoteHistory.Result == null || checkVoteHistory.Result.Value == null)
                     {
@@ -296,9 +297,9 @@ public class Contest
                                     return Firebase.Database.TransactionResult.Success(mutableData);
                                 }).ContinueWith((task) =>
                                 {
-                                    if (task.IsCompleted && voteCount > -1)
+                                    if (task.IsCompletedSuccessfully && voteCount > -1)
                                     {
-                                        DBRef.ContestReference.Child(string.Format("vote/{0}/device/{1}", Key, SystemInfo.deviceUniqueIdentifier)).SetValueAsync(selfUserId);
+                                        DBRef.ContestReference.Child(string.Format("vote/{0}/device/{1}", Key, deviceId)).SetValueAsync(selfUserId);
                                     }
                                 });
                         }
@@ -307,8 +308,8 @@ public class Contest
                         DBRef.ContestReference.UpdateChildrenAsync(updateChildrenAsyncParam).
                             ContinueWith((task) => 
                             {
-                                if (task != null && task.IsCompleted && onFinishVote != null)
-                                    onFinishVote(true);
+                                if (task != null && onFinishVote != null)
+                                    onFinishVote(task.IsCompletedSuccessfully);
                             });
                         return;
                     }
@@ -338,15 +339,15 @@ public class Contest
         DBRef.PetReference.Child(string.Format("publishedPet/{0}/contest", petId)).SetValueAsync(Key);
 
         DBRef.ContestReference.UpdateChildrenAsync(updateChildrenAsyncParam).
-            ContinueWith((task) =>
+            ContinueWith((task) => MainThread.Run(() =>
                 {
-                    if (task != null && task.IsCompleted)
+                    if (task != null && task.IsCompletedSuccessfully)
                     {
                         pet.JoinedContest = Key;
                         if (onFinishJoinPet != null)
                             onFinishJoinPet();
                     }
-                });
+                }));
     }
 
 }

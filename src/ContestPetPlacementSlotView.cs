@@ -45,6 +45,7 @@ public class ContestPetPlacementSlotView : MonoBehaviour
         CacheContest = null;
         FinalPlacement.gameObject.SetActive(false);
         PetButton.onClick.RemoveAllListeners();
+        CollectButton.onClick.RemoveAllListeners();
     }
 
     public void SetPrice(int gemsAmount, int coinsAmount)
@@ -134,7 +135,10 @@ public class ContestPetPlacementSlotView : MonoBehaviour
 
             DBPetMgr.Instance.GetOnePet(petId, false, pingedPet =>
             {
-                CollectButton.onClick.AddListener(() => collectContestPrize(pingedPet, rank, contest));
+                // The last cache of this slot holds the one listener; an answer for a pet the slot no longer shows is dropped.
+                CollectButton.onClick.RemoveAllListeners();
+                if (PetId == petId)
+                    CollectButton.onClick.AddListener(() => collectContestPrize(pingedPet, rank, contest));
             });
         }
         else
@@ -357,7 +361,7 @@ public class ContestPetPlacementSlotView : MonoBehaviour
             bool canStillLevel = false;
             if (currentRank < 7)
             {
-                if ((maxSp - nextTitleRequiredSp) > 1)
+                if (maxSp >= nextTitleRequiredSp)
                 {
                     Debug.Log("can totally still level after the next one, so should call this function again. nexttitlesp "+nextTitleRequiredSp+", max sp "+maxSp+", current rank "+currentRank);
                     canStillLevel = true;

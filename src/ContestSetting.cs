@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 using Newtonsoft.Json;
 using Firebase.Database;
@@ -36,11 +37,11 @@ public class ContestSetting
     // 建構子
     public ContestSetting() { }
 
-    // 取得設定資料
+    // 取得設定資料; with no reward setting each of the six places gets nothing
     public List<ContestReward> GetRewardSetting()
     {
         if (string.IsNullOrEmpty(RewardKey) || !SettingMgr.Instance.ContestRewards.ContainsKey(RewardKey))
-            return null;
+            return Enumerable.Repeat(new ContestReward(), 6).ToList();
 
         return SettingMgr.Instance.ContestRewards[RewardKey];
     }

@@ -127,8 +127,9 @@ public class PetContestViewController : ViewController,
 				// showing twice.
 				AllContestCache[each.Key] = each;
 			});
-		// Passing false here stops the reply from starting another fetch, which would otherwise
-		// loop forever.
+		// Keeps where the player has scrolled meanwhile. Passing false here stops the reply from
+		// starting another fetch, which would otherwise loop forever.
+		LastScrollPostion[CurrentStage] = (ListViewController.Container as RectTransform).anchoredPosition;
 		SetMode(false);
 	}
 

@@ -33,6 +33,7 @@ public class PetzContestSwapper : MonoBehaviour
     public Button[] BoxButtons;
 
     bool isSpawningPetz = false;
+    int shownBox;
 
     // Start is called before the first frame update
     void Start()
@@ -111,7 +112,7 @@ public class PetzContestSwapper : MonoBehaviour
         }
         else // free spot
         {
-            coinCost = 99;
+            coinCost = 0;
             PriceHolder.transform.Find("Coin").gameObject.SetActive(true);
             PriceHolder.transform.Find("Gem").gameObject.SetActive(false); 
             PriceHolder.GetComponentInChildren<Text>().text = coinCost.ToString();
@@ -192,6 +193,7 @@ public class PetzContestSwapper : MonoBehaviour
             return;
 
         isSpawningPetz = true;
+        shownBox = boxId;
         if (boxId == 0)
         {
             BoxButtons[0].interactable = false;
@@ -231,8 +233,9 @@ public class PetzContestSwapper : MonoBehaviour
         {
             DBPetMgr.Instance.GetOnePet(boxPetz[boxId][i], false, (petInfo) =>
             {
-                // Only pets the user owns that are neither working nor retired get a view.
-                if (petInfo.CurrentOwner == DBUserMgr.Instance.SelfUserId && !petInfo.IsWorking && !petInfo.IsRetired)
+                // Only pets the user owns that are neither working nor retired get a view, and only
+                // while their box is the one shown.
+                if (boxId == shownBox && petInfo.CurrentOwner == DBUserMgr.Instance.SelfUserId && !petInfo.IsWorking && !petInfo.IsRetired)
                 {
                     GameObject PetInCage = Instantiate(PetInCagePrefab, Vector3.zero, Quaternion.identity, PetPool);
                     PetView petView = PetInCage.GetComponent<PetView>();

@@ -88,10 +88,14 @@ namespace UnityEngine
 
 	public static class SystemInfo
 	{
-		/// <summary>UNITY_DEVICE_ID when set, else a value fixed for this machine.</summary>
+		/// <summary>UNITY_DEVICE_ID when set, else a value fixed for this machine; main thread only, as in Unity.</summary>
 		public static string deviceUniqueIdentifier
 		{
-			get { return Environment.GetEnvironmentVariable("UNITY_DEVICE_ID") ?? ("device-" + Environment.MachineName); }
+			get
+			{
+				Engine.CheckMainThread("get_deviceUniqueIdentifier");
+				return Environment.GetEnvironmentVariable("UNITY_DEVICE_ID") ?? ("device-" + Environment.MachineName);
+			}
 		}
 
 		public static string deviceModel { get { return "StandIn"; } }

@@ -89,12 +89,23 @@ namespace UnityEngine
 		static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
 		class InvokeEntry { public MonoBehaviour mb; public string method; public float at; public float repeat; }
 
+		static int mainThread;
+
+		/// <summary>Throws as Unity does when a main-thread-only member is used on another thread: the
+		/// thread that runs the frames (or last reset the scene) is the main thread.</summary>
+		internal static void CheckMainThread(string member)
+		{
+			int main = Volatile.Read(ref mainThread);
+			if (main != 0 && main != Environment.CurrentManagedThreadId) throw new UnityException(member + " can only be called from the main thread.");
+		}
+
 		/// <summary>Raised at the end of each frame, after LateUpdate; stand-ins that finish work per frame hook in here.</summary>
 		public static event Action EndOfFrame;
 
 		/// <summary>Destroys every object and resets time, so that each test starts from an empty scene.</summary>
 		public static void Reset()
 		{
+			Volatile.Write(ref mainThread, Environment.CurrentManagedThreadId);
 			foreach (GameObject go in Objects().Where(g => g.transform.parent == null)) DestroyNow(go);
 			lock (gate)
 			{
@@ -256,6 +267,7 @@ namespace UnityEngine
 		/// <summary>Runs one frame: Start of new behaviours, Update, due Invokes, coroutines, LateUpdate, then destruction.</summary>
 		public static void Frame(float deltaTime = 1f / 60f)
 		{
+			Volatile.Write(ref mainThread, Environment.CurrentManagedThreadId);
 			Time.deltaTime = deltaTime * Time.timeScale;
 			Time.time += Time.deltaTime;
 			Time.frameCount++;

@@ -161,12 +161,28 @@ public class ContestTests : HomeTest
 	}
 
 	[Fact]
-	public void AStagesContestListIsAnsweredOnTheMainThread()
+	public void AStagesContestListAndAContestAreAnsweredOnTheMainThread()
 	{
-		int answeredOn = 0;
+		int answeredOn = 0, contestOn = 0;
 		Contest.GetContest(Contest.eContestStages.Voting, list => answeredOn = Environment.CurrentManagedThreadId);
-		Assert.True(Engine.RunUntil(() => answeredOn != 0));
-		Assert.Equal(Environment.CurrentManagedThreadId, answeredOn);
+		Contest.GetContest("c2", c => contestOn = Environment.CurrentManagedThreadId);
+		Assert.True(Engine.RunUntil(() => answeredOn != 0 && contestOn != 0));
+		Assert.Equal((Environment.CurrentManagedThreadId, Environment.CurrentManagedThreadId), (answeredOn, contestOn));
+	}
+
+	[Fact]
+	public void AnEntryOrVoteThatIsNotWrittenIsNotReportedDone()
+	{
+		// keys the database refuses
+		PetInfo mochi = Load(1);
+		bool joined = false;
+		bool? voted = null;
+		new Contest { Key = "c.1", Stage = Contest.eContestStages.Entering }.PetJoinContest(mochi, () => joined = true);
+		new Contest { Key = "c.2", Stage = Contest.eContestStages.Voting }.VotePet(new Dictionary<int, int> { { 1, 1 } }, ok => voted = ok);
+		Assert.True(Engine.RunUntil(() => voted != null && Firebase.PendingWork.IsQuiet(TimeSpan.FromMilliseconds(50))));
+		Assert.False(voted);
+		Assert.False(joined);
+		Assert.True(string.IsNullOrEmpty(mochi.JoinedContest));
 	}
 
 	[Fact]
@@ -186,6 +202,11 @@ public class ContestTests : HomeTest
 		Assert.False(view.PrizesViewer.PrizeCoins[5].transform.parent.gameObject.activeSelf);
 		Assert.False(view.PrizesViewer.PrizeGemz[3].transform.parent.gameObject.activeSelf);
 		Assert.True(view.PrizesViewer.PrizeGemz[2].transform.parent.gameObject.activeSelf);
+
+		// a contest whose rewards are not set gives nothing
+		SettingMgr.Instance.ContestSettings["weekly"].RewardKey = "unset";
+		view.ButtonEnterContest.Click();
+		Assert.Equal(("0 Tutorial_ShowpointsTitle", false), (view.PrizesViewer.PrizeShowpoints[0].text, view.PrizesViewer.PrizeCoins[0].transform.parent.gameObject.activeSelf));
 	}
 
 	[Fact]
@@ -265,6 +286,25 @@ public class ContestTests : HomeTest
 	}
 
 	[Fact]
+	public void AFreeContestTakesNoFee()
+	{
+		Put("game-setting/contest/weekly/coins", "0");
+		Assert.True(Engine.RunUntil(() => SettingMgr.Instance.ContestSettings["weekly"].RequiredCoins == 0));
+		Contest contest = Loaded("c1");
+		PetzContestSwapper swapper = Swapper();
+		ContestPetPlacementSlotView slot = Slot(swapper);
+		slot.NextPetButton = null;
+		slot.CacheEmpty(contest);
+		slot.PetButton.Click();
+		Assert.True(Engine.RunUntil(() => swapper.PetPool.GetComponentsInChildren<PetView>().Length == 1));
+		Assert.Equal("0", swapper.PriceHolder.GetComponentInChildren<Text>().text);
+		swapper.PetPool.GetComponentInChildren<Button>().Click();
+		swapper.ButtConfirmEnterPet.Click();
+		Assert.True(Engine.RunUntil(() => !swapper.SwapperCageObj.activeSelf));
+		Assert.Equal(("c1", 500), ((string)Read("pet/publishedPet/1/contest"), (int)Read("bank/u1/coins")));
+	}
+
+	[Fact]
 	public void AVoteCountsOncePerDeviceAndIsRecordedForThePlayer()
 	{
 		Contest contest = Loaded("c2");
@@ -313,7 +353,11 @@ public class ContestTests : HomeTest
 		view.ButtonViewResult.Click();
 		Assert.True(Engine.RunUntil(() => view.ResultView.RankText.text == "#1 Mochi - 7\n#2 Other - 2"));
 
+		// the list shows the contest again: the slot's collect button pays once
 		Assert.True(Engine.RunUntil(() => slot.CollectButton.onClick.GetListenerCount() > 0));
+		view.SetData(contest);
+		Assert.True(Engine.RunUntil(() => slot.PetImage.enabled && Firebase.PendingWork.IsQuiet(TimeSpan.FromMilliseconds(50))));
+		Assert.Equal(1, slot.CollectButton.onClick.GetListenerCount());
 		slot.CollectButton.Click();
 		Assert.True(Engine.RunUntil(() => (int)Read("bank/u1/coins") == 1000 && Read("pet/publishedPet/1/ribbonz").Type == JTokenType.String));
 		Assert.Equal(8, (int)Read("bank/u1/gems"));
