@@ -43,13 +43,12 @@ public class GetImageData : FsmStateAction
 
         // iterate every pixel in the picture
         List<Color> colorList = new List<Color>();
-        // GetPixel takes x then y, so i walks rows as x; only square textures are fully and
-        // exactly covered.
+        // GetPixel takes x then y: i walks the rows, j the columns.
         for (int i = 0; i < tex.height; i++)
         {
             for (int j = 0; j < tex.width; j++)
             {
-                Color cl = tex.GetPixel(i, j);
+                Color cl = tex.GetPixel(j, i);
                 colorList.Add(cl);
                 // Writes one log line per pixel; a 64x64 texture gives 4096 lines.
                 Debug.Log("i:" + i + ", j: " + j + ", r:" + cl.r * 255 + ", g:" + cl.g * 255 + ", b:" + cl.b * 255);

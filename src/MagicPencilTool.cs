@@ -186,11 +186,10 @@ public class MagicPencilTool : MonoBehaviour
               touching = true;
               dirty = false;
               toolHelper.startRecord();
-              oldPoint = new Vector2(0, 0);
+              oldPoint = new Vector2(-1, -1);
             }
-            // (0,0) means no previous cell, so the first segment starts at the current cell. The
-            // same happens the frame after a stroke passes cell (0,0).
-            if (oldPoint == new Vector2(0, 0))
+            // (-1,-1) means no previous cell, so the first segment starts at the current cell.
+            if (oldPoint == new Vector2(-1, -1))
               oldPoint = new Vector2(x, y);
 
             var newPoint = new Vector2(x, y);

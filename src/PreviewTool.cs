@@ -20,16 +20,26 @@ public class PreviewTool : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
   /// </summary>
   private bool _pressed = false;
   private bool _unpressed = true;
+  // The preview's size as the scene lays it out, for drafts other than size 64.
+  private Vector2 sceneSizeDelta;
+
+  private void Start()
+  {
+    sceneSizeDelta = previewImage.rectTransform.sizeDelta;
+  }
 
   public void OnPointerDown(PointerEventData eventData)
   {
     previewImage.sprite = editorContext.userDraftDict.sprite;
 
-    // Only size 64 resizes to 384×384. Other sizes leave sizeDelta as it is, including any earlier
-    // 384.
+    // Size 64 resizes to 384×384; other sizes take the scene's size back.
     if (editorContext.userDraftDict.size == 64)
     {
       previewImage.rectTransform.sizeDelta = new Vector2(384, 384);
+    }
+    else
+    {
+      previewImage.rectTransform.sizeDelta = sceneSizeDelta;
     }
 
     AudioManager.Instance.GetComponent<AudioSource>().PlayOneShot(sfxHold, 1f);

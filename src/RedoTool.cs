@@ -71,6 +71,7 @@ public class RedoTool : FsmStateAction
 
     private void OnRedoToolSucceed() {
         Debug.Log("RedoTool::OnRedoToolSucceed");
+        Fsm.Event(succeedEvent);
     }
 
     private void OnFailure(string err) {

@@ -71,6 +71,7 @@ public class UndoTool : FsmStateAction
 
     private void OnUndoToolSucceed() {
         Debug.Log("UndoTool::OnUndoToolSucceed");
+        Fsm.Event(succeedEvent);
     }
 
     private void OnFailure(string err) {

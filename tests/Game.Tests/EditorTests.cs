@@ -85,8 +85,8 @@ public class EditorTests : GameTest
 		return bucket;
 	}
 
-	protected void Undo() { fsm.Fsm.EnterState(new UndoTool { gameObjectWithEditorContext = manager, gameObjectWithSpriteRenderer = canvas, gameObjectWithUndoButton = undoButton.gameObject, gameObjectWithRedoButton = redoButton.gameObject }); }
-	protected void Redo() { fsm.Fsm.EnterState(new RedoTool { gameObjectWithEditorContext = manager, gameObjectWithSpriteRenderer = canvas, gameObjectWithUndoButton = undoButton.gameObject, gameObjectWithRedoButton = redoButton.gameObject }); }
+	protected void Undo() { Assert.Equal("succeedEvent", Run(new UndoTool { gameObjectWithEditorContext = manager, gameObjectWithSpriteRenderer = canvas, gameObjectWithUndoButton = undoButton.gameObject, gameObjectWithRedoButton = redoButton.gameObject })); }
+	protected void Redo() { Assert.Equal("succeedEvent", Run(new RedoTool { gameObjectWithEditorContext = manager, gameObjectWithSpriteRenderer = canvas, gameObjectWithUndoButton = undoButton.gameObject, gameObjectWithRedoButton = redoButton.gameObject })); }
 
 	[Fact]
 	public void OneToolIsOnAtATimeAndTheChosenOneIsLocked()
@@ -139,6 +139,12 @@ public class EditorTests : GameTest
 		Assert.False(redoButton.interactable);
 		Assert.Contains("EDIT_NEED_AUTOSAVE", fsm.Fsm.Events().Skip(before));
 		Assert.Contains("pencil", audio.GetComponent<AudioSource>().Played());
+
+		// a stroke from the bottom-left cell on
+		Press(0, 7);
+		Move(3, 4);
+		Release();
+		Assert.Equal((Color.red, Color.red), (Cell(1, 6), Cell(2, 5)));
 	}
 
 	[Fact]
@@ -224,6 +230,7 @@ public class EditorTests : GameTest
 		GameObject preview = new GameObject("Preview", typeof(Image));
 		PreviewTool tool = tools.AddComponent<PreviewTool>();
 		(tool.editorContext, tool.canvasObj, tool.previewObj, tool.previewImage) = (editor, canvas, preview, preview.GetComponent<Image>());
+		preview.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 200);
 		Engine.Frames(2);
 		Assert.False(preview.activeSelf);
 
@@ -236,6 +243,11 @@ public class EditorTests : GameTest
 		tool.OnPointerUp(new PointerEventData(null));
 		Engine.Frame();
 		Assert.Equal((false, true), (preview.activeSelf, canvas.activeSelf));
+
+		// a draft of another size keeps the scene's size
+		LoadDraft(8);
+		tool.OnPointerDown(new PointerEventData(null));
+		Assert.Equal(new Vector2(200, 200), preview.GetComponent<RectTransform>().sizeDelta);
 	}
 
 	[Fact]
@@ -300,7 +312,12 @@ public class EditorTests : GameTest
 
 		Assert.Equal("succeedEvent", Run(new UpdatePaletteCount { textCount = new GameObject("Count", typeof(Text)) }));
 		Assert.Equal("dataFoundEvent", Run(new GetImageData { gameObjectWithImage = canvas }));
-		Assert.Contains("i:2, j: 5, r:0, g:0, b:255", Debug.Logs());
+		Assert.Contains("i:5, j: 2, r:0, g:0, b:255", Debug.Logs());
+		Texture2D wide = new Texture2D(3, 1);
+		wide.SetPixels(new[] { Color.red, Color.green, Color.blue });
+		current.sprite = Sprite.Create(wide, new Rect(0, 0, 3, 1), Vector2.zero);
+		Assert.Equal("dataFoundEvent", Run(new GetImageData { gameObjectWithImage = current.gameObject }));
+		Assert.Contains("i:0, j: 2, r:0, g:0, b:255", Debug.Logs());
 	}
 
 	[Fact]
