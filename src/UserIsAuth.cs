@@ -29,8 +29,7 @@ public class UserIsAuth : FsmStateAction {
 
   private void checkAuth() {
     auth = FirebaseAuth.DefaultInstance;
-    // The handler stays subscribed after the state exits, so later sign-in or sign-out changes
-    // still reach this action.
+    // The handler listens while the state is active; OnExit removes it.
     auth.StateChanged += AuthStateChanged;
     // Called directly once to check the current state at entry time.
     AuthStateChanged(this, null);
@@ -51,9 +50,16 @@ public class UserIsAuth : FsmStateAction {
         DBUserMgr.Instance.UserIdSet(auth.CurrentUser.UserId);
         this.OnAuthUserLoggedIn();
       }
+    } else if (auth.CurrentUser != null) {
+      // Entered again while the same user is still signed in.
+      this.OnAuthUserLoggedIn();
     } else {
       OnFailure(string.Empty);
     }
+  }
+
+  public override void OnExit() {
+    auth.StateChanged -= AuthStateChanged;
   }
 
   private void OnAuthUserLoggedIn() {

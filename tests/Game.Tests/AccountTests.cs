@@ -140,10 +140,14 @@ public class AccountTests : GameTest
 		Assert.Equal("userAuthEvent", Run(check));
 		Assert.Equal(uid, check.userId.Value);
 
-		// the action keeps listening: signing out reaches it as a failure
+		// entered again while still signed in
+		Assert.Equal("userAuthEvent", Run(check));
+
+		// the state has moved on: signing out no longer reaches it
 		int before = fsm.Fsm.Events().Count;
 		FirebaseAuth.DefaultInstance.SignOut();
-		Assert.Equal("failureEvent", fsm.Fsm.WaitForEvent(before));
+		Engine.Frames(3);
+		Assert.Equal(before, fsm.Fsm.Events().Count);
 		Assert.Equal("failureEvent", Run(new UserIsAuth()));
 	}
 
