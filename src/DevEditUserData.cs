@@ -14,7 +14,7 @@ public class DevEditUserData : MonoBehaviour {
 	void getUserUID() {
 		Debug.Log("Username.text is " + Username.text);
 		// Input is lowercased, so a match needs usernameToLower to be stored in lowercase.
-		DBRef.UserProfileReference.OrderByChild("usernameToLower").EqualTo(Username.text.ToLower()).GetValueAsync().ContinueWith(task => {
+		DBRef.UserProfileReference.OrderByChild("usernameToLower").EqualTo(Username.text.ToLower()).GetValueAsync().ContinueWith(task => MainThread.Run(() => {
 			Debug.Log("task is " + task);
 			// A null Value means no profile matched the username.
 			if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled && task.Result.Value != null)
@@ -30,7 +30,7 @@ public class DevEditUserData : MonoBehaviour {
 			{
 				Debug.Log("failed to get uid");
 			}
-		});
+		}));
 	}
 
 	void Update () {

@@ -49,21 +49,23 @@ public class GetBaseLayers : FsmStateAction
         {
             FirebaseDatabase.DefaultInstance
                 .GetReference("game-layers/" + this.baseId.Value.ToString())
-                .GetValueAsync().ContinueWith(task =>
+                .GetValueAsync().ContinueWith(task => MainThread.Run(() =>
                 {
-                    // Faulted and non-completed results both end in the failure event, so the
-                    // state never hangs waiting.
+                    // Faulted and canceled results both end in the failure event, so the
+                    // state never hangs waiting; either way the state hears on the main thread.
                     if (task.IsFaulted)
                     {
                         OnFailure(task.Exception.ToString());
                     }
-                    else if (task.IsCompleted)
+                    else if (task.IsCompletedSuccessfully)
                     {
                         DataSnapshot snapshot = task.Result;
                         // A missing node has a null Value; that is reported as a failure with an
                         // empty message.
                         if (snapshot.Value != null)
                         {
+                            try
+                            {
                             /// found
                             this.layerBase.Value = snapshot.Child("0base").Value.ToString();
                             this.layerOutline.Value = snapshot.Child("0outline").Value.ToString();
@@ -72,9 +74,8 @@ public class GetBaseLayers : FsmStateAction
                             this.layerShadow.Value = snapshot.Child("1shadow").Value.ToString();
                             this.layerPattern1.Value = snapshot.Child("2pattern1").Value.ToString();
                             this.layerPattern2.Value = snapshot.Child("2pattern2").Value.ToString();
-                            // Every child read below assumes the node exists; a missing child
-                            // makes Value null and ToString throws inside the continuation, where
-                            // the outer catch cannot see it.
+                            // A missing child makes Value null and ToString throw; the catch below
+                            // turns that into the failure event.
                             int size = System.Convert.ToInt32(snapshot.Child("size").Value.ToString());
 
                             // create default palette
@@ -88,7 +89,11 @@ public class GetBaseLayers : FsmStateAction
                             this.layerPalette.Value = defaultPalette;
 
                             this.OnDataFound();
-
+                            }
+                            catch (Exception e)
+                            {
+                                this.OnFailure(e.ToString());
+                            }
                         }
                         else
                         {
@@ -98,10 +103,10 @@ public class GetBaseLayers : FsmStateAction
                     }
                     else
                     {
-                        OnFailure(task.Exception.ToString());
+                        OnFailure("Operation was canceled");
                     }
 
-                });
+                }));
         }
         catch (Exception e)
         {
@@ -112,7 +117,6 @@ public class GetBaseLayers : FsmStateAction
     private void OnDataFound()
     {       
         Debug.Log("GetBaseLayers::OnDataFound");
-        // Fired from the database continuation, which may run off the main thread.
         this.Fsm.Event(this.dataFoundEvent);
     }
 

@@ -38,17 +38,19 @@ public class GetCellBase : FsmStateAction
     {
         FirebaseDatabase.DefaultInstance
             .GetReference("game-bases")
-            .GetValueAsync().ContinueWith(task =>
+            .GetValueAsync().ContinueWith(task => MainThread.Run(() =>
             {
                 if (task.IsFaulted)
                 {
                     OnFailure(task.Exception.ToString());
                 }
-                else if (task.IsCompleted)
+                else if (task.IsCompletedSuccessfully)
                 {
                     DataSnapshot snapshot = task.Result;
                     if (snapshot.Value != null)
                     {
+                        try
+                        {
                         // Cleared only after a non-empty snapshot arrives, so a failed read keeps
                         // the previous list.
                         cellBaseStore.cells.Clear();
@@ -100,7 +102,7 @@ public class GetCellBase : FsmStateAction
                                 foreach (string imagePart in imageParts)
                                 {
                                     // Any non-numeric part makes Convert throw and the whole load
-                                    // stop inside the continuation.
+                                    // fail.
                                     cell.layerImage.Add(System.Convert.ToInt32(imagePart));
                                 }
                             }
@@ -121,7 +123,12 @@ public class GetCellBase : FsmStateAction
                         }
 
                         this.OnBaseFound();
-
+                        }
+                        catch (System.Exception e)
+                        {
+                            // A base lacking a field or with a part that is not a number
+                            OnFailure(e.ToString());
+                        }
                     }
                     else
                     {
@@ -131,10 +138,10 @@ public class GetCellBase : FsmStateAction
                 }
                 else
                 {
-                    OnFailure(task.Exception.ToString());
+                    OnFailure("Operation was canceled");
                 }
 
-            });
+            }));
     }
    
     private void OnBaseFound()

@@ -40,19 +40,21 @@ public class GetCellPalette : FsmStateAction
 
         FirebaseDatabase.DefaultInstance
             .GetReference("game-palettes")            
-            .GetValueAsync().ContinueWith(task =>
+            .GetValueAsync().ContinueWith(task => MainThread.Run(() =>
             {
                 if (task.IsFaulted)
                 {
                     OnFailure(task.Exception.ToString());
                 }
-                else if (task.IsCompleted)
+                else if (task.IsCompletedSuccessfully)
                 {
                     DataSnapshot snapshot = task.Result;
                     // A null Value means no palettes; that goes to failure and leaves the store
                     // untouched.
                     if (snapshot.Value != null)
                     {
+                        try
+                        {
                         cellPaletteStore.cells.Clear();
 
                         // Counts palettes added but is never read afterwards.
@@ -138,7 +140,12 @@ public class GetCellPalette : FsmStateAction
                         // Uses the same event name as the base loader; it signals that the
                         // palettes are ready.
                         this.OnBaseFound();
-
+                        }
+                        catch (System.Exception e)
+                        {
+                            // A palette lacking a field or with a value that is not a number
+                            OnFailure(e.ToString());
+                        }
                     }
                     else
                     {
@@ -148,10 +155,10 @@ public class GetCellPalette : FsmStateAction
                 }
                 else
                 {
-                    OnFailure(task.Exception.ToString());
+                    OnFailure("Operation was canceled");
                 }
 
-            });
+            }));
     }
 
     private void OnBaseFound()

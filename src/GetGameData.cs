@@ -42,13 +42,13 @@ public class GetGameData : FsmStateAction
         {
             FirebaseDatabase.DefaultInstance
                 .GetReference("bank/" + this.userId.Value.ToString())
-                .GetValueAsync().ContinueWith(task =>
+                .GetValueAsync().ContinueWith(task => MainThread.Run(() =>
                 {
                     if (task.IsFaulted)
                     {
                         OnFailure(task.Exception.ToString());
                     }
-                    else if (task.IsCompleted)
+                    else if (task.IsCompletedSuccessfully)
                     {
                         DataSnapshot snapshot = task.Result;
                         // A player with no bank node gets the failure event, not a zero balance.
@@ -74,10 +74,10 @@ public class GetGameData : FsmStateAction
                     }
                     else
                     {
-                        OnFailure(task.Exception.ToString());
+                        OnFailure("Operation was canceled");
                     }
 
-                });
+                }));
         }
         catch (Exception e)
         {

@@ -42,13 +42,13 @@ public class GetUserBases : FsmStateAction
             this.gameDataStore.bases.Clear();
             FirebaseDatabase.DefaultInstance
                 .GetReference("user-bases/" + this.userId.Value.ToString())
-                .GetValueAsync().ContinueWith(task =>
+                .GetValueAsync().ContinueWith(task => MainThread.Run(() =>
                 {
                     if (task.IsFaulted)
                     {
                         OnFailure(task.Exception.ToString());
                     }
-                    else if (task.IsCompleted)
+                    else if (task.IsCompletedSuccessfully)
                     {
                         DataSnapshot snapshot = task.Result;
                         // An empty node means no owned bases, yet it fires the failure event;
@@ -76,10 +76,10 @@ public class GetUserBases : FsmStateAction
                     }
                     else
                     {
-                        OnFailure(task.Exception.ToString());
+                        OnFailure("Operation was canceled");
                     }
 
-                });
+                }));
         }
         catch (Exception e)
         {

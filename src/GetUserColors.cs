@@ -43,13 +43,13 @@ public class GetUserColors : FsmStateAction
             this.gameDataStore.recentColors.Clear();
             FirebaseDatabase.DefaultInstance
                 .GetReference("user-colors/" + this.userId.Value.ToString())
-                .GetValueAsync().ContinueWith(task =>
+                .GetValueAsync().ContinueWith(task => MainThread.Run(() =>
                 {
                     if (task.IsFaulted)
                     {
                         OnFailure(task.Exception.ToString());
                     }
-                    else if (task.IsCompleted)
+                    else if (task.IsCompletedSuccessfully)
                     {
                         DataSnapshot snapshot = task.Result;
                         if (snapshot.Value != null)
@@ -116,10 +116,10 @@ public class GetUserColors : FsmStateAction
                     }
                     else
                     {
-                        OnFailure(task.Exception.ToString());
+                        OnFailure("Operation was canceled");
                     }
 
-                });
+                }));
         }
         catch (Exception e)
         {

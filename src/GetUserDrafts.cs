@@ -41,13 +41,13 @@ public class GetUserDrafts : FsmStateAction
             this.gameDataStore.drafts.Clear();
             FirebaseDatabase.DefaultInstance
                 .GetReference("user-drafts/" + this.userId.Value.ToString())
-                .GetValueAsync().ContinueWith(task =>
+                .GetValueAsync().ContinueWith(task => MainThread.Run(() =>
                 {
                     if (task.IsFaulted)
                     {
                         OnFailure(task.Exception.ToString());
                     }
-                    else if (task.IsCompleted)
+                    else if (task.IsCompletedSuccessfully)
                     {
                         DataSnapshot snapshot = task.Result;
                         if (snapshot.Value != null)
@@ -136,10 +136,10 @@ public class GetUserDrafts : FsmStateAction
                     }
                     else
                     {
-                        OnFailure(task.Exception.ToString());
+                        OnFailure("Operation was canceled");
                     }
 
-                });
+                }));
         }
         catch (Exception e)
         {

@@ -35,14 +35,14 @@ public class GetUserPalettes : FsmStateAction
 			// holding the previous user's palettes.
 			gameDataStore.palettes.Clear();
 
-			// The callback runs on a worker thread, not on Unity's main thread, so the store is
-			// filled and the FSM event is fired from that thread.
-			FirebaseDatabase.DefaultInstance.GetReference("user-palettes/" + userId.Value).GetValueAsync().ContinueWith(task => {
+			// The task finishes on a worker thread; the store is filled and the FSM event is fired
+			// on Unity's main thread.
+			FirebaseDatabase.DefaultInstance.GetReference("user-palettes/" + userId.Value).GetValueAsync().ContinueWith(task => MainThread.Run(() => {
 				if (task.IsFaulted) 
 				{
 					OnFailure(task.Exception.ToString());
 				}
-				else if (task.IsCompleted) 
+				else if (task.IsCompletedSuccessfully) 
 				{
 					DataSnapshot snapshot = task.Result;
 
@@ -120,9 +120,9 @@ public class GetUserPalettes : FsmStateAction
 				}
 				else 
 				{
-					OnFailure(task.Exception.ToString());
+					OnFailure("Operation was canceled");
 				}
-			});
+			}));
 		}
 		catch (Exception e)
 		{

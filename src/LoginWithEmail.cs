@@ -36,7 +36,7 @@ public class LoginWithEmail : FsmStateAction
 				auth = FirebaseAuth.DefaultInstance;
 				// The continuation runs when the task finishes, so OnEnter returns before either
 				// event is sent.
-				auth.SignInWithEmailAndPasswordAsync(email.Value, password.Value).ContinueWith(task => {
+				auth.SignInWithEmailAndPasswordAsync(email.Value, password.Value).ContinueWith(task => MainThread.Run(() => {
 						if (task.IsCanceled) {
 								Debug.LogError("SignInWithEmailAndPasswordAsync was canceled.");
 								OnFailure("Operation was canceled");
@@ -55,7 +55,7 @@ public class LoginWithEmail : FsmStateAction
             dbUser.UserIdSet(authUser.UserId);
 
 						OnAuthUserLoggedIn();
-				});
+				}));
 		}
 
 		private void OnAuthUserLoggedIn () {

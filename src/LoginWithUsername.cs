@@ -38,10 +38,10 @@ public class LoginWithUsername : FsmStateAction
 						.GetReference("users")
 						.OrderByChild("usernameToLower")
 						.EqualTo(username.Value.ToLower())
-						.GetValueAsync().ContinueWith(task => {
+						.GetValueAsync().ContinueWith(task => MainThread.Run(() => {
 						if (task.IsFaulted) {
 								OnFailure(task.Exception.ToString());
-						} else if (task.IsCompleted) {
+						} else if (task.IsCompletedSuccessfully) {
 								DataSnapshot snapshot = task.Result;
 								// A query with no match gives a null Value, which is reported as a
 								// failure before any sign-in is tried.
@@ -60,15 +60,15 @@ public class LoginWithUsername : FsmStateAction
 										OnFailure(string.Empty);
 								}
 						} else {
-								OnFailure(task.Exception.ToString());
+								OnFailure("Operation was canceled");
 						}
-				});
+				}));
 		}
 
 		private void loginAuthUser() {
 				FirebaseAuth auth = FirebaseAuth.DefaultInstance;
 				// Sign with credentials
-				auth.SignInWithEmailAndPasswordAsync(email, password.Value).ContinueWith(task => {
+				auth.SignInWithEmailAndPasswordAsync(email, password.Value).ContinueWith(task => MainThread.Run(() => {
 						if (task.IsCanceled) {
 								Debug.LogError("SignInWithEmailAndPasswordAsync was canceled.");
 								OnFailure("Operation was canceled");
@@ -87,7 +87,7 @@ public class LoginWithUsername : FsmStateAction
             dbUser.UserIdSet(authUser.UserId);
 
 						OnAuthUserLoggedIn();
-				});
+				}));
 		}
 
 		private void OnAuthUserLoggedIn () {

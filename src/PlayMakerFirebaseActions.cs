@@ -36,20 +36,20 @@ public class AddBase : FsmStateAction
 
         FirebaseDatabase.DefaultInstance
             .RootReference
-            .UpdateChildrenAsync(childUpdates).ContinueWith(task => {
+            .UpdateChildrenAsync(childUpdates).ContinueWith(task => MainThread.Run(() => {
                 if (task.IsFaulted)
                 {
                     OnFailure(task.Exception.ToString());
                 }
-                else if (task.IsCompleted)
+                else if (task.IsCompletedSuccessfully)
                 {
                     OnAddBaseSucceed();
                 }
                 else
                 {
-                    OnFailure(task.Exception.ToString());
+                    OnFailure("Operation was canceled");
                 }
-            });
+            }));
     }
 
     private void OnAddBaseSucceed()
@@ -257,12 +257,14 @@ public class AddGems : FsmStateAction
         try
         {
             int newGems = -1;
+            // The store is read here on the main thread; the transaction runs on a worker thread.
+            int storeGems = gameDataStore.gems;
 
             DatabaseReference reference = FirebaseDatabase.DefaultInstance
                     .GetReference("bank/" + userId.Value);
             reference.RunTransaction(mutableData =>
             {
-                int _currentGems = gameDataStore.gems;
+                int _currentGems = storeGems;
                 if (mutableData.Child("gems") != null)
                 {
                     if (mutableData.Child("gems").Value != null)
@@ -275,16 +277,16 @@ public class AddGems : FsmStateAction
 
                 return TransactionResult.Success(mutableData);
             })
-            .ContinueWith(task => {
+            .ContinueWith(task => MainThread.Run(() => {
                 if (task.IsFaulted)
                 {
                     OnFailure(task.Exception.ToString());
                 }
                 else if (task.IsCanceled)
                 {
-                    OnFailure(task.Exception.ToString());
+                    OnFailure("Operation was canceled");
                 }
-                else if (task.IsCompleted)
+                else if (task.IsCompletedSuccessfully)
                 {
                     DBUserMgr.Instance.UpdateCoinGem(-1, newGems);
 
@@ -294,7 +296,7 @@ public class AddGems : FsmStateAction
                 {
                     OnFailure(task.Exception.ToString());
                 }
-            });
+            }));
         } catch (Exception e)
         {
             OnFailure(e.ToString());
@@ -376,20 +378,20 @@ public class AddPalette : FsmStateAction
 
         FirebaseDatabase.DefaultInstance
             .RootReference
-            .UpdateChildrenAsync(childUpdates).ContinueWith(task => {
+            .UpdateChildrenAsync(childUpdates).ContinueWith(task => MainThread.Run(() => {
                 if (task.IsFaulted)
                 {
                     OnFailure(task.Exception.ToString());
                 }
-                else if (task.IsCompleted)
+                else if (task.IsCompletedSuccessfully)
                 {
                     OnAddPaletteSucceed();
                 }
                 else
                 {
-                    OnFailure(task.Exception.ToString());
+                    OnFailure("Operation was canceled");
                 }
-            });
+            }));
     }
 
     private void OnAddPaletteSucceed()
@@ -433,12 +435,12 @@ public class CheckEmailExist : FsmStateAction
                 .GetReference("users")
                 .OrderByChild ("email")
                 .EqualTo (email.Value)
-                .GetValueAsync().ContinueWith(task => {
+                .GetValueAsync().ContinueWith(task => MainThread.Run(() => {
                     if (task.IsFaulted)
                     {
                         OnFailure(task.Exception.ToString());
                     }
-                    else if (task.IsCompleted)
+                    else if (task.IsCompletedSuccessfully)
                     {
                         DataSnapshot snapshot  = task.Result;
                         if (snapshot.Value != null)
@@ -452,9 +454,9 @@ public class CheckEmailExist : FsmStateAction
                     }
                     else
                     {
-                        OnFailure(task.Exception.ToString());
+                        OnFailure("Operation was canceled");
                     }
-                });
+                }));
     }
 
     private void OnEmailExist() {

@@ -34,7 +34,7 @@ public class RegisterGuest : FsmStateAction
 
 		private void createAuthUser() {
 				FirebaseAuth auth = FirebaseAuth.DefaultInstance;
-				auth.SignInAnonymouslyAsync().ContinueWith(task => {
+				auth.SignInAnonymouslyAsync().ContinueWith(task => MainThread.Run(() => {
 						if (task.IsCanceled) {
 								Debug.LogError("SignInAnonymouslyAsync was canceled.");
 								OnFailure("Operation was canceled");
@@ -50,7 +50,7 @@ public class RegisterGuest : FsmStateAction
             DBUserMgr dbUser = DBUserMgr.Instance;
             dbUser.UserIdSet(authUser.UserId);
 						OnAuthUserCreated();
-				});
+				}));
 		}
 
 		private void OnAuthUserCreated () {
@@ -85,18 +85,18 @@ public class RegisterGuest : FsmStateAction
 				// triple from that palette.
 				childUpdates["/user-colors/" + authUser.UserId + "/recent"] = GameConfig.freePaletteKey+ ",12,160,128";
 				
-				FirebaseDatabase.DefaultInstance.RootReference.UpdateChildrenAsync(childUpdates).ContinueWith(task => {
+				FirebaseDatabase.DefaultInstance.RootReference.UpdateChildrenAsync(childUpdates).ContinueWith(task => MainThread.Run(() => {
 						if (task.IsFaulted) {
 								OnFailure(task.Exception.ToString());
-						} else if (task.IsCompleted) {
+						} else if (task.IsCompletedSuccessfully) {
 								DBUserMgr dbUser = DBUserMgr.Instance;
 								dbUser.UserIdSet(authUser.UserId);
 								dbUser.UpdateCoinGem(50, 0);
 								OnDbUserCreated();
 						} else {
-								OnFailure(task.Exception.ToString());
+								OnFailure("Operation was canceled");
 						}
-				});
+				}));
 		}
 		
 		private void OnDbUserCreated () {

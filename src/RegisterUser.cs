@@ -34,7 +34,7 @@ public class RegisterUser : FsmStateAction
 
 		private void createAuthUser() {
 				FirebaseAuth auth = FirebaseAuth.DefaultInstance;
-				auth.CreateUserWithEmailAndPasswordAsync(email.Value, password.Value).ContinueWith(task => {
+				auth.CreateUserWithEmailAndPasswordAsync(email.Value, password.Value).ContinueWith(task => MainThread.Run(() => {
 						if (task.IsCanceled) {
 								Debug.LogError("CreateUserWithEmailAndPasswordAsync was canceled.");
 								OnFailure("Operation was canceled");
@@ -50,7 +50,7 @@ public class RegisterUser : FsmStateAction
             DBUserMgr dbUser = DBUserMgr.Instance;
             dbUser.UserIdSet(authUser.UserId);
 						OnAuthUserCreated();
-				});
+				}));
 		}
 
 		private void OnAuthUserCreated () {
@@ -73,19 +73,19 @@ public class RegisterUser : FsmStateAction
 				childUpdates["/user-palettes/" + authUser.UserId + "/" + GameConfig.freePaletteKey+ "/max"] = -99999;
 				childUpdates["/user-colors/" + authUser.UserId + "/recent"] = GameConfig.freePaletteKey+ ",12,160,128";
 				
-				FirebaseDatabase.DefaultInstance.RootReference.UpdateChildrenAsync(childUpdates).ContinueWith(task => {
+				FirebaseDatabase.DefaultInstance.RootReference.UpdateChildrenAsync(childUpdates).ContinueWith(task => MainThread.Run(() => {
 						if (task.IsFaulted) {
 								OnFailure(task.Exception.ToString());
-						} else if (task.IsCompleted) {
+						} else if (task.IsCompletedSuccessfully) {
 								DBUserMgr dbUser = DBUserMgr.Instance;
 								dbUser.UserIdSet(authUser.UserId);
 								OnDbUserCreated();
 						} else {
 								// This message becomes part of the text the player sees, because
 								// OnFailure adds err to errorMessage.
-								OnFailure(task.Exception.InnerExceptions[0].Message);
+								OnFailure("Operation was canceled");
 						}
-				});
+				}));
 		}
 		
 		private void OnDbUserCreated () {

@@ -33,10 +33,10 @@ public class ResetPasswordWithEmail : FsmStateAction
 						.GetReference("users")
 						.OrderByChild("email")
 						.EqualTo(email.Value)
-						.GetValueAsync().ContinueWith(task => {
+						.GetValueAsync().ContinueWith(task => MainThread.Run(() => {
 						if (task.IsFaulted) {
 								OnFailure(task.Exception.ToString());
-						} else if (task.IsCompleted) {
+						} else if (task.IsCompletedSuccessfully) {
 								DataSnapshot snapshot = task.Result;
 								if (snapshot.Value != null){
 										// The mail is sent once, even if several records share the
@@ -50,15 +50,15 @@ public class ResetPasswordWithEmail : FsmStateAction
 										OnFailure(string.Empty);
 								}
 						} else {
-								OnFailure(task.Exception.ToString());
+								OnFailure("Operation was canceled");
 						}
-				});
+				}));
 		}
 
 		private void resetPassword() {
 				auth = FirebaseAuth.DefaultInstance;
 				Debug.Log("send password recovery email to "+ email.Value);
-				auth.SendPasswordResetEmailAsync(email.Value).ContinueWith(task => {
+				auth.SendPasswordResetEmailAsync(email.Value).ContinueWith(task => MainThread.Run(() => {
 						if (task.IsCanceled) {
 								Debug.LogError("SendPasswordResetEmailAsync was canceled.");
 								OnFailure("Operation was canceled");
@@ -80,7 +80,7 @@ public class ResetPasswordWithEmail : FsmStateAction
 						// errorMessage also carries the success text shown to the player.
 						errorMessage.Value = "Email sent to "+ replacedStr;
 						Fsm.Event(succeedEvent);
-				});
+				}));
 		}
 
 		private void OnFailure (string err) {

@@ -79,21 +79,21 @@ public class SaveRecentColors : FsmStateAction
 			// The whole list is stored as one string, replacing the previous value on every save.
 			dataValues["user-colors/" + this.userId.Value + "/recent"] = recentColorStr;
 			FirebaseDatabase.DefaultInstance.RootReference.UpdateChildrenAsync(dataValues)
-				.ContinueWith(task => 
+				.ContinueWith(task => MainThread.Run(() =>
 				{
 					if (task.IsFaulted)
 					{
 						this.OnFailure(task.Exception.ToString());
 					}
-					else if (task.IsCompleted)
+					else if (task.IsCompletedSuccessfully)
 					{
 						this.OnDataSaved();
 					}
 					else
 					{
-						this.OnFailure(task.Exception.ToString());
+						this.OnFailure("Operation was canceled");
 					}
-				});
+				}));
 		}
 		catch (Exception exception)
 		{

@@ -113,21 +113,21 @@ public class SaveUserDraft : FsmStateAction
 			// All draft and palette paths go through a single UpdateChildrenAsync call, so the
 			// database applies them together or not at all.
 			FirebaseDatabase.DefaultInstance.RootReference.UpdateChildrenAsync(dataValues)
-				.ContinueWith(task => 
+				.ContinueWith(task => MainThread.Run(() =>
 				{
 					if (task.IsFaulted)
 					{
 						this.OnFailure(task.Exception.ToString());
 					}
-					else if (task.IsCompleted)
+					else if (task.IsCompletedSuccessfully)
 					{
 						this.OnDataSaved();
 					}
 					else
 					{
-						this.OnFailure(task.Exception.ToString());
+						this.OnFailure("Operation was canceled");
 					}
-				});
+				}));
 		}
 		catch (Exception exception)
 		{

@@ -109,21 +109,21 @@ public class SaveUserDraftEditCacheToFirebase : FsmStateAction
 
 					// The draft and palette paths are sent in one combined update.
 					FirebaseDatabase.DefaultInstance.RootReference.UpdateChildrenAsync(dataValues)
-						.ContinueWith(task => 
+						.ContinueWith(task => MainThread.Run(() =>
 						{
 							if (task.IsFaulted)
 							{
 								this.OnFailure(task.Exception.ToString());
 							}
-							else if (task.IsCompleted)
+							else if (task.IsCompletedSuccessfully)
 							{
 								this.OnDataSaved();
 							}
 							else
 							{
-								this.OnFailure(task.Exception.ToString());
+								this.OnFailure("Operation was canceled");
 							}
-						});
+						}));
 				}
 				else
 				{

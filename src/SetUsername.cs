@@ -66,7 +66,7 @@ public class SetUsername : FsmStateAction
 		FirebaseDatabase.DefaultInstance.GetReference("users")
 			.OrderByChild("usernameToLower")
 			.EqualTo(this.username.Value.ToLower())
-			.GetValueAsync().ContinueWith(task =>
+			.GetValueAsync().ContinueWith(task => MainThread.Run(() =>
 			{
 				if (task.IsFaulted || task.IsCanceled)
 				{
@@ -84,7 +84,7 @@ public class SetUsername : FsmStateAction
 					}
 				}
 				this.createUsername();
-			});
+			}));
 	}
 
 	private void createUsername()
@@ -100,7 +100,7 @@ public class SetUsername : FsmStateAction
 		userValues["/usernames/" + this.username.Value] = this.userId.Value;
 
 		FirebaseDatabase.DefaultInstance.RootReference.UpdateChildrenAsync(userValues)
-			.ContinueWith(task => 
+			.ContinueWith(task => MainThread.Run(() =>
 			{
 				if (task.IsFaulted)
 				{
@@ -108,7 +108,7 @@ public class SetUsername : FsmStateAction
 					this.errorMessage.Value = "Username is not available.";
 					this.OnFailure(task.Exception.ToString());
 				}
-				else if (task.IsCompleted)
+				else if (task.IsCompletedSuccessfully)
 				{
 					// The verification email is sent only after the username write has succeeded.
 					this.verifyUserEmail();
@@ -116,9 +116,9 @@ public class SetUsername : FsmStateAction
 				else
 				{
 					this.errorMessage.Value = "Username is not available.";
-					this.OnFailure(task.Exception.ToString());
+					this.OnFailure("Operation was canceled");
 				}
-			});
+			}));
 	}
 
 	private void verifyUserEmail()
@@ -129,11 +129,11 @@ public class SetUsername : FsmStateAction
 		// When no user is signed in, no email is sent and neither event fires.
 		if (this.authUser != null)
 		{
-			this.authUser.SendEmailVerificationAsync().ContinueWith(t => { 
+			this.authUser.SendEmailVerificationAsync().ContinueWith(t => MainThread.Run(() => { 
 	          if (t.IsCanceled) {
 	            UnityEngine.Debug.LogError("SendEmailVerificationAsync was canceled.");
 				this.errorMessage.Value = "Couldn't send verification email.";
-				this.OnFailure(t.Exception.ToString());
+				this.OnFailure("Operation was canceled");
 				return;
 	          }
 	          if (t.IsFaulted) {
@@ -145,7 +145,7 @@ public class SetUsername : FsmStateAction
 
 	          UnityEngine.Debug.Log("Email sent successfully.");
 				this.OnCreateUsernameSucceed();
-			});
+			}));
 		}
 	}
 

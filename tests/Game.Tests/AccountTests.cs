@@ -196,6 +196,8 @@ public class AccountTests : GameTest
 
 		dev.Username.text = "ANN";
 		dev.ButtGetUID.Click();
+		Settle();
+		Assert.Equal(string.Empty, dev.UserUID.text);
 		Assert.True(Engine.RunUntil(() => dev.UserUID.text == "u7"));
 	}
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Firebase.Auth;
 using Firebase.Database;
 using Firebase.Storage;
@@ -48,13 +49,20 @@ public abstract class GameTest : IDisposable
 		Engine.Frame();
 	}
 
-	/// <summary>Enters a state holding the action and waits for the event it sends.</summary>
+	/// <summary>Enters a state holding the action and waits for the event it sends. The database's work
+	/// settles first with no frame run: an event that arrives meanwhile was sent off the main thread.</summary>
 	protected string Run(FsmStateAction action)
 	{
 		int before = fsm.Fsm.Events().Count;
 		fsm.Fsm.EnterState(action);
+		int sent = fsm.Fsm.Events().Count;
+		Settle();
+		Assert.True(sent == fsm.Fsm.Events().Count, action.GetType().Name + " sent its event off the main thread");
 		return fsm.Fsm.WaitForEvent(before);
 	}
+
+	/// <summary>Waits, running no frame, until the stand-ins' tasks and what follows them have settled.</summary>
+	protected static void Settle() { SpinWait.SpinUntil(() => Firebase.PendingWork.IsQuiet(TimeSpan.FromMilliseconds(50)), 5000); }
 
 	protected static void Db(string json) { FirebaseDatabase.DefaultInstance.LoadJson(json); }
 

@@ -46,6 +46,12 @@ public class ShopTests : GameTest
 		Assert.Equal(("001PaletteSunset", 5, 20), (owned.key, owned.count, owned.max));
 		Assert.Equal(new[] { "0", "5" }, owned.draftPixels.Single().pixels);
 		Assert.Equal("001PaletteSunset", owned.draftPixels.Single().paletteKey);
+
+		// a shop base without its size, a palette without its colours
+		FirebaseDatabaseLoad("game-bases/002BaseDog/size", "null");
+		FirebaseDatabaseLoad("game-palettes/001PaletteSunset/colors", "null");
+		Assert.Equal("failureEvent", Run(new GetCellBase { gameObjectWithStore = manager }));
+		Assert.Equal("failureEvent", Run(new GetCellPalette { gameObjectWithStore = manager }));
 	}
 
 	void FirebaseDatabaseLoad(string path, string json)
@@ -101,6 +107,9 @@ public class ShopTests : GameTest
 		Assert.Equal(64 * 64, palette.Length);
 		Assert.All(palette, key => Assert.Equal(GameConfig.freePaletteKey, key));
 		Assert.Equal("failureEvent", Run(new GetBaseLayers { baseId = "none" }));
+		// a base without its size
+		Firebase.Database.FirebaseDatabase.DefaultInstance.GetReference("game-layers/003BaseDragon/size").SetValueAsync(null).Wait();
+		Assert.Equal("failureEvent", Run(new GetBaseLayers { baseId = "003BaseDragon" }));
 	}
 
 	[Fact]
@@ -129,6 +138,11 @@ public class ShopTests : GameTest
 		Assert.Equal("succeedEvent", Run(new ExchangeCoins { userId = "u1", coins = 500, gems = "3" }));
 		Assert.Equal(JToken.Parse("{\"coins\":570,\"gems\":0}"), Read("bank/u1"));
 		Assert.True(Engine.RunUntil(() => DBUserMgr.Instance.Coins == 570 && DBUserMgr.Instance.Gems == 0));
+
+		// more than the bank holds
+		Assert.Equal("failureEvent", Run(new ExchangeCoins { userId = "u1", coins = 500, gems = "1" }));
+		Assert.Equal("failureEvent", Run(new DeduceCoinsGems { userId = "u1", coins = 600, gems = 0 }));
+		Assert.Equal(JToken.Parse("{\"coins\":570,\"gems\":0}"), Read("bank/u1"));
 	}
 
 	[Fact]

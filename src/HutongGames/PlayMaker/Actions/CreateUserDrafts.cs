@@ -72,21 +72,21 @@ namespace HutongGames.PlayMaker.Actions
 			FirebaseDatabase.DefaultInstance
 				.RootReference
 				.UpdateChildrenAsync(childUpdates)
-				.ContinueWith(task => 
+				.ContinueWith(task => MainThread.Run(() =>
 				{
 					if (task.IsFaulted)
 					{
 						OnFailure(task.Exception.ToString());
 					}
-					else if (task.IsCompleted)
+					else if (task.IsCompletedSuccessfully)
 					{
 						OnCreateUserDraftsSucceed();
 					}
 					else
 					{
-						OnFailure(task.Exception.ToString());
+						OnFailure("Operation was canceled");
 					}
-				});
+				}));
 		}
 		
 		void OnCreateUserDraftsSucceed()

@@ -38,12 +38,15 @@ namespace HutongGames.PlayMaker.Actions
 			{
 				int newGems = -1;
 				int newCoins = -1;
+				// The store is read here on the main thread; the transaction runs on a worker thread.
+				int storeGems = gameDataStore.gems;
+				int storeCoins = gameDataStore.coins;
 
 				DatabaseReference refUserBank = FirebaseDatabase.DefaultInstance.GetReference("bank/" + userId.Value);
 				refUserBank.RunTransaction(mutableData => {
 						
-						int _gems = gameDataStore.gems;
-						int _coins = gameDataStore.coins;
+						int _gems = storeGems;
+						int _coins = storeCoins;
 
 						if(mutableData.Child("gems") == null)
 						{
@@ -70,20 +73,25 @@ namespace HutongGames.PlayMaker.Actions
 
 						newGems = _gems - gems.Value;
 						newCoins = _coins - coins.Value;	
+						// More than the bank holds: nothing is written and the task fails.
+						if (newGems < 0 || newCoins < 0)
+						{
+							return TransactionResult.Abort();
+						}
 						
 						mutableData.Child("gems").Value = newGems;
 						mutableData.Child("coins").Value = newCoins;
 						
 						return TransactionResult.Success(mutableData);
 					})
-					.ContinueWith(task => {
+					.ContinueWith(task => MainThread.Run(() => {
 						if (task.IsFaulted) {
 							OnFailure(task.Exception.ToString());
 						}
 						else if (task.IsCanceled) {
-							OnFailure(task.Exception.ToString());
+							OnFailure("Operation was canceled");
 						}
-						else if (task.IsCompleted) {
+						else if (task.IsCompletedSuccessfully) {
 							OnCoinsGemsDeduced();
 							DBUserMgr.Instance.UpdateCoinGem(newCoins, newGems);
 						}
@@ -91,7 +99,7 @@ namespace HutongGames.PlayMaker.Actions
 						{
 							OnFailure(task.Exception.ToString());
 						}
-				});	
+				}));	
 			}
 			catch(Exception e)
 			{

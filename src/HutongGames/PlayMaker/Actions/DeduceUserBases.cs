@@ -39,11 +39,13 @@ namespace HutongGames.PlayMaker.Actions
 			{
 				string refUrl = "user-bases/" + userId.Value + "/" + baseId.Value;
 				DatabaseReference refUserBase = FirebaseDatabase.DefaultInstance.GetReference(refUrl);
+				// The store is read here on the main thread; the transaction runs on a worker thread.
+				UserBaseDict ownedBase = gameDataStore.isBaseUserOwned(baseId.Value.ToString());
 				
 				refUserBase.RunTransaction(mutableData => {
 						
 						int count = 0;
-						UserBaseDict userBaseDict = gameDataStore.isBaseUserOwned(baseId.Value.ToString());
+						UserBaseDict userBaseDict = ownedBase;
 						
 						if(userBaseDict != null)
 						{
@@ -76,7 +78,7 @@ namespace HutongGames.PlayMaker.Actions
 							return TransactionResult.Abort();
 						}
 					})
-					.ContinueWith(task => 
+					.ContinueWith(task => MainThread.Run(() =>
 					{
 						if(task.IsFaulted)
 						{
@@ -84,9 +86,9 @@ namespace HutongGames.PlayMaker.Actions
 						}
 						else if(task.IsCanceled)
 						{
-							OnFailure(task.Exception.ToString());
+							OnFailure("Operation was canceled");
 						}
-						else if(task.IsCompleted)
+						else if(task.IsCompletedSuccessfully)
 						{
 							OnUserBasesDeduced();
 						}
@@ -94,7 +96,7 @@ namespace HutongGames.PlayMaker.Actions
 						{
 							OnFailure(task.Exception.ToString());
 						}
-				});	
+				}));	
 			}
 			catch(Exception e)
 			{

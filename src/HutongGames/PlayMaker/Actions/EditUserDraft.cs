@@ -44,17 +44,19 @@ namespace HutongGames.PlayMaker.Actions
 				Debug.Log("EditUserDraft::user - drafts / " + userId.Value + " / " + draftId.Value);
 				
 				FirebaseDatabase.DefaultInstance.GetReference("user-drafts/" + userId.Value + "/" + draftId.Value)
-					.GetValueAsync().ContinueWith(task =>
+					.GetValueAsync().ContinueWith(task => MainThread.Run(() =>
 					{
 						if(task.IsFaulted)
 						{
 							OnFailure(task.Exception.ToString());
 						}
-						else if (task.IsCompleted)
+						else if (task.IsCompletedSuccessfully)
 						{
 							DataSnapshot snapshot = task.Result;
 							if(snapshot.Value != null)
 							{
+								try
+								{
 								DataSnapshot curGame = snapshot;
 
 								UserDraftDict userDraftDict = new UserDraftDict();
@@ -179,6 +181,12 @@ namespace HutongGames.PlayMaker.Actions
 								editorContext.userDraftDict = userDraftDict;
 
 								OnDataFound();
+								}
+								catch(Exception e)
+								{
+									// A draft lacking base, name or size, or with a layer that is not numbers
+									OnFailure(e.ToString());
+								}
 							}
 							else
 							{
@@ -187,9 +195,9 @@ namespace HutongGames.PlayMaker.Actions
 						}
 						else
 						{
-							OnFailure(task.Exception.ToString());
+							OnFailure("Operation was canceled");
 						}
-					});	
+					}));	
 			}
 			catch(Exception e)
 			{

@@ -36,11 +36,11 @@ namespace HutongGames.PlayMaker.Actions
 			FirebaseDatabase.DefaultInstance.GetReference("users")
                 .OrderByChild("usernameToLower")
                 .EqualTo(username.Value.ToLower())
-                .GetValueAsync().ContinueWith(task => {
+                .GetValueAsync().ContinueWith(task => MainThread.Run(() => {
                 if (task.IsFaulted) {
                         OnFailure(task.Exception.ToString());
                 }
-                else if (task.IsCompleted) {
+                else if (task.IsCompletedSuccessfully) {
                     DataSnapshot snapshot = task.Result;
                     if(snapshot.Value != null)
                     {
@@ -57,9 +57,9 @@ namespace HutongGames.PlayMaker.Actions
 					}
 				}
                 else {
-						OnFailure(task.Exception.ToString());
+						OnFailure("Operation was canceled");
 				}
-			});
+			}));
 		}
 
 		void OnEmailFound(string em)
