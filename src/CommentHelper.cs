@@ -20,11 +20,13 @@ public class CommentHelper : MonoBehaviour {
     }
 
     public static void DownloadComment() {
+        // The data path is read here, on the main thread; the file is written when the data comes.
+        string indexPath = Application.persistentDataPath + "/commentIndex.json";
         //Fetch data from Database
         DBRef.CommentReference.Child("pets")
         .GetValueAsync().ContinueWith(GetCommentTask => {
             string json = GetCommentTask.Result.GetRawJsonValue();
-            System.IO.File.WriteAllText(Application.persistentDataPath + "/commentIndex.json", json);
+            System.IO.File.WriteAllText(indexPath, json);
         });
     }
 
@@ -86,7 +88,7 @@ public class CommentHelper : MonoBehaviour {
         //Update Comment-Count number
         DBRef.PetReference.UpdateChildrenAsync(UpdateCMCount)
             .ContinueWith(task => {
-                if (task.IsCompleted) {
+                if (task.IsCompletedSuccessfully) {
                     Debug.Log("OK Done");
                 }
             })

@@ -52,8 +52,9 @@ public class JobMainController : MonoBehaviour
     private Dictionary<string, string> jobList = new Dictionary<string, string>();
     private Dictionary<int, KeyValuePair<string, string>> userJobList = new Dictionary<int, KeyValuePair<string, string>>();
 
+    // An equal score counts as greater, so jobs that score the same are all kept, in the order read.
     private SortedList<int, KeyValuePair<string, string>> sortedJobList =
-        new SortedList<int, KeyValuePair<string, string>>();
+        new SortedList<int, KeyValuePair<string, string>>(Comparer<int>.Create((a, b) => a == b ? 1 : a.CompareTo(b)));
 
     // Start is called before the first frame update
     void Start()
@@ -82,8 +83,6 @@ public class JobMainController : MonoBehaviour
             // int.Parse throws.
             var diffKeyValue = int.Parse(splitValue[0]) * 500 + int.Parse(splitValue[1]) * 10 +
                                int.Parse(splitValue[2]) * 30 - int.Parse(splitValue[3])*2-int.Parse(splitValue[4]);
-            // SortedList.Add throws on a duplicate key, so two jobs whose fields score the same
-            // stop the load.
             sortedJobList.Add(diffKeyValue, kvp);
         }
     }

@@ -419,6 +419,8 @@ public class JobProgressItemView : MonoBehaviour
 		vc.refreshWallet ();
 		if (!isEnough) {
 			ButtonHurry.interactable = false;
+			// The popup can still be closed.
+			ButtCancelHurryX.interactable = true;
 			return;	
 		}
 		HurryPopup.SetActive (false);

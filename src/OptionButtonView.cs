@@ -101,6 +101,7 @@ public class OptionButtonView : MonoBehaviour
                 GemIcon.gameObject.SetActive(false);
                 SuffixText.gameObject.SetActive(false);
                 PrefixText.text = "EDIT INFO";
+                NeedComfirm = false;
                 ColorBlock b = OptionButton.colors;
                 OptionButton.colors = b;
                 break;

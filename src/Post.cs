@@ -247,12 +247,12 @@ public class Post : IFetchDataKey
         {
             fetchQuery = fetchQuery.EndAt(postId2StartFetch);
         }
-        fetchQuery.LimitToLast(10).GetValueAsync().ContinueWith(newPetTask =>
+        fetchQuery.LimitToLast(10).GetValueAsync().ContinueWith(newPetTask => MainThread.Run(() =>
         {
             List<IFetchDataKey> resultList = new List<IFetchDataKey>();
-            // The callback always fires, with an empty list on error or no data; it runs on the
-            // task's thread, not Unity's main thread.
-            if (newPetTask.IsCompleted && newPetTask.Result != null && newPetTask.Result.Value != null)
+            // The callback always fires, with an empty list on error or no data, on Unity's main
+            // thread.
+            if (newPetTask.IsCompletedSuccessfully && newPetTask.Result != null && newPetTask.Result.Value != null)
             {
                 foreach (DataSnapshot item in newPetTask.Result.Children)
                 {
@@ -277,7 +277,7 @@ public class Post : IFetchDataKey
             {
                 OnFetchComplete(resultList);
             }
-        });
+        }));
     }
 
     /// <summary>
@@ -292,10 +292,10 @@ public class Post : IFetchDataKey
         {
             fetchQuery = fetchQuery.EndAt(postId2StartFetch);
         }
-        fetchQuery.LimitToLast(10).GetValueAsync().ContinueWith(followingPetTask =>
+        fetchQuery.LimitToLast(10).GetValueAsync().ContinueWith(followingPetTask => MainThread.Run(() =>
         {
             List<IFetchDataKey> resultList = new List<IFetchDataKey>();
-            if (followingPetTask.IsCompleted && followingPetTask.Result != null && followingPetTask.Result.Value != null)
+            if (followingPetTask.IsCompletedSuccessfully && followingPetTask.Result != null && followingPetTask.Result.Value != null)
             {
                 foreach (DataSnapshot item in followingPetTask.Result.Children)
                 {
@@ -317,13 +317,13 @@ public class Post : IFetchDataKey
             {
                 OnFetchComplete(resultList);
             }
-        });
+        }));
     }
     public static void GetUserAllPostIndex(string userId, Action<Dictionary<string, object>> onGetPostIndex)
     {
-        DBRef.PostReference.Child("user").Child(userId).GetValueAsync().ContinueWith(getUserPostIndexTask =>
+        DBRef.PostReference.Child("user").Child(userId).GetValueAsync().ContinueWith(getUserPostIndexTask => MainThread.Run(() =>
         {
-            if (getUserPostIndexTask.IsCompleted && getUserPostIndexTask.Result != null && getUserPostIndexTask.Result.Value != null)
+            if (getUserPostIndexTask.IsCompletedSuccessfully && getUserPostIndexTask.Result != null && getUserPostIndexTask.Result.Value != null)
             {
                 // The user's node holds post keys mapped to times, next to the "count" counter
                 // written at publish, so the counter is removed before the index is handed on.
@@ -338,7 +338,7 @@ public class Post : IFetchDataKey
                     onGetPostIndex(record);
                 }
             }
-        });
+        }));
     }
 
     public static void PublishPetRePost(int petId, byte[] petPostPNGImage, string message, Action<bool> OnFinishPublish)
@@ -397,7 +397,8 @@ public class Post : IFetchDataKey
                 });
 
                 // Both uploads run at once, and success is reported only when the second one of
-                // them finishes. A failure reports false, and if the other upload also fails,
+                // them finishes (both answers are handled on the main thread, one after the
+                // other). A failure reports false, and if the other upload also fails,
                 // OnFinishPublish can be called twice.
                 bool postInfo = false, postImage = false;
                 Action waitForAll = () =>
@@ -426,7 +427,7 @@ public class Post : IFetchDataKey
                 // time; these writes are not awaited and their failures are not seen.
                 DBRef.PostReference.Child(string.Format("user/{0}/{1}", selfUserId, postReference.Key)).SetValueAsync(ServerValue.Timestamp);
                 DBRef.PostReference.Child(string.Format("pets/{0}/{1}", petId, postReference.Key)).SetValueAsync(ServerValue.Timestamp);
-                postReference.SetRawJsonValueAsync(jsonContent).ContinueWith(task =>
+                postReference.SetRawJsonValueAsync(jsonContent).ContinueWith(task => MainThread.Run(() =>
                 {
                     if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled)
                     {
@@ -445,13 +446,13 @@ public class Post : IFetchDataKey
                             OnFinishPublish(false);
                         }
                     }
-                });
+                }));
 
                 // upload photo
                 // Create a storage reference from our storage service
                 var photoStorage = FirebaseStorage.DefaultInstance.GetReferenceFromUrl(string.Format("gs://pet-app-bucket.example/PetPost/{0}.png", postReference.Key));
 
-                photoStorage.PutBytesAsync(petPostPNGImage).ContinueWith(task =>
+                photoStorage.PutBytesAsync(petPostPNGImage).ContinueWith(task => MainThread.Run(() =>
                 {
 
                     if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled)
@@ -471,7 +472,7 @@ public class Post : IFetchDataKey
                             OnFinishPublish(false);
                         }
                     }
-                });
+                }));
             }
         });
     }

@@ -44,7 +44,10 @@ public class SellPetItemView : MonoBehaviour
         }
         else
         {
-            int neededAmount = int.Parse(SellPrice.text);
+            int neededAmount;
+            // A lone minus sign or a number past int's range shows nothing new yet.
+            if (!int.TryParse(SellPrice.text, out neededAmount))
+                return;
             if(neededAmount < 0)
             {
                 // A negative entry is flipped to positive and written back, so "-200" shows as
@@ -81,9 +84,10 @@ public class SellPetItemView : MonoBehaviour
         }
         else
         {
-            int neededAmount = int.Parse(SellPrice.text);
-            // Minimums are 50 for coins and 2 for gems; a negative value also lands here and is
-            // raised to the minimum.
+            int neededAmount;
+            int.TryParse(SellPrice.text, out neededAmount);
+            // Minimums are 50 for coins and 2 for gems; a negative value, or text that is no
+            // number (read as 0), also lands here and is raised to the minimum.
             if (neededAmount < 50 && !IsGemToggle.isOn)
             {
                 neededAmount = 50;

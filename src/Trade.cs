@@ -61,7 +61,8 @@ public class Trade
             return false;
         };
 
-        DBRef.TradeReference.Child("master/" + masterTradeId).GetValueAsync().ContinueWith(taskMasterTrade =>
+        // Each answer is handled on the main thread, so the offers and pets are gathered one at a time.
+        DBRef.TradeReference.Child("master/" + masterTradeId).GetValueAsync().ContinueWith(taskMasterTrade => MainThread.Run(() =>
         {
             if (!isErrorExist(taskMasterTrade))
             {
@@ -71,7 +72,7 @@ public class Trade
                     foreach (var KEY_value in masterTrade.SubTradeKey)
                     {
                         string key = KEY_value.Key;
-                        DBRef.TradeReference.Child("record/" + key).GetValueAsync().ContinueWith(taskSubTrade =>
+                        DBRef.TradeReference.Child("record/" + key).GetValueAsync().ContinueWith(taskSubTrade => MainThread.Run(() =>
                         {
                             if (!isErrorExist(taskSubTrade))
                             {
@@ -83,10 +84,10 @@ public class Trade
 
                                     Action checkIsLoadFinish = () =>
                                     {
-                                        // Runs after each pet callback; it finishes only when this
-                                        // offer's pets are all loaded and every listed offer has
-                                        // been added.
-                                        if ((subTrade.ContentReceiver.PetIdList.Count == subTrade.ContentReceiver.PetList.Count) && (subTrade.ContentSender.PetIdList.Count == subTrade.ContentSender.PetList.Count))
+                                        // Runs after each pet callback and once the offer is added; it
+                                        // finishes only when every offer's pets are all loaded and
+                                        // every listed offer has been added.
+                                        if (masterTrade.SubTradeList.TrueForAll(each => (each.ContentReceiver.PetIdList.Count == each.ContentReceiver.PetList.Count) && (each.ContentSender.PetIdList.Count == each.ContentSender.PetList.Count)))
                                         {
                                             //if all pet loaded. check if all trade loaded
 
@@ -122,19 +123,22 @@ public class Trade
                                             });
                                         }
                                     };
-                                    // Added before its pets load so the count check can see it. An
-                                    // offer with no pets never triggers checkIsLoadFinish, so that
-                                    // trade would not complete.
+                                    // Added before its pets load so the count check can see it; the
+                                    // check also runs once here, for an offer with no pets.
                                     masterTrade.SubTradeList.Add(subTrade);
                                     getAllPetDetail(subTrade.ContentSender.PetIdList, subTrade.ContentSender.PetList);
                                     getAllPetDetail(subTrade.ContentReceiver.PetIdList, subTrade.ContentReceiver.PetList);
+                                    checkIsLoadFinish();
                                 }
                             }
-                        });
+                        }));
                     }
+                    // A trade with no offers has nothing more to load.
+                    if (masterTrade.SubTradeKey.Count == 0)
+                        onLoadTradeFinish(masterTrade);
                 }
             }
-        });
+        }));
     }
 
     /// <summary>

@@ -28,8 +28,8 @@ public class WWWDl : MonoBehaviour
     }
 
     /// <summary>
-    /// This is the loader that Start runs. Only network errors are logged. Any other outcome falls
-    /// through to build the sprite.
+    /// This is the loader that Start runs. Network and HTTP errors are logged; a finished download
+    /// builds the sprite.
     /// </summary>
     private IEnumerator DlAndCacheCoroutine()
     {
@@ -41,7 +41,7 @@ public class WWWDl : MonoBehaviour
             // The coroutine resumes only after the request has finished. The using block then
             // disposes the request.
             yield return request.Send();
-            if (request.isNetworkError)
+            if (request.isNetworkError || request.isHttpError)
             {
                 Debug.Log(request.error);
             }

@@ -48,11 +48,12 @@ namespace UnityEngine
 		static string ownPath;
 		static readonly List<string> opened = new List<string>();
 
-		/// <summary>UNITY_PERSISTENT_DATA_PATH when set, else a folder of its own under the temp folder.</summary>
+		/// <summary>UNITY_PERSISTENT_DATA_PATH when set, else a folder of its own under the temp folder; main thread only, as in Unity.</summary>
 		public static string persistentDataPath
 		{
 			get
 			{
+				Engine.CheckMainThread("get_persistentDataPath");
 				string env = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
 				if (!string.IsNullOrEmpty(env))
 				{

@@ -58,6 +58,7 @@ namespace UnityEngine.Networking
 		public Result result { get; private set; }
 		public long responseCode { get; private set; }
 		public bool isNetworkError { get { return result == Result.ConnectionError; } }
+		public bool isHttpError { get { return result == Result.ProtocolError; } }
 		public int timeout { get; set; }
 
 		public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() }; }

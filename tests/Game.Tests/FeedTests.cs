@@ -27,8 +27,10 @@ public class FeedTests : HomeTest
 	static List<Post> Fetch(Action<Action<List<IFetchDataKey>>> fetch)
 	{
 		List<IFetchDataKey> page = null;
-		fetch(list => page = list);
+		int answeredOn = 0;
+		fetch(list => { page = list; answeredOn = Environment.CurrentManagedThreadId; });
 		Assert.True(Engine.RunUntil(() => page != null && page.All(p => ((Post)p).IsLoaded)));
+		Assert.Equal(Environment.CurrentManagedThreadId, answeredOn);
 		return page.Cast<Post>().ToList();
 	}
 
@@ -52,8 +54,10 @@ public class FeedTests : HomeTest
 		Assert.Equal("Other", followed[1].PetData.Name);
 
 		Dictionary<string, object> mine = null;
-		Post.GetUserAllPostIndex("u1", index => mine = index);
+		int answeredOn = 0;
+		Post.GetUserAllPostIndex("u1", index => { mine = index; answeredOn = Environment.CurrentManagedThreadId; });
 		Assert.True(Engine.RunUntil(() => mine != null));
+		Assert.Equal(Environment.CurrentManagedThreadId, answeredOn);
 		Assert.Equal(new[] { "p11", "p12" }, mine.Keys.OrderBy(k => k));
 	}
 

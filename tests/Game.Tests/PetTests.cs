@@ -77,6 +77,17 @@ public class PetTests : HomeTest
 	}
 
 	[Fact]
+	public void JobsThatScoreTheSameAreBothListed()
+	{
+		// Delivery now scores as Walkies does
+		Put("game-setting/jobz/Delivery", "\"1;29;0;15;10\"");
+		Assert.True(Engine.RunUntil(() => SettingMgr.Instance.JobList["Delivery"] == "1;29;0;15;10"));
+		JobMainController jc = Jobs();
+		jc.SpawnAvailableJobzForPet(Load(1));
+		Assert.Equal(new[] { "Bakery", "Delivery", "Florist", "Walkies" }, Rows(jc).Select(r => r.JobTitle.text).OrderBy(n => n));
+	}
+
+	[Fact]
 	public void AnOldOrUnqualifiedPetGetsNoExpOrNoAssignButton()
 	{
 		JobMainController jc = Jobs();
@@ -174,6 +185,16 @@ public class PetTests : HomeTest
 		Assert.False(costly.ButtonHurry.interactable);
 		costly.ButtonHurry.Click();
 		Assert.False(costly.HurryPopup.activeSelf);
+
+		// the bank refuses what this device thought it held: the popup can still be closed
+		DBUserMgr.Instance.UpdateCoinGem(-1, 5);
+		JobProgressItemView refused = Running(jc, "Florist", 1, out pet);
+		refused.ButtonHurry.Click();
+		refused.ButtConfirmHurry.Click();
+		Assert.True(Engine.RunUntil(() => !refused.ButtonHurry.interactable));
+		Assert.True(refused.HurryPopup.activeSelf && refused.ButtCancelHurryX.interactable);
+		refused.ButtCancelHurryX.Click();
+		Assert.False(refused.HurryPopup.activeSelf);
 	}
 
 	[Fact]
@@ -234,6 +255,10 @@ public class PetTests : HomeTest
 
 		statz.commentInput.text = "Look!";
 		statz.PublishPostButton.Click();
+		// the uploads' answers wait for the main thread
+		Assert.True(Engine.RunUntil(() => Read("post/records").HasValues));
+		Settle();
+		Assert.DoesNotContain("PetBrowser", SceneManagement());
 		Assert.True(Engine.RunUntil(() => SceneManagement().Contains("PetBrowser")));
 		Assert.Equal(425, (int)Read("bank/u1/coins"));
 		JObject post = (JObject)((JObject)Read("post/records")).Properties().Single().Value;
