@@ -135,7 +135,8 @@ public class ContestPetPlacementSlotView : MonoBehaviour
 
             DBPetMgr.Instance.GetOnePet(petId, false, pingedPet =>
             {
-                // The last cache of this slot holds the one listener; an answer for a pet the slot no longer shows is dropped.
+                // The last cache of this slot holds the one listener; an answer for a pet the slot
+                // no longer shows is dropped.
                 CollectButton.onClick.RemoveAllListeners();
                 if (PetId == petId)
                     CollectButton.onClick.AddListener(() => collectContestPrize(pingedPet, rank, contest));

@@ -37,9 +37,10 @@ public class ContestSetting
     // 建構子
     public ContestSetting() { }
 
-    // 取得設定資料; with no reward setting each of the six places gets nothing
+    // 取得設定資料
     public List<ContestReward> GetRewardSetting()
     {
+        // With no reward setting, each of the six places gets nothing.
         if (string.IsNullOrEmpty(RewardKey) || !SettingMgr.Instance.ContestRewards.ContainsKey(RewardKey))
             return Enumerable.Repeat(new ContestReward(), 6).ToList();
 
