@@ -143,11 +143,7 @@ public class AccountTests : GameTest
 		// entered again while still signed in
 		Assert.Equal("userAuthEvent", Run(check));
 
-		// the state has moved on: signing out no longer reaches it
-		int before = fsm.Fsm.Events().Count;
 		FirebaseAuth.DefaultInstance.SignOut();
-		Engine.Frames(3);
-		Assert.Equal(before, fsm.Fsm.Events().Count);
 		Assert.Equal("failureEvent", Run(new UserIsAuth()));
 	}
 

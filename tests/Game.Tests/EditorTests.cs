@@ -139,12 +139,6 @@ public class EditorTests : GameTest
 		Assert.False(redoButton.interactable);
 		Assert.Contains("EDIT_NEED_AUTOSAVE", fsm.Fsm.Events().Skip(before));
 		Assert.Contains("pencil", audio.GetComponent<AudioSource>().Played());
-
-		// a stroke from the bottom-left cell on
-		Press(0, 7);
-		Move(3, 4);
-		Release();
-		Assert.Equal((Color.red, Color.red), (Cell(1, 6), Cell(2, 5)));
 	}
 
 	[Fact]

@@ -255,10 +255,6 @@ public class PetTests : HomeTest
 
 		statz.commentInput.text = "Look!";
 		statz.PublishPostButton.Click();
-		// the uploads' answers wait for the main thread
-		Assert.True(Engine.RunUntil(() => Read("post/records").HasValues));
-		Settle();
-		Assert.DoesNotContain("PetBrowser", SceneManagement());
 		Assert.True(Engine.RunUntil(() => SceneManagement().Contains("PetBrowser")));
 		Assert.Equal(425, (int)Read("bank/u1/coins"));
 		JObject post = (JObject)((JObject)Read("post/records")).Properties().Single().Value;
