@@ -59,10 +59,10 @@ public class Contest
     public Contest() { }
 
     // 搜尋到的比賽狀態時的建構子,初始狀態為等待程式讀取
-    private Contest(string key, eContestStages stages)
+    private Contest(string key, eContestStages stage)
     {
         Key = key;
-        Stage = stages;
+        Stage = stage;
         IsLoaded = false;
     }
 
@@ -185,14 +185,14 @@ public class Contest
         IsLoaded = false;
         bool isInfoLoaded = false;
         bool isSelfVoteHistoryLoaded = false;
-        bool isAllVoteCount = false;
+        bool isAllVoteCountLoaded = false;
 
         SelfJoinedPet.Clear();
         VoteCountSelf.Clear();
         VoteCountAllUser.Clear();
 
         // 等待所有讀取結束
-        Action WaitForAll = () => { if (isInfoLoaded && isSelfVoteHistoryLoaded && isAllVoteCount) IsLoaded = true; };
+        Action WaitForAll = () => { if (isInfoLoaded && isSelfVoteHistoryLoaded && isAllVoteCountLoaded) IsLoaded = true; };
         
         // 比賽基礎資料
         DBRef.ContestReference.Child(string.Format("record/{0}", this.Key)).
@@ -257,7 +257,7 @@ public class Contest
                             VoteCountAllUser.Add(petId, currentVoteCount);
                         }
                     }
-                    isAllVoteCount = true;
+                    isAllVoteCountLoaded = true;
                     WaitForAll();
                 }
             });
@@ -294,7 +294,7 @@ public class Contest
                                         voteCount = (int)(long)mutableData.Value;
                                         mutableData.Value = voteCount + kvp.Value;
                                     }
-                                    return Firebase.Database.TransactionResult.Success(mutableData);
+                                    return TransactionResult.Success(mutableData);
                                 }).ContinueWith((task) =>
                                 {
                                     if (task.IsCompletedSuccessfully && voteCount > -1)

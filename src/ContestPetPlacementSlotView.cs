@@ -65,9 +65,7 @@ public class ContestPetPlacementSlotView : MonoBehaviour
             Texture2D texture = new Texture2D(512, 512, TextureFormat.ARGB32, false) { filterMode = FilterMode.Point };
             texture.LoadRawTextureData(DBPetMgr.Instance.PetImageData[petId]);
             texture.Apply();
-            Sprite sprite = null;
-            sprite = Sprite.Create (texture, new Rect (256, 0, 256, 256), new Vector2 (0, 0));
-            PetImage.sprite = sprite;
+            PetImage.sprite = Sprite.Create (texture, new Rect (256, 0, 256, 256), new Vector2 (0, 0));
             PetImage.enabled = true;
             this.gameObject.SetActive(true);
         });
@@ -205,11 +203,10 @@ public class ContestPetPlacementSlotView : MonoBehaviour
         collectCoin.text = coin.ToString();
         #endregion
         contest.PetPrizeCollected(pet.PetId);
-        DBUserMgr.Instance.MutateServerBankBalance((int)coin, (int)gem);
+        DBUserMgr.Instance.MutateServerBankBalance(coin, gem);
         #region title calculations
         //each title progress increase RequiredSp
-        Dictionary<int, string> titleValue = new Dictionary<int, string>();
-        titleValue = SettingMgr.Instance.TitleDict;
+        Dictionary<int, string> titleValue = SettingMgr.Instance.TitleDict;
         Dictionary<int, int> rankUpRequirement = new Dictionary<int, int>();
         foreach (KeyValuePair<int, string> aTitle in titleValue)
         {
@@ -260,8 +257,8 @@ public class ContestPetPlacementSlotView : MonoBehaviour
         
         //get the next sp value to progress to display on bar. cap at 8 since there are 8 lvls only.
         int nextTitleLvl = titleLevel + 1;
-        nextTitleLvl = UnityEngine.Mathf.Clamp(nextTitleLvl, 1, 8);
-        float titleLvRatio = (float)oldSp / (float)rankUpRequirement[nextTitleLvl];
+        nextTitleLvl = Mathf.Clamp(nextTitleLvl, 1, 8);
+        float titleLvRatio = (float)oldSp / rankUpRequirement[nextTitleLvl];
         titleLvRatio = Mathf.Clamp(titleLvRatio, 0, 1);
         
         string originalTitleName = "Title_" + titleLevel;
@@ -316,9 +313,6 @@ public class ContestPetPlacementSlotView : MonoBehaviour
     
     void setRankRibbon(int titleLv){
         
-        Dictionary<int, string> titleValue = new Dictionary<int, string>();
-        titleValue = SettingMgr.Instance.TitleDict;
-        
         string nextTitleName = "Title_" + titleLv;
         string nextTitle = I2.Loc.LocalizationManager.GetTranslation(nextTitleName);
         this.collectTrophySlider.GetComponentInChildren<Text>().text = nextTitle;
@@ -338,8 +332,7 @@ public class ContestPetPlacementSlotView : MonoBehaviour
     {
         Debug.Log("ON PET TITLE UP:: old sp " + oldSp + ", maxSp " + maxSp + ", currentRank " + currentRank);
         
-        Dictionary<int,string> titleValue = new Dictionary<int, string>();
-        titleValue = SettingMgr.Instance.TitleDict;
+        Dictionary<int,string> titleValue = SettingMgr.Instance.TitleDict;
         Dictionary<int, int> rankUpRequirement = new Dictionary<int, int>();
         foreach (KeyValuePair<int, string> aTitle in titleValue)
         {
@@ -351,9 +344,9 @@ public class ContestPetPlacementSlotView : MonoBehaviour
         int nextTitleRequiredSp = currentRank < 8 ? rankUpRequirement[currentRank+1] : 0;
         if (currentRank < 8)
         {
-            float origValue = (float)oldSp / (float)nextTitleRequiredSp;
+            float origValue = (float)oldSp / nextTitleRequiredSp;
             origValue = Mathf.Clamp(origValue, 0, 1);
-            float newValue = (float)maxSp / (float)nextTitleRequiredSp;
+            float newValue = (float)maxSp / nextTitleRequiredSp;
 
             //reset bar to be origValue
             collectTrophySlider.value = origValue;

@@ -188,7 +188,7 @@ public class PetContestInfoView : ListViewItem, IViewData<Contest>
             {
                 for (int i = 0; i < ContestCache.SelfJoinedPet.Count; i++)
                 {
-                    UnityEngine.Debug.Log("selfjoinedpet count " + ContestCache.SelfJoinedPet.Count + ", i " + i);
+                    Debug.Log("selfjoinedpet count " + ContestCache.SelfJoinedPet.Count + ", i " + i);
                     // A pet with no votes is not in the ranking, so its slot stays reset.
                     for (int j = 0; j < orderList.Count(); j++)
                     {
@@ -202,12 +202,12 @@ public class PetContestInfoView : ListViewItem, IViewData<Contest>
             //그냥 관전
             else
             {
-                int currentItemVoteCount = 3;
+                int shownPetCount = 3;
 
                 // 페이지 규격에 맞지 않으면 이상하게 나온다.
-                currentItemVoteCount = Mathf.Clamp(currentItemVoteCount, 0, orderList.Count());
-                Debug.Log("wincount is " + currentItemVoteCount);
-                for (int i = 0; i < currentItemVoteCount; i++)
+                shownPetCount = Mathf.Clamp(shownPetCount, 0, orderList.Count());
+                Debug.Log("wincount is " + shownPetCount);
+                for (int i = 0; i < shownPetCount; i++)
                 {
                     PetSlotS[i].Cache(orderList.ElementAt(i).Key, i + 1, ContestCache);
                 }

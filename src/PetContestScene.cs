@@ -15,8 +15,8 @@ public class PetContestScene : SceneInfo
     /// <summary>
     /// Sets only ContestMeta; CurrentStage keeps its default.
     /// </summary>
-    public PetContestScene(UserNotification.ContestMeta contesetMeta)
+    public PetContestScene(UserNotification.ContestMeta contestMeta)
     {
-        this.ContestMeta = contesetMeta;
+        this.ContestMeta = contestMeta;
     }
 }

@@ -28,7 +28,7 @@ public class PetContestViewController : ViewController,
 	}
 	private PetContestScene CurrentSceneInfo;
 
-	private Dictionary<Contest.eContestStages, Vector2> LastScrollPostion = new Dictionary<Contest.eContestStages, Vector2>();
+	private Dictionary<Contest.eContestStages, Vector2> LastScrollPosition = new Dictionary<Contest.eContestStages, Vector2>();
 	private Dictionary<string, Contest> AllContestCache = new Dictionary<string, Contest>();
     // Use this for initialization
     void Start()
@@ -95,13 +95,13 @@ public class PetContestViewController : ViewController,
 
 	}
 
-	private void InitViewData(Contest.eContestStages stages = Contest.eContestStages.Entering)
+	private void InitViewData(Contest.eContestStages stage = Contest.eContestStages.Entering)
 	{
 
-		CurrentStage = stages;
-		LastScrollPostion[Contest.eContestStages.Entering] = Vector2.zero;
-		LastScrollPostion[Contest.eContestStages.Voting] = Vector2.zero;
-		LastScrollPostion[Contest.eContestStages.End] = Vector2.zero;
+		CurrentStage = stage;
+		LastScrollPosition[Contest.eContestStages.Entering] = Vector2.zero;
+		LastScrollPosition[Contest.eContestStages.Voting] = Vector2.zero;
+		LastScrollPosition[Contest.eContestStages.End] = Vector2.zero;
 		SetMode(true);
 	}
 
@@ -113,7 +113,7 @@ public class PetContestViewController : ViewController,
 			ListViewController.ScrollRect.StopMovement();
 			// Saves the outgoing tab's position before CurrentStage changes, so ListViewUpdate
 			// restores the incoming tab's own position.
-			LastScrollPostion[CurrentStage] = (ListViewController.Container as RectTransform).anchoredPosition;
+			LastScrollPosition[CurrentStage] = (ListViewController.Container as RectTransform).anchoredPosition;
 			CurrentStage = stage;
 			SetMode(true);
 		}
@@ -129,7 +129,7 @@ public class PetContestViewController : ViewController,
 			});
 		// Keeps where the player has scrolled meanwhile. Passing false here stops the reply from
 		// starting another fetch, which would otherwise loop forever.
-		LastScrollPostion[CurrentStage] = (ListViewController.Container as RectTransform).anchoredPosition;
+		LastScrollPosition[CurrentStage] = (ListViewController.Container as RectTransform).anchoredPosition;
 		SetMode(false);
 	}
 
@@ -142,7 +142,7 @@ public class PetContestViewController : ViewController,
 		ListViewController.DataSource.AddRange(list);
 		ListViewController.DataSource.EndUpdate();
 
-		(ListViewController.Container as RectTransform).anchoredPosition = LastScrollPostion[CurrentStage];
+		(ListViewController.Container as RectTransform).anchoredPosition = LastScrollPosition[CurrentStage];
 	}
 
 	void UI.IClickContestPet.OnClickContestPet(Contest contest, int petId)

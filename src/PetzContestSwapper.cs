@@ -237,28 +237,24 @@ public class PetzContestSwapper : MonoBehaviour
                 // while their box is the one shown.
                 if (boxId == shownBox && petInfo.CurrentOwner == DBUserMgr.Instance.SelfUserId && !petInfo.IsWorking && !petInfo.IsRetired)
                 {
-                    GameObject PetInCage = Instantiate(PetInCagePrefab, Vector3.zero, Quaternion.identity, PetPool);
-                    PetView petView = PetInCage.GetComponent<PetView>();
+                    GameObject petInCage = Instantiate(PetInCagePrefab, Vector3.zero, Quaternion.identity, PetPool);
+                    PetView petView = petInCage.GetComponent<PetView>();
                     CachePetBox.Add(petView);
-                    PetInfo p = petInfo;
                      
-                    petView.SetPet(p);
-                    petView.ImagePet.color = new Color(1, 1, 1, 1);  
+                    petView.SetPet(petInfo);
+                    petView.ImagePet.color = Color.white;  
 
                     // check Pet age
-                    long ms = p.CreationTimestamp;
-                    System.DateTime createTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                     // CreationTimestamp is milliseconds since the Unix epoch in UTC, turned into
                     // local time.
-                    DateTime petCreationDate = createTime.AddMilliseconds(ms).ToLocalTime();
-                    DateTime dateTimeNow = System.DateTime.Now;
+                    DateTime petCreationDate = Utility.EpochStart.AddMilliseconds(petInfo.CreationTimestamp).ToLocalTime();
                     // Cast truncates to whole days. For example, 30.9 days gives 30, which is
                     // still allowed, while 31 days is too old.
-                    int petAge = (int)dateTimeNow.Subtract(petCreationDate).TotalDays;
+                    int petAge = (int)DateTime.Now.Subtract(petCreationDate).TotalDays;
 
                     // Ineligible pets are dimmed but still clickable, so doChoosePet can show the
                     // reason.
-                    if (!string.IsNullOrEmpty(p.JoinedContest) || p.Star < starNeed || petAge > 30)
+                    if (!string.IsNullOrEmpty(petInfo.JoinedContest) || petInfo.Star < starNeed || petAge > 30)
                         petView.ImagePet.color = new Color(1, 1, 1, 0.4117647f); 
                      
                     petView.GetComponentInChildren<Button>().onClick.AddListener(() => { doChoosePet(petInfo, petView.ImagePet, petAge); });
