@@ -57,21 +57,15 @@ public class BucketTool : MonoBehaviour
         //do something on release button. ie release bucket
         if (!cancelled)
         {
-          
-          GameDataStore gameDataStore = firebaseManager.GetComponent<GameDataStore>(); 
-
-
-          Vector3 point = new Vector3();
-          Vector2 screenPosition = lastMousePos;
-          point = Camera.main.ScreenToWorldPoint(new Vector3(screenPosition.x, screenPosition.y, Camera.main.nearClipPlane));
+          Vector3 point = Camera.main.ScreenToWorldPoint(new Vector3(lastMousePos.x, lastMousePos.y, Camera.main.nearClipPlane));
 
           // The sprite's world bounds are split into size cells per side. For example, width 6.4
           // and size 64 give 0.1 per cell, so a point 1.25 from the left edge lands at x = 12.
           float spriteWidth = spriteRenderer.sprite.bounds.max.x - spriteRenderer.sprite.bounds.min.x;
           float spriteHeight = spriteRenderer.sprite.bounds.max.y - spriteRenderer.sprite.bounds.min.y;
 
-          float realPixelWidth = (spriteWidth * 1.0f) / (editorContext.userDraftDict.size * 1.0f);
-          float realPixelHeight = (spriteHeight * 1.0f) / (editorContext.userDraftDict.size * 1.0f);
+          float realPixelWidth = spriteWidth / editorContext.userDraftDict.size;
+          float realPixelHeight = spriteHeight / editorContext.userDraftDict.size;
 
           int x = (int)((point.x - spriteRenderer.sprite.bounds.min.x) / realPixelWidth);
           int y = (int)((point.y - spriteRenderer.sprite.bounds.min.y) / realPixelHeight);

@@ -54,17 +54,15 @@ public class DropperTool : MonoBehaviour
       if (Input.GetMouseButton(0) && Input.touchCount <= 1)
       {
         lastMousePos = Input.mousePosition;
-        Vector3 point = new Vector3();
-        Vector2 screenPosition = lastMousePos;
-        point = Camera.main.ScreenToWorldPoint(new Vector3(screenPosition.x, screenPosition.y, Camera.main.nearClipPlane));
+        Vector3 point = Camera.main.ScreenToWorldPoint(new Vector3(lastMousePos.x, lastMousePos.y, Camera.main.nearClipPlane));
 
         // Uses the same cell mapping as BucketTool. userDraftDict.size must be above zero for a
         // meaningful cell size.
         float spriteWidth = spriteRenderer.sprite.bounds.max.x - spriteRenderer.sprite.bounds.min.x;
         float spriteHeight = spriteRenderer.sprite.bounds.max.y - spriteRenderer.sprite.bounds.min.y;
 
-        float realPixelWidth = (spriteWidth * 1.0f) / (editorContext.userDraftDict.size * 1.0f);
-        float realPixelHeight = (spriteHeight * 1.0f) / (editorContext.userDraftDict.size * 1.0f);
+        float realPixelWidth = spriteWidth / editorContext.userDraftDict.size;
+        float realPixelHeight = spriteHeight / editorContext.userDraftDict.size;
 
         // Cells count from the bottom-left. No bounds check is done here, so x or y can fall below
         // 0 or above size.

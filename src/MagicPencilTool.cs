@@ -125,8 +125,6 @@ public class MagicPencilTool : MonoBehaviour
   public void setPixel(int x, int y)
   {
 
-    PlayMakerFSM fsm = firebaseManager.GetComponent<PlayMakerFSM>();
-
     Color newColor = editorContext.currentColor;
     // Only coloured cells take paint; the change is recorded for undo.
     toolHelper.pencilFill(x, y, newColor, false);
@@ -157,16 +155,15 @@ public class MagicPencilTool : MonoBehaviour
   private void StartMovedAndDraw(Vector3 mousePos)
   {
 
-    Vector3 point = new Vector3();
-    point = Camera.main.ScreenToWorldPoint(new Vector3(mousePos.x, mousePos.y, Camera.main.nearClipPlane));
+    Vector3 point = Camera.main.ScreenToWorldPoint(new Vector3(mousePos.x, mousePos.y, Camera.main.nearClipPlane));
 
     // The sprite's bounds are split into size cells. For example, width 3.2 and size 32 give 0.1
     // per cell.
     float spriteWidth = spriteRenderer.sprite.bounds.max.x - spriteRenderer.sprite.bounds.min.x;
     float spriteHeight = spriteRenderer.sprite.bounds.max.y - spriteRenderer.sprite.bounds.min.y;
 
-    float realPixelWidth = (spriteWidth * 1.0f) / (editorContext.userDraftDict.size * 1.0f);
-    float realPixelHeight = (spriteHeight * 1.0f) / (editorContext.userDraftDict.size * 1.0f);
+    float realPixelWidth = spriteWidth / editorContext.userDraftDict.size;
+    float realPixelHeight = spriteHeight / editorContext.userDraftDict.size;
 
     int x = (int)((point.x - spriteRenderer.sprite.bounds.min.x) / realPixelWidth);
     int y = (int)((point.y - spriteRenderer.sprite.bounds.min.y) / realPixelHeight);

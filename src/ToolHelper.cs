@@ -117,8 +117,7 @@ public class ToolHelper {
     public Color dropperColor(int idxX, int idxY) {
         // Reads the CPU copy, so the texture must be readable; alpha is returned too.
         Texture2D tex = spriteRenderer.sprite.texture;
-        Color targetColor = tex.GetPixel(idxX, idxY);
-        return targetColor;
+        return tex.GetPixel(idxX, idxY);
     }
 
     // Called when the player uses the pencil tool to fill in a color on the pet body
@@ -140,8 +139,8 @@ public class ToolHelper {
 
             // Reads back the stored pixel; Unity compares colors approximately, so a color that
             // stores the same as before counts as no change and nothing is recorded.
-            Color tempShadowColor = tex.GetPixel(idxX, idxY);
-            if(targetColor != tempShadowColor)
+            Color storedColor = tex.GetPixel(idxX, idxY);
+            if(targetColor != storedColor)
             {
                 // Undo and redo entries are added in pairs so both lists keep the same length.
                 TexturePixelAction act1 = new TexturePixelAction();
@@ -638,10 +637,10 @@ public class ToolHelper {
 
                     if (tex.GetPixel(idxX, idxY).a >= 0.5f)
                     {
-                        Color oldColorO = tex.GetPixel(idxX, idxY);
-                        int oldColorR = (int)(oldColorO.r * 255f);
-                        int oldColorG = (int)(oldColorO.g * 255f);
-                        int oldColorB = (int)(oldColorO.b * 255f);
+                        Color oldColor = tex.GetPixel(idxX, idxY);
+                        int oldColorR = (int)(oldColor.r * 255f);
+                        int oldColorG = (int)(oldColor.g * 255f);
+                        int oldColorB = (int)(oldColor.b * 255f);
 
                         int newColorR = (int)(color.r * 255f);
                         int newColorG = (int)(color.g * 255f);
@@ -672,10 +671,10 @@ public class ToolHelper {
                 {
                     if (tex.GetPixel(idxX, idxY).a >= 0.5f)
                     {
-                        Color oldColorO = tex.GetPixel(idxX, idxY);
-                        int oldColorR = (int)(oldColorO.r * 255f);
-                        int oldColorG = (int)(oldColorO.g * 255f);
-                        int oldColorB = (int)(oldColorO.b * 255f);
+                        Color oldColor = tex.GetPixel(idxX, idxY);
+                        int oldColorR = (int)(oldColor.r * 255f);
+                        int oldColorG = (int)(oldColor.g * 255f);
+                        int oldColorB = (int)(oldColor.b * 255f);
 
                         Debug.Log("attempt2 eyes at " + idxX + ", " + idxY + " with oldColoR " + oldColorR + ", G" + oldColorG + ", B" + oldColorB);
 
@@ -712,11 +711,11 @@ public class ToolHelper {
                     // Checks if pixel has a color, using the fill tool
                     if (targetColor.a >= 0.2 && targetColor.a < 0.8)
                     {
-                        Color oldColorO = tex.GetPixel(idxX, idxY);
-                        int oldColorR = (int)(oldColorO.r * 255f);
-                        int oldColorG = (int)(oldColorO.g * 255f);
-                        int oldColorB = (int)(oldColorO.b * 255f);
-                        int oldColorA = (int)(oldColorO.a * 255f);
+                        Color oldColor = tex.GetPixel(idxX, idxY);
+                        int oldColorR = (int)(oldColor.r * 255f);
+                        int oldColorG = (int)(oldColor.g * 255f);
+                        int oldColorB = (int)(oldColor.b * 255f);
+                        int oldColorA = (int)(oldColor.a * 255f);
 
                         targetColor.a = 0.4f;
                         color.a = targetColor.a;
@@ -753,14 +752,14 @@ public class ToolHelper {
                     // Checks if pixel has a color, using the fill tool
                     if (targetColor.a >= 0.2 && targetColor.a < 1)
                     {
-                        Color oldColorO = tex.GetPixel(idxX, idxY);
+                        Color oldColor = tex.GetPixel(idxX, idxY);
                         targetColor.a = 0.4f;
                         color.a = targetColor.a;
 
                         tex.SetPixel(idxX, idxY, color);
 
                         TexturePixelAction act1 = new TexturePixelAction();
-                        act1.x = idxX; act1.y = idxY; act1.c = oldColorO;
+                        act1.x = idxX; act1.y = idxY; act1.c = oldColor;
                         recordedTexturePixelActionList.undoActions.Add(act1);
 
                         TexturePixelAction act2 = new TexturePixelAction();

@@ -58,8 +58,8 @@ public class UpdateEditorCanvas : FsmStateAction
 			// A fresh list replaces any earlier keys, so palettes from a previously loaded draft
 			// never linger. The key order follows layerPalette.
 			spritePalette.pixelPalettes = new List<string>();
-			foreach(string palettetKey in editorContext.userDraftDict.layerPalette){
-				spritePalette.pixelPalettes.Add(palettetKey);
+			foreach(string paletteKey in editorContext.userDraftDict.layerPalette){
+				spritePalette.pixelPalettes.Add(paletteKey);
 			}
 
 			OnUpdateSucceed();
