@@ -22,8 +22,8 @@ public class CellBaseScrollCB : MonoBehaviour
     private int currentIdx;
     public Toggle toggle;
     private string currentType;
-    private CellBaseDict currectCellBaseDict;
-    private UserDraftDict currectUserDraftDict;
+    private CellBaseDict currentCellBaseDict;
+    private UserDraftDict currentUserDraftDict;
 
     private void ScrollCellIndex(int idx)
     {
@@ -86,15 +86,15 @@ public class CellBaseScrollCB : MonoBehaviour
             if (tempPos < gameDataStore.drafts.Count){
                 UserDraftDict userDraftDict = gameDataStore.drafts[tempPos];
 
-                currectUserDraftDict = userDraftDict;
+                currentUserDraftDict = userDraftDict;
                 currentType = "UserDraft";
 
-                nameBase.text = currectUserDraftDict.name;
+                nameBase.text = currentUserDraftDict.name;
 
                 imgBase.sprite = userDraftDict.sprite;
                 RectTransform imageRectTransform = imgBase.gameObject.GetComponent<RectTransform>();
                 // Displayed size is twice the draft's pixel size.
-                imageRectTransform.sizeDelta = new Vector2(currectUserDraftDict.size * 2, currectUserDraftDict.size * 2);
+                imageRectTransform.sizeDelta = new Vector2(currentUserDraftDict.size * 2, currentUserDraftDict.size * 2);
 
                 infoPanel.SetActive(true);
             }else{
@@ -121,37 +121,37 @@ public class CellBaseScrollCB : MonoBehaviour
             int tempIdx = idx - draftsBaseEndPos;
             // Indices past the last shop cell are not checked and would throw on this lookup.
             CellBaseDict cellBaseDict = cellBaseStore.cells[tempIdx];
-            currectCellBaseDict = cellBaseDict;
+            currentCellBaseDict = cellBaseDict;
             currentType = "CellBase";
 
             FirebaseImage firebaseImg = imgBase.GetComponent<FirebaseImage>();
 
-            nameBase.text = currectCellBaseDict.name;
+            nameBase.text = currentCellBaseDict.name;
             imgBase.enabled = true;
             // A user-owned count takes precedence over the price. Otherwise coins are shown when
             // positive, and gems when not.
-            if (currectCellBaseDict.userBaseCount > 0){
+            if (currentCellBaseDict.userBaseCount > 0){
                 priceBase.enabled = false;
                 imageCoins.enabled = false;
                 imageGems.enabled = false;
                 userBaseCount.enabled = true;
-                userBaseCount.text = (currectCellBaseDict.userBaseCount).ToString() + " Left";
+                userBaseCount.text = (currentCellBaseDict.userBaseCount).ToString() + " Left";
             }else{
                 priceBase.enabled = true;
                 userBaseCount.enabled = false;
-                if (currectCellBaseDict.coins > 0){
+                if (currentCellBaseDict.coins > 0){
                     imageCoins.enabled = true;
                     imageGems.enabled = false;
-                    priceBase.text = (currectCellBaseDict.coins).ToString();
+                    priceBase.text = (currentCellBaseDict.coins).ToString();
                 }else{
                     imageCoins.enabled = false;
                     imageGems.enabled = true;
-                    priceBase.text = (currectCellBaseDict.gems).ToString();
+                    priceBase.text = (currentCellBaseDict.gems).ToString();
                 }
             }
             
-            imgBase.sprite = currectCellBaseDict.sprite;
-            imgBase.rectTransform.sizeDelta = new Vector2(currectCellBaseDict.size*2,currectCellBaseDict.size*2);
+            imgBase.sprite = currentCellBaseDict.sprite;
+            imgBase.rectTransform.sizeDelta = new Vector2(currentCellBaseDict.size*2,currentCellBaseDict.size*2);
         }
     }
 
@@ -176,14 +176,14 @@ public class CellBaseScrollCB : MonoBehaviour
             // broadcasting any selection event.
             if (currentType.Equals("CellBase")){
                 cellBaseStore.selectedType = "CellBase";
-                cellBaseStore.selectedCellBaseDict = currectCellBaseDict;
+                cellBaseStore.selectedCellBaseDict = currentCellBaseDict;
                 cellBaseStore.selectedUserDraftDict = null;
                 PlayMakerFSM brush = firebaseManager.GetComponent<PlayMakerFSM>();
                 brush.Fsm.BroadcastEvent("CELL_BASE_SELECTED");
             } else if (currentType.Equals("UserDraft")){
                 cellBaseStore.selectedType = "UserDraft";
                 cellBaseStore.selectedCellBaseDict = null;
-                cellBaseStore.selectedUserDraftDict = currectUserDraftDict;
+                cellBaseStore.selectedUserDraftDict = currentUserDraftDict;
                 PlayMakerFSM brush = firebaseManager.GetComponent<PlayMakerFSM>();
                 brush.Fsm.BroadcastEvent("USER_DRAFT_SELECTED");
             }

@@ -30,7 +30,7 @@ public class CellBaseDict{
         // upwards. layerImage must hold at least size*size*3 values.
         for(int y = txNew.height - 1; y >= 0; y--) {
             for(int x=0; x<txNew.width; x++)  {
-                Color col = new Color(0,0,0,0);
+                Color col = Color.clear;
                 if (layerImage[iterator] != -1){
                     col = new Color(layerImage[iterator] / 255f, layerImage[iterator+1] / 255f, layerImage[iterator+2] / 255f, 1);
                 }

@@ -40,15 +40,15 @@ public class CellPaletteDict
         {
             for (int x = 0; x < tex.width; x++)
             {
-                Color color = new Color(0, 0, 0, 0);
+                Color color = Color.clear;
 
                 // A red value of -1 marks a transparent pixel; its three entries are still
                 // skipped.
                 if (layerImage[idx] != -1)
                 {
-                    color = new Color((float)layerImage[idx] / 255f,
-                        (float)layerImage[idx + 1] / 255f,
-                        (float)layerImage[idx + 2] / 255f, 1f);
+                    color = new Color(layerImage[idx] / 255f,
+                        layerImage[idx + 1] / 255f,
+                        layerImage[idx + 2] / 255f, 1f);
                 }
 
                 tex.SetPixel(x, y, color);

@@ -31,27 +31,19 @@ public class CellPaletteScrollCB : MonoBehaviour
         FirebaseManager firebase = FindObjectOfType<FirebaseManager>();
 
         CellPaletteStore cellStore = firebase.GetComponent<CellPaletteStore>();
-        GameDataStore gameStore = firebase.GetComponent<GameDataStore>();
 
         currentIdx = idx;
 
-        int startCell = -1;
-        int startCellPalette = -1;
-
-        startCell = 0;
-
-        startCellPalette = startCell;
+        int startCellPalette = 0;
         if (idx >= startCellPalette)
         {
             int tmpIdx = idx - startCellPalette;
 
-            CellPaletteDict cur = cellStore.cells[tmpIdx];
-
-            currectCellPaletteDict = cur;
+            currentCellPaletteDict = cellStore.cells[tmpIdx];
             currentType = "CellPalette";
 
-            nameBase.text = currectCellPaletteDict.name;
-            descBase.text = currectCellPaletteDict.desc;
+            nameBase.text = currentCellPaletteDict.name;
+            descBase.text = currentCellPaletteDict.desc;
             imgBase.enabled = true;
 
             // Counts palette colours across both loops below, so the nth colour lands in the nth
@@ -75,7 +67,7 @@ public class CellPaletteScrollCB : MonoBehaviour
             }
             // Colours beyond the swatch count are skipped; the swatches start at half alpha, the
             // look for an entry that must still be bought.
-            foreach (Color c in currectCellPaletteDict.colors)
+            foreach (Color c in currentCellPaletteDict.colors)
             {
                 if (i < colors.Count)
                 {
@@ -90,7 +82,7 @@ public class CellPaletteScrollCB : MonoBehaviour
                     CellPaletteButtonCB cb = colors[i].GetComponent<CellPaletteButtonCB>();
                     if(cb)
                     {
-                        cb.paletteKey = currectCellPaletteDict.key;
+                        cb.paletteKey = currentCellPaletteDict.key;
                     }
                 }
 
@@ -99,20 +91,20 @@ public class CellPaletteScrollCB : MonoBehaviour
 
             // An owned palette shows "N Left" instead of a price, e.g. a count of 3 shows "3
             // Left", and gets full-opacity swatches with black outlines.
-            if(currectCellPaletteDict.userPaletteCount > 0)
+            if(currentCellPaletteDict.userPaletteCount > 0)
             {
                 priceBase.enabled = false;
                 imageCoins.enabled = false;
                 imageGems.enabled = false;
 
                 userPaletteCount.enabled = true;
-                userPaletteCount.text = currectCellPaletteDict.userPaletteCount.ToString() + " Left";
+                userPaletteCount.text = currentCellPaletteDict.userPaletteCount.ToString() + " Left";
 
-                imgPanel.color = new Color(1f, 1f, 1f);
+                imgPanel.color = Color.white;
                 foreach (GameObject color in colors)
                 {
                     Outline outline = color.GetComponent<Outline>();
-                    outline.effectColor = new Color(0f, 0f, 0f);
+                    outline.effectColor = Color.black;
                     Image img = color.GetComponent<Image>();
                     Color col = img.color;
                     col.a = 1f;
@@ -129,19 +121,19 @@ public class CellPaletteScrollCB : MonoBehaviour
 
                 // Coins take precedence over gems when both are above zero; a userPaletteCount of
                 // -99999 skips both price branches.
-                if (currectCellPaletteDict.coins > 0 && currectCellPaletteDict.userPaletteCount != -99999)
+                if (currentCellPaletteDict.coins > 0 && currentCellPaletteDict.userPaletteCount != -99999)
                 {
                     imageCoins.enabled = true;
                     imageGems.enabled = false;
 
-                    priceBase.text = currectCellPaletteDict.coins.ToString();
+                    priceBase.text = currentCellPaletteDict.coins.ToString();
                 }
-                else if (currectCellPaletteDict.gems > 0 && currectCellPaletteDict.userPaletteCount != -99999)
+                else if (currentCellPaletteDict.gems > 0 && currentCellPaletteDict.userPaletteCount != -99999)
                 {
                     imageCoins.enabled = false;
                     imageGems.enabled = true;
 
-                    priceBase.text = currectCellPaletteDict.gems.ToString();
+                    priceBase.text = currentCellPaletteDict.gems.ToString();
                 }
                 else
                 {
@@ -150,11 +142,11 @@ public class CellPaletteScrollCB : MonoBehaviour
 
                     priceBase.text = string.Empty;
 
-                    imgPanel.color = new Color(1f, 1f, 1f);
+                    imgPanel.color = Color.white;
                     foreach (GameObject color in colors)
                     {
                         Outline outline = color.GetComponent<Outline>();
-                        outline.effectColor = new Color(0f, 0f, 0f);
+                        outline.effectColor = Color.black;
                         Image img = color.GetComponent<Image>();
                         Color col = img.color;
                         col.a = 1f;
@@ -164,11 +156,11 @@ public class CellPaletteScrollCB : MonoBehaviour
             }
 
             // The sprite comes from CellPaletteDict.makeSprite and is null until that has run.
-            imgBase.sprite = currectCellPaletteDict.sprite;
+            imgBase.sprite = currentCellPaletteDict.sprite;
         }
     }
 
-    private CellPaletteDict currectCellPaletteDict;
+    private CellPaletteDict currentCellPaletteDict;
     private GameObject box;
 
     /// <summary>
@@ -187,7 +179,7 @@ public class CellPaletteScrollCB : MonoBehaviour
         if (currentType.Equals("CellPalette"))
         {
             cellStore.selectedType = "CellPalette";
-            cellStore.selectedCellPaletteDict = currectCellPaletteDict;
+            cellStore.selectedCellPaletteDict = currentCellPaletteDict;
 
             PlayMakerFSM cellFsm = firebase.GetComponent<PlayMakerFSM>();
             cellFsm.Fsm.BroadcastEvent("CELL_PALETTE_SELECTED", false);

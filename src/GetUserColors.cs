@@ -73,7 +73,7 @@ public class GetUserColors : FsmStateAction
                                     int g = System.Convert.ToInt32(parts[2]);
                                     int b = System.Convert.ToInt32(parts[3]);
 
-                                    Color c = new Color((float)r / 255f, (float)g / 255f, (float)b / 255f);
+                                    Color c = new Color(r / 255f, g / 255f, b / 255f);
 
                                     RecentColorDict uc = new RecentColorDict();
                                     uc.key = key;
@@ -103,7 +103,7 @@ public class GetUserColors : FsmStateAction
 
                             // Taken from First, which is either the newest stored entry or the
                             // fallback.
-                            this.editorContext.currentColor = (Color32)this.gameDataStore.recentColors.First.Value.color;
+                            this.editorContext.currentColor = this.gameDataStore.recentColors.First.Value.color;
 
                             this.OnDataFound();
 

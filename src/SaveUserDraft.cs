@@ -62,8 +62,8 @@ public class SaveUserDraft : FsmStateAction
 
 			// Both game objects must be set and carry a SpriteRenderer and a SpritePalette,
 			// otherwise this throws and failureEvent fires.
-			UnityEngine.SpriteRenderer spriteGO = this.spriteGameObject.Value.GetComponent<UnityEngine.SpriteRenderer>();
-			this.sprite = spriteGO.sprite;
+			UnityEngine.SpriteRenderer spriteRenderer = this.spriteGameObject.Value.GetComponent<UnityEngine.SpriteRenderer>();
+			this.sprite = spriteRenderer.sprite;
 
 			SpritePalette spritePalette = this.spritePaletteGameObject.Value.GetComponent<SpritePalette>();
 

@@ -84,16 +84,16 @@ public class SaveUserDraftEditCacheToFirebase : FsmStateAction
 					dataValues["user-drafts/" + this.userId.Value + "/" + draftId + "/layer2-pattern2"] = layerPattern2;
 					dataValues["user-drafts/" + this.userId.Value + "/" + draftId + "/layer-palette"] = layerPalette;
 
-					UserPaletteCache usrPalCache = new UserPaletteCache();
-					usrPalCache.loadFromDisk();
+					UserPaletteCache userPaletteCache = new UserPaletteCache();
+					userPaletteCache.loadFromDisk();
 					// restoreForCache runs before the palettes are read, because this cache is
 					// saved only after prepareForCache has been called on it.
-					usrPalCache.restoreForCache();
+					userPaletteCache.restoreForCache();
 					// Palettes cached for a different user are skipped, but the draft is still
 					// uploaded.
-					if (usrPalCache.userId.Equals(this.userId.Value))
+					if (userPaletteCache.userId.Equals(this.userId.Value))
 					{
-						foreach(UserPaletteDict userPalette in usrPalCache.palettes)
+						foreach(UserPaletteDict userPalette in userPaletteCache.palettes)
 						{
 							UnityEngine.Debug.Log("SaveUserDraftEditCacheToFirebase::saveGameData UserPaletteDict key:" + userPalette.key + ", count:" + userPalette.count);
 							UnityEngine.Debug.Log("SaveUserDraftEditCacheToFirebase::saveGameData UserPaletteDict key:" + userPalette.key + ", max:" + userPalette.max);

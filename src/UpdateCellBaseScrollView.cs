@@ -55,13 +55,13 @@ public class UpdateCellBaseScrollView : FsmStateAction
 
 		if(gameDataStore.drafts.Count > 0)
 		{
-			// The drafts fill rows of four, rounded up: with 6 drafts, i = 2, so cellBaseStartIndex =
-			// 4 + 2 * 4 = 12 and cellBaseEndIndex = 16.
-			int i = (gameDataStore.drafts.Count + 3) / 4; // Draft rows
+			// The drafts fill rows of four, rounded up: with 6 drafts, draftRows = 2, so
+			// cellBaseStartIndex = 4 + 2 * 4 = 12 and cellBaseEndIndex = 16.
+			int draftRows = (gameDataStore.drafts.Count + 3) / 4;
 
 			cellDraftStartIndex = 0;
 			cellDraftEndIndex = cellDraftStartIndex + 4;
-			cellBaseStartIndex = cellDraftStartIndex + 4 + i * 4; // Cell Base
+			cellBaseStartIndex = cellDraftStartIndex + 4 + draftRows * 4; // Cell Base
 			cellBaseEndIndex = cellBaseStartIndex + 4;
 		}
 		else

@@ -39,18 +39,15 @@ public class UpdateCellPaletteScrollView : FsmStateAction
 		cellPaletteStore = gameObjectWithStore.Value.GetComponent<CellPaletteStore>();
 		gameDataStore = gameObjectWithStore.Value.GetComponent<GameDataStore>();
 		loopVerticalScrollRect = gameObjectScrollView.Value.GetComponent<LoopVerticalScrollRect>();
-		getBase();
+		getPalette();
 	}
 
-	void getBase()
+	void getPalette()
 	{
-		int cellPaletteStartIndex = -1;
-		int cellPaletteEndIndex = -1;
-
-		cellPaletteStartIndex = 0;
+		int cellPaletteStartIndex = 0;
 		// The end index equals the start (0), so totalCount is just cells.Count. An empty store
 		// gives a count of zero.
-		cellPaletteEndIndex = cellPaletteStartIndex;
+		int cellPaletteEndIndex = cellPaletteStartIndex;
 
 		loopVerticalScrollRect.totalCount = cellPaletteEndIndex + cellPaletteStore.cells.Count;
 		// Marking the rect dirty before RefreshCells makes the refresh use the new count.

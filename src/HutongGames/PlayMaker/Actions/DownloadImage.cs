@@ -28,16 +28,16 @@ namespace HutongGames.PlayMaker.Actions
 		
 		void doDownloadImage()
 		{
-			Image i = gameObjectWithFirebaseImage.Value.GetComponent<Image>();
-			i.sprite = null;
+			Image image = gameObjectWithFirebaseImage.Value.GetComponent<Image>();
+			image.sprite = null;
 
 			FirebaseManager firebaseManager = GameObject.FindObjectOfType<FirebaseManager>();
 			CellBaseStore cellBaseStore = firebaseManager.GetComponent<CellBaseStore>();
 
-			i.sprite = cellBaseStore.selectedCellSprite;
+			image.sprite = cellBaseStore.selectedCellSprite;
 
 			// set the Image RectTransform size
-			RectTransform rt = i.gameObject.GetComponentInParent<RectTransform>();
+			RectTransform rt = image.gameObject.GetComponentInParent<RectTransform>();
 			rt.sizeDelta = new Vector2(cellBaseStore.selectedCellBaseDict.size * 2, cellBaseStore.selectedCellBaseDict.size * 2);
 
 			OnDownloadImageDone();

@@ -57,14 +57,12 @@ namespace HutongGames.PlayMaker.Actions
 							{
 								try
 								{
-								DataSnapshot curGame = snapshot;
-
 								UserDraftDict userDraftDict = new UserDraftDict();
 
-								userDraftDict.key = curGame.Key.ToString();
-								userDraftDict.baseId = curGame.Child("base").Value.ToString();
-								userDraftDict.name = curGame.Child("name").Value.ToString();
-								userDraftDict.size = Convert.ToInt32(curGame.Child("size").Value.ToString());
+								userDraftDict.key = snapshot.Key.ToString();
+								userDraftDict.baseId = snapshot.Child("base").Value.ToString();
+								userDraftDict.name = snapshot.Child("name").Value.ToString();
+								userDraftDict.size = Convert.ToInt32(snapshot.Child("size").Value.ToString());
 								
 								userDraftDict.layerBase.Clear();
 								userDraftDict.layerOutline.Clear();
@@ -75,9 +73,9 @@ namespace HutongGames.PlayMaker.Actions
 								userDraftDict.layerPattern2.Clear();
 
                                 string layer0Base = string.Empty;
-								if(curGame.Child("layer0-base") != null && curGame.Child("layer0-base").Value != null)
+								if(snapshot.Child("layer0-base") != null && snapshot.Child("layer0-base").Value != null)
 								{
-									layer0Base = curGame.Child("layer0-base").Value.ToString();
+									layer0Base = snapshot.Child("layer0-base").Value.ToString();
 									string[] items = layer0Base.Split(',');
 									
 									foreach (string item in items)
@@ -88,9 +86,9 @@ namespace HutongGames.PlayMaker.Actions
 
 
                                 string layer0Outline = string.Empty;
-								if(curGame.Child("layer0-outline") != null && curGame.Child("layer0-outline").Value != null)
+								if(snapshot.Child("layer0-outline") != null && snapshot.Child("layer0-outline").Value != null)
 								{
-									layer0Outline = curGame.Child("layer0-outline").Value.ToString();
+									layer0Outline = snapshot.Child("layer0-outline").Value.ToString();
 									string[] items = layer0Outline.Split(',');
 									
 									foreach (string item in items)
@@ -101,9 +99,9 @@ namespace HutongGames.PlayMaker.Actions
 
 
                                 string layer1Eyes = string.Empty;
-								if(curGame.Child("layer1-eyes") != null && curGame.Child("layer1-eyes").Value != null)
+								if(snapshot.Child("layer1-eyes") != null && snapshot.Child("layer1-eyes").Value != null)
 								{
-									layer1Eyes = curGame.Child("layer1-eyes").Value.ToString();
+									layer1Eyes = snapshot.Child("layer1-eyes").Value.ToString();
 									string[] items = layer1Eyes.Split(',');
 									
 									foreach (string item in items)
@@ -114,9 +112,9 @@ namespace HutongGames.PlayMaker.Actions
 
 
                                 string layer1Main = string.Empty;
-								if(curGame.Child("layer1-main") != null && curGame.Child("layer1-main").Value != null)
+								if(snapshot.Child("layer1-main") != null && snapshot.Child("layer1-main").Value != null)
 								{
-									layer1Main = curGame.Child("layer1-main").Value.ToString();
+									layer1Main = snapshot.Child("layer1-main").Value.ToString();
 									string[] items = layer1Main.Split(',');
 									
 									foreach (string item in items)
@@ -127,9 +125,9 @@ namespace HutongGames.PlayMaker.Actions
 
 
                                 string layer1Shadow = string.Empty;
-								if(curGame.Child("layer1-shadow") != null && curGame.Child("layer1-shadow").Value != null)
+								if(snapshot.Child("layer1-shadow") != null && snapshot.Child("layer1-shadow").Value != null)
 								{
-									layer1Shadow = curGame.Child("layer1-shadow").Value.ToString();
+									layer1Shadow = snapshot.Child("layer1-shadow").Value.ToString();
 									string[] items = layer1Shadow.Split(',');
 									
 									foreach (string item in items)
@@ -140,9 +138,9 @@ namespace HutongGames.PlayMaker.Actions
 
 
                                 string layer2Pattern1 = string.Empty;
-								if(curGame.Child("layer2-pattern1") != null && curGame.Child("layer2-pattern1").Value != null)
+								if(snapshot.Child("layer2-pattern1") != null && snapshot.Child("layer2-pattern1").Value != null)
 								{
-									layer2Pattern1 = curGame.Child("layer2-pattern1").Value.ToString();
+									layer2Pattern1 = snapshot.Child("layer2-pattern1").Value.ToString();
 									string[] items = layer2Pattern1.Split(',');
 									
 									foreach (string item in items)
@@ -153,9 +151,9 @@ namespace HutongGames.PlayMaker.Actions
 
 
                                 string layer2Pattern2 = string.Empty;
-								if(curGame.Child("layer2-pattern2") != null && curGame.Child("layer2-pattern2").Value != null)
+								if(snapshot.Child("layer2-pattern2") != null && snapshot.Child("layer2-pattern2").Value != null)
 								{
-									layer2Pattern2 = curGame.Child("layer2-pattern2").Value.ToString();
+									layer2Pattern2 = snapshot.Child("layer2-pattern2").Value.ToString();
 									string[] items = layer2Pattern2.Split(',');
 									
 									foreach (string item in items)
@@ -165,9 +163,9 @@ namespace HutongGames.PlayMaker.Actions
 								}
 
 								string layerPalette = string.Empty;
-								if(curGame.Child("layer-palette") != null && curGame.Child("layer-palette").Value != null)
+								if(snapshot.Child("layer-palette") != null && snapshot.Child("layer-palette").Value != null)
 								{
-									layerPalette = curGame.Child("layer-palette").Value.ToString();
+									layerPalette = snapshot.Child("layer-palette").Value.ToString();
 									string[] items = layerPalette.Split(',');
 									
 									foreach (string item in items)
