@@ -47,10 +47,10 @@ public class LoadGameBaseFromCache : FsmStateAction
 
 				// This needs the user's bases already in GameDataStore, so the user base load must
 				// run before this one.
-				UserBaseDict userCount = gameDataStore.isBaseUserOwned(baseDict.key);
-				if(userCount!=null)
+				UserBaseDict userBase = gameDataStore.isBaseUserOwned(baseDict.key);
+				if(userBase!=null)
 				{
-					baseDict.userBaseCount = userCount.count;
+					baseDict.userBaseCount = userBase.count;
 				}
 			}
 

@@ -36,19 +36,19 @@ public class LoadGamePaletteFromCache : FsmStateAction
 			GamePaletteCache file = new GamePaletteCache ();
 			file.loadFromDisk();
 			cellPaletteStore.cells = file.palettes;
-			foreach (CellPaletteDict obj in cellPaletteStore.cells)
+			foreach (CellPaletteDict paletteDict in cellPaletteStore.cells)
 			{
-				obj.makeSprite();
+				paletteDict.makeSprite();
 				// The count is reset first so a palette the user does not own reads 0 rather than
 				// a stale value.
-				obj.userPaletteCount = 0;
+				paletteDict.userPaletteCount = 0;
 
 				// This needs the user's palettes already in GameDataStore, so they must be loaded
 				// before this action runs.
-				UserPaletteDict userCount = gameDataStore.isPaletteUserOwned(obj.key);
-				if(userCount!=null)
+				UserPaletteDict userPalette = gameDataStore.isPaletteUserOwned(paletteDict.key);
+				if(userPalette!=null)
 				{
-					obj.userPaletteCount = userCount.count;
+					paletteDict.userPaletteCount = userPalette.count;
 				}
 			}
 

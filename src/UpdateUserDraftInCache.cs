@@ -44,7 +44,6 @@ public class UpdateUserDraftInCache : FsmStateAction {
 
       editorContext.userDraftDict.updateLayers(sprite.texture);
 
-      Image petImg = editorContext.userDraftDict.petImage;
 
       //save to disk, but with just this one editing draft as a fsm variable
       UserDraftEditCache userDraftEditCache = new UserDraftEditCache();

@@ -72,12 +72,12 @@ public class UpdateUserPaletteInCache : FsmStateAction {
         userPaletteDict.colors.Clear();
         // colors is parsed as "r,g,b;r,g,b" with 0–255 integers. For example, "255,0,0" becomes
         // Color(1,0,0). An empty or malformed item throws, and the catch sends failureEvent.
-        string[] split = colors.Value.Split(';');
-        foreach(string item in split){
-          string[] split2 = item.Split(',');
-          int r = System.Convert.ToInt32(split2[0]);
-          int g = System.Convert.ToInt32(split2[1]);
-          int b = System.Convert.ToInt32(split2[2]);
+        string[] items = colors.Value.Split(';');
+        foreach(string item in items){
+          string[] rgb = item.Split(',');
+          int r = System.Convert.ToInt32(rgb[0]);
+          int g = System.Convert.ToInt32(rgb[1]);
+          int b = System.Convert.ToInt32(rgb[2]);
 
           userPaletteDict.colors.Add(new Color(r / 255f, g / 255f, b / 255f));
         }
