@@ -26,7 +26,7 @@ public class CellPalettePurchase : FsmStateAction
 
 	void DoSetColorValue()
 	{
-		Color _prev;
+		Color color;
 		int i = 0;
 		
 		GameObject go = Fsm.GetOwnerDefaultTarget(gameObject0);
@@ -34,14 +34,14 @@ public class CellPalettePurchase : FsmStateAction
 		// Each item must have three 0–255 integers, or Convert throws. Items past the sixth reuse
 		// gameObject5's target.
 		string s = Convert.ToString(colorStr);
-		string[] split = s.Split(';');
-		foreach(string item in split){
-			string[] split2 = item.Split(',');
-			int r = System.Convert.ToInt32(split2[0]);
-			int g = System.Convert.ToInt32(split2[1]);
-			int b = System.Convert.ToInt32(split2[2]);
+		string[] items = s.Split(';');
+		foreach(string item in items){
+			string[] rgb = item.Split(',');
+			int r = System.Convert.ToInt32(rgb[0]);
+			int g = System.Convert.ToInt32(rgb[1]);
+			int b = System.Convert.ToInt32(rgb[2]);
 
-			_prev = new Color((float)r / 255f, (float)g / 255f, (float)b / 255f);
+			color = new Color(r / 255f, g / 255f, b / 255f);
 
 			if (i == 1){
 				go = Fsm.GetOwnerDefaultTarget(gameObject1);
@@ -62,7 +62,7 @@ public class CellPalettePurchase : FsmStateAction
 			if (go != null){
 				var renderer = go.GetComponent<UnityEngine.UI.Graphic>();
 				// Alpha is reset to 1 and does not keep the graphic's previous alpha.
-				renderer.color = new Color(_prev.r, _prev.g, _prev.b);
+				renderer.color = new Color(color.r, color.g, color.b);
 			}
 
 			i++;

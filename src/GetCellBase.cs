@@ -57,7 +57,6 @@ public class GetCellBase : FsmStateAction
                         
                         foreach (DataSnapshot dtlSnapshot in snapshot.Children)
                         {
-                            string key = dtlSnapshot.GetRawJsonValue();
                             long uploaded = System.Convert.ToInt64(dtlSnapshot.Child("uploaded").Value.ToString());
                             int size = System.Convert.ToInt32(dtlSnapshot.Child("size").Value.ToString());
                             int coins = System.Convert.ToInt32(dtlSnapshot.Child("coins").Value.ToString());
@@ -66,8 +65,7 @@ public class GetCellBase : FsmStateAction
                             string name = dtlSnapshot.Child("name").Value.ToString();
 
                             CellBaseDict cell = new CellBaseDict();
-                            // The node key, not the raw JSON read above, identifies the base and
-                            // is matched against owned bases.
+                            // The node key identifies the base and is matched against owned bases.
                             cell.key = dtlSnapshot.Key;
                             cell.uploaded = uploaded;
                             cell.size = size;

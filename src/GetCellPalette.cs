@@ -57,8 +57,6 @@ public class GetCellPalette : FsmStateAction
                         {
                         cellPaletteStore.cells.Clear();
 
-                        // Counts palettes added but is never read afterwards.
-                        int sookLot = 0;
                         foreach (DataSnapshot dtlSnapshot in snapshot.Children)
                         {                            
                             long uploaded = System.Convert.ToInt64(dtlSnapshot.Child("uploaded").Value.ToString());
@@ -103,17 +101,17 @@ public class GetCellPalette : FsmStateAction
                                 // Colors are separated by ';' and each is "r,g,b" in 0..255;
                                 // "255,0,0;0,0,255" gives red then blue. An entry with fewer than
                                 // three parts throws on the index.
-                                string[] layerPatterns = layerColors.Split(';');
+                                string[] colorItems = layerColors.Split(';');
 
-                                foreach (string layerPattern in layerPatterns)
+                                foreach (string colorItem in colorItems)
                                 {
-                                    string[] pattern = layerPattern.Split(',');
-                                    int r = System.Convert.ToInt32(pattern[0]);
-                                    int g = System.Convert.ToInt32(pattern[1]);
-                                    int b = System.Convert.ToInt32(pattern[2]);
+                                    string[] rgb = colorItem.Split(',');
+                                    int r = System.Convert.ToInt32(rgb[0]);
+                                    int g = System.Convert.ToInt32(rgb[1]);
+                                    int b = System.Convert.ToInt32(rgb[2]);
                                     // Divides by 255 to reach Unity's 0..1 range; 128 becomes
                                     // about 0.502.
-                                    cell.colors.Add(new Color((float)r / 255f, (float)g / 255f, (float)b / 255f));
+                                    cell.colors.Add(new Color(r / 255f, g / 255f, b / 255f));
 
                                 }
 
@@ -134,7 +132,6 @@ public class GetCellPalette : FsmStateAction
                             }
 
                             cellPaletteStore.cells.Add(cell);
-                            sookLot++;
                         }
 
                         // Uses the same event name as the base loader; it signals that the

@@ -50,34 +50,34 @@ public class GetUserPalettes : FsmStateAction
 					// as failure, not as an empty success.
 					if (snapshot.Value != null)
 					{
-						foreach (DataSnapshot obj in snapshot.Children) 
+						foreach (DataSnapshot paletteSnapshot in snapshot.Children) 
 						{	
 							UserPaletteDict newDict = new UserPaletteDict();
-							newDict.key = obj.Key.ToString();
+							newDict.key = paletteSnapshot.Key.ToString();
 							// count and max must be present on every palette; a missing one throws
 							// inside the callback, outside the surrounding try.
-							newDict.count = Convert.ToInt32(obj.Child("count").Value.ToString());
-							newDict.max = Convert.ToInt32(obj.Child("max").Value.ToString());
+							newDict.count = Convert.ToInt32(paletteSnapshot.Child("count").Value.ToString());
+							newDict.max = Convert.ToInt32(paletteSnapshot.Child("max").Value.ToString());
 							string colors = string.Empty;
-							if (obj.Child("colors") != null && obj.Child("colors").Value != null)
+							if (paletteSnapshot.Child("colors") != null && paletteSnapshot.Child("colors").Value != null)
 							{
-								colors = obj.Child("colors").Value.ToString();
+								colors = paletteSnapshot.Child("colors").Value.ToString();
 								// Colours are stored as "R,G,B;R,G,B", each channel 0-255, e.g.
 								// "255,128,0" gives Color(1, 0.502, 0).
-								string[] array = colors.Split(';');
-								foreach (string colorKey in array)
+								string[] colorItems = colors.Split(';');
+								foreach (string colorItem in colorItems)
 								{
-									string[] array2 = colorKey.Split(',');
-									int R = Convert.ToInt32(array2[0]);
-									int G = Convert.ToInt32(array2[1]);
-									int B = Convert.ToInt32(array2[2]);
-									newDict.colors.Add(new Color((float)(R/255f), (float)(G/255f), (float)(B/255f)) );
+									string[] rgb = colorItem.Split(',');
+									int R = Convert.ToInt32(rgb[0]);
+									int G = Convert.ToInt32(rgb[1]);
+									int B = Convert.ToInt32(rgb[2]);
+									newDict.colors.Add(new Color(R/255f, G/255f, B/255f) );
 								}
 							}
 
-							if (obj.Child("drafts") != null && obj.Child("drafts").Value != null)
+							if (paletteSnapshot.Child("drafts") != null && paletteSnapshot.Child("drafts").Value != null)
 							{
-								DataSnapshot draftKeys = obj.Child("drafts");
+								DataSnapshot draftKeys = paletteSnapshot.Child("drafts");
 								foreach (DataSnapshot draftKey in draftKeys.Children) 
 								{
 									if (draftKey != null && draftKey.Value != null)

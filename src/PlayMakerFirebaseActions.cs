@@ -190,11 +190,11 @@ public class AddDefaultUserPalette : FsmStateAction
             userPalette.count = -99999;
             userPalette.max = -99999;
 
-            string s = "255,255,255;222,222,222;163,173,171;104,131,126;22,152,134;125,201,185";
-            string[] arrays = s.Split(';');
-            foreach (string arr in arrays)
+            string colorStr = "255,255,255;222,222,222;163,173,171;104,131,126;22,152,134;125,201,185";
+            string[] items = colorStr.Split(';');
+            foreach (string item in items)
             {
-                string[] rgb = arr.Split(',');
+                string[] rgb = item.Split(',');
                 int r = Convert.ToInt32(rgb[0]);
                 int g = Convert.ToInt32(rgb[1]);
                 int b = Convert.ToInt32(rgb[2]);
@@ -356,7 +356,7 @@ public class AddPalette : FsmStateAction
         }
         else
         {
-            bool isNew = false;
+            bool isOwned = false;
             foreach (UserPaletteDict up in gameDataStore.palettes)
             {
                 if (up.key.Equals(paletteId.Value))
@@ -365,10 +365,10 @@ public class AddPalette : FsmStateAction
                     childUpdates["/user-palettes/" + userId.Value + "/" + paletteId.Value + "/max"] = quantity.Value + up.max;
                     childUpdates["/user-palettes/" + userId.Value + "/" + paletteId.Value + "/colors"] = colors.Value;
 
-                    isNew = true;
+                    isOwned = true;
                 }
             }
-            if (!isNew)
+            if (!isOwned)
             {
                 childUpdates["/user-palettes/" + userId.Value + "/" + paletteId.Value + "/count"] = quantity.Value;
                 childUpdates["/user-palettes/" + userId.Value + "/" + paletteId.Value + "/max"] = quantity.Value;

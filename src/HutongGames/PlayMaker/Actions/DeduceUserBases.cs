@@ -45,11 +45,10 @@ namespace HutongGames.PlayMaker.Actions
 				refUserBase.RunTransaction(mutableData => {
 						
 						int count = 0;
-						UserBaseDict userBaseDict = ownedBase;
 						
-						if(userBaseDict != null)
+						if(ownedBase != null)
 						{
-							count = userBaseDict.count;
+							count = ownedBase.count;
 						}
 						
 						
