@@ -17,7 +17,7 @@ public class DevEditUserData : MonoBehaviour {
 		DBRef.UserProfileReference.OrderByChild("usernameToLower").EqualTo(Username.text.ToLower()).GetValueAsync().ContinueWith(task => MainThread.Run(() => {
 			Debug.Log("task is " + task);
 			// A null Value means no profile matched the username.
-			if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled && task.Result.Value != null)
+			if (task.IsCompletedSuccessfully && task.Result.Value != null)
 			{
 				Debug.Log("task completed, result.value " + task.Result.Value);
 				// If several profiles share the name, the last child's userId is shown.

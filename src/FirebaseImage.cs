@@ -29,8 +29,8 @@ public class FirebaseImage : MonoBehaviour
         Texture2D tex = www.texture;
         tex.filterMode = FilterMode.Point;
 
-        Image img = GetComponent<Image>();
-        img.sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+        Image image = GetComponent<Image>();
+        image.sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), new Vector2(0.5f, 0.5f));
 
         RectTransform rect = GetComponent<RectTransform>();
         rect.sizeDelta = new Vector2(size, size);

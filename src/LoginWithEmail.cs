@@ -51,8 +51,7 @@ public class LoginWithEmail : FsmStateAction
 						}
 
 						authUser = task.Result;
-            DBUserMgr dbUser = DBUserMgr.Instance;
-            dbUser.UserIdSet(authUser.UserId);
+						DBUserMgr.Instance.UserIdSet(authUser.UserId);
 
 						OnAuthUserLoggedIn();
 				}));

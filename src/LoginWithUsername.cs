@@ -83,8 +83,7 @@ public class LoginWithUsername : FsmStateAction
 						Debug.Log("LoginWithUsername::authuser is "+ authUser);
 						authUser = task.Result;
 						Debug.Log("LoginWithUsername::authuser after task.result is "+ authUser);
-            DBUserMgr dbUser = DBUserMgr.Instance;
-            dbUser.UserIdSet(authUser.UserId);
+						DBUserMgr.Instance.UserIdSet(authUser.UserId);
 
 						OnAuthUserLoggedIn();
 				}));
@@ -95,8 +94,7 @@ public class LoginWithUsername : FsmStateAction
 				Debug.LogFormat("Firebase user signed in successfully: {0} ({1})", authUser.DisplayName, authUser.UserId);
 				Debug.LogError(authUser.UserId);
 				userId.Value = authUser.UserId;
-				DBUserMgr dbUser = DBUserMgr.Instance;
-				dbUser.UserIdSet(authUser.UserId);
+				DBUserMgr.Instance.UserIdSet(authUser.UserId);
 				Fsm.Event(userLoginEvent);
 		}
 

@@ -40,7 +40,7 @@ public class OptionPopViewController : ViewController, ICollectionViewDelegate
 	private Dictionary<eOptionButton, System.Action<object>> AllButton { get { return CurrentSceneInfo != null ? CurrentSceneInfo.ButtonPair : null; } }
 	private PetInfo PetInfo { get { return CurrentSceneInfo.PetInfo; } }
 	private OptionSceneType OptionType { get { return CurrentSceneInfo.SceneType; } }
-	private eOptionButton ReresponseTradeType { get { return CurrentSceneInfo.ReresponseTradeType; } }
+	private eOptionButton ResponseTradeType { get { return CurrentSceneInfo.ResponseTradeType; } }
 	#endregion
 
 	#region Unity Life Cycle
@@ -96,19 +96,19 @@ public class OptionPopViewController : ViewController, ICollectionViewDelegate
 		{
 			TradeView.gameObject.SetActive(true);
 			// Any other response type leaves the trade view's title, text and colour as they were.
-			if (ReresponseTradeType == eOptionButton.TradeAccept)
+			if (ResponseTradeType == eOptionButton.TradeAccept)
 			{
 				TradeView.Title.text = "Accept Trade";
 				TradeView.Description.text = string.Format("Are you sure you want to accept this trade?");
 				TradeView.TradeTypeImage.color = AllColor.TradeAccept;
 			}
-			else if (ReresponseTradeType == eOptionButton.TradeSend)
+			else if (ResponseTradeType == eOptionButton.TradeSend)
 			{
 				TradeView.Title.text = "Send Trade";
 				TradeView.Description.text = string.Format("Are you sure you want to send this trade?");
 				TradeView.TradeTypeImage.color = AllColor.TradeSend;
 			}
-			else if (ReresponseTradeType == eOptionButton.TradeCancel)
+			else if (ResponseTradeType == eOptionButton.TradeCancel)
 			{
 				TradeView.Title.text = "Cancel Trade";
 				TradeView.Description.text = string.Format("Are you sure you want to cancel this trade?");

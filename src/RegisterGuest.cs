@@ -47,8 +47,7 @@ public class RegisterGuest : FsmStateAction
 						}
 
 						authUser = task.Result;
-            DBUserMgr dbUser = DBUserMgr.Instance;
-            dbUser.UserIdSet(authUser.UserId);
+						DBUserMgr.Instance.UserIdSet(authUser.UserId);
 						OnAuthUserCreated();
 				}));
 		}

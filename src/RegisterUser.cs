@@ -47,8 +47,7 @@ public class RegisterUser : FsmStateAction
 						}
 
 						authUser = task.Result;
-            DBUserMgr dbUser = DBUserMgr.Instance;
-            dbUser.UserIdSet(authUser.UserId);
+						DBUserMgr.Instance.UserIdSet(authUser.UserId);
 						OnAuthUserCreated();
 				}));
 		}
@@ -77,8 +76,7 @@ public class RegisterUser : FsmStateAction
 						if (task.IsFaulted) {
 								OnFailure(task.Exception.ToString());
 						} else if (task.IsCompletedSuccessfully) {
-								DBUserMgr dbUser = DBUserMgr.Instance;
-								dbUser.UserIdSet(authUser.UserId);
+								DBUserMgr.Instance.UserIdSet(authUser.UserId);
 								OnDbUserCreated();
 						} else {
 								// This message becomes part of the text the player sees, because

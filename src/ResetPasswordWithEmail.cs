@@ -71,8 +71,8 @@ public class ResetPasswordWithEmail : FsmStateAction
 						}
 						
 						string src = email.Value;
-						string pttn = @"(?<=[\w]{1})[\w-\._\+%]*(?=[\w]{1}@)";
-						string replacedStr = Regex.Replace(src, pttn,
+						string pattern = @"(?<=[\w]{1})[\w-\._\+%]*(?=[\w]{1}@)";
+						string replacedStr = Regex.Replace(src, pattern,
 						                                   m => new string('*', m.Length));
 
 

@@ -47,7 +47,7 @@ public class OptionScene : SceneInfo
 	public List<eOptionButton> KeyOrder = new List<eOptionButton>();
 	public Dictionary<eOptionButton, Action<object>> ButtonPair = new Dictionary<eOptionButton, Action<object>>();
 	public OptionSceneType SceneType;
-	public eOptionButton ReresponseTradeType;
+	public eOptionButton ResponseTradeType;
 	public PetInfo PetInfo;
 }
 

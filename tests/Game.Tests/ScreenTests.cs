@@ -221,7 +221,7 @@ public class ScreenTests : GameTest
 	public void ATradeButtonHandsOnTheTypedMessageAndCancelCloses()
 	{
 		object sent = null;
-		OptionScene scene = new OptionScene { SceneType = OptionSceneType.TradeConfirm, ReresponseTradeType = eOptionButton.TradeSend };
+		OptionScene scene = new OptionScene { SceneType = OptionSceneType.TradeConfirm, ResponseTradeType = eOptionButton.TradeSend };
 		scene.KeyOrder.Add(eOptionButton.TradeSend);
 		scene.ButtonPair[eOptionButton.TradeSend] = o => sent = o;
 		OptionPopViewController popup = Options(scene, out Receiver opener);
