@@ -16,12 +16,12 @@ public class ClothesClosetViewController : ViewController {
     }
 
     public void openClothesCloset() {
-        System.Action<string, string> onPopUpDestroyed = (clothingType, collarzSaved) => {
+        System.Action<string, string> onPopUpDestroyed = (clothingType, clothingItem) => {
             // "nochange" means the popup closed without a pick, so the pet keeps its clothes.
             if (clothingType == "nochange")
                 return;
 
-            dressPet(clothingType, collarzSaved);
+            dressPet(clothingType, clothingItem);
         };
         LoadPopUpScene(eScene.PetClothing_Popup, onPopUpDestroyed);
     }

@@ -38,11 +38,9 @@ public class JobItemView : TableViewCell
 
 
         //check if pet will expire this job
-        long timestamp = pet.CreationTimestamp;
-        var dtDateTime = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
         // CreationTimestamp is taken as Unix epoch milliseconds, e.g. 86400000 is one day after
         // the epoch.
-        System.DateTime created = dtDateTime.AddMilliseconds(timestamp).ToLocalTime();
+        System.DateTime created = Utility.EpochStart.AddMilliseconds(pet.CreationTimestamp).ToLocalTime();
         System.DateTime today = System.DateTime.Now;
         // Whole days only, truncated: 30.9 days counts as 30, so experience is still given until
         // more than 30 full days have passed.

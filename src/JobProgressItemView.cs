@@ -129,9 +129,6 @@ public class JobProgressItemView : MonoBehaviour
 					Debug.Log("job do unpause");
 					string[] v = jobkvp.Value.Split (';');
 					int reqtimemin = int.Parse (v [1]);
-					long unixtimePet = petCache.CreationTimestamp;
-					DateTime dtPet = new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds (unixtimePet).ToLocalTime ();
-					DateTime dtNow = DateTime.Now;
 					timeReqSec = reqtimemin * 60;
 					long stamp = 0;
 					if (v.Length >= 6) {
@@ -139,8 +136,8 @@ public class JobProgressItemView : MonoBehaviour
 						// exceeds any requirement and the job shows as complete.
 						stamp = long.Parse (v [5].Substring (0, v [5].Length - 3));
 					}
-					DateTime kh = FromUnixTime (stamp);
-					TimeSpan span = DateTime.UtcNow.Subtract (kh);
+					DateTime startTime = FromUnixTime (stamp);
+					TimeSpan span = DateTime.UtcNow.Subtract (startTime);
 					int totalsec = (int)Math.Round (span.TotalSeconds, 0);
 					if (totalsec < timeReqSec) {
 					
@@ -151,7 +148,7 @@ public class JobProgressItemView : MonoBehaviour
 						string output = hours.ToString ("00") + ":" + minutes.ToString ("00") + ":" + seconds.ToString ("00");
 
 						TimeSlider.GetComponentInChildren<Text> ().text = output;
-						TimeSlider.value = (float)totalsec / (float)timeReqSec;
+						TimeSlider.value = (float)totalsec / timeReqSec;
 						Debug.Log ("set new time to " + output);
 					} else {
 						setJobComplete ();
@@ -187,7 +184,7 @@ public class JobProgressItemView : MonoBehaviour
 		int expRwd = int.Parse (jobValue [4]);
 
 		long unixtimePet = pet.CreationTimestamp;
-		DateTime dtPet = new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds (unixtimePet).ToLocalTime ();
+		DateTime dtPet = epoch.AddMilliseconds (unixtimePet).ToLocalTime ();
 		DateTime dtNow = DateTime.Now;
 		int ageDiff = (int)dtNow.Subtract (dtPet).TotalDays;
 		//post skip rule. Pet retired or age > 30
@@ -206,15 +203,14 @@ public class JobProgressItemView : MonoBehaviour
 			ExpRwd.transform.parent.gameObject.SetActive (false);
 		}
 		string spritePath = "Sprites/ico_main/ico_jobz";
-		Sprite[] thisSprite = Resources.LoadAll<Sprite> (spritePath);
+		Sprite[] jobSprites = Resources.LoadAll<Sprite> (spritePath);
 		// Single throws unless exactly one sprite matches the lower-cased job name.
-		Sprite s = thisSprite.Single (_s => _s.name == jobName.ToLower ());
-		JobImage.sprite = s;
+		JobImage.sprite = jobSprites.Single (sprite => sprite.name == jobName.ToLower ());
 		CoinRwd.text = coinRwd.ToString ();
 		ExpRwd.text = expRwd.ToString ();
 		JobTitle.text = jobName;
-		DateTime kh = FromUnixTime (stamp);
-		TimeSpan span = DateTime.UtcNow.Subtract (kh);
+		DateTime startTime = FromUnixTime (stamp);
+		TimeSpan span = DateTime.UtcNow.Subtract (startTime);
 		int totalsec = (int)Math.Round (span.TotalSeconds, 0);
 		if (totalsec < timeReqSec) {
 			int timeleftsec = timeReqSec - totalsec;
@@ -225,7 +221,7 @@ public class JobProgressItemView : MonoBehaviour
 			string output = hours.ToString ("00") + ":" + minutes.ToString ("00") + ":" + seconds.ToString ("00");
 
 			TimeSlider.GetComponentInChildren<Text> ().text = output;
-			TimeSlider.value = (float)totalsec / (float)timeReqSec;
+			TimeSlider.value = (float)totalsec / timeReqSec;
 		
 			int hurryCost = 1;
 			bool watchAd = false;
@@ -295,7 +291,7 @@ public class JobProgressItemView : MonoBehaviour
 				string output = hours.ToString ("00") + ":" + minutes.ToString ("00") + ":" + seconds.ToString ("00");
 				TimeSlider.GetComponentInChildren<Text> ().text = output;
 				int realseconds = seconds + (minutes * 60) + (hours * 60 * 60);
-				TimeSlider.value = (float)(timeReqSec - realseconds) / (float)timeReqSec;
+				TimeSlider.value = (float)(timeReqSec - realseconds) / timeReqSec;
 			}
 
 			if (TimeSlider.value >= 1f) {
@@ -468,7 +464,7 @@ public class JobProgressItemView : MonoBehaviour
 	}
 
 	void playRewardAd(){
-		float timeWatcnhAdStart = Time.time;
+		float timeWatchAdStart = Time.time;
 		Debug.Log (Time.time);
 		try{
 			Advertisements.Instance.ShowRewardedVideo(getRewardsFromVideo);
@@ -476,7 +472,7 @@ public class JobProgressItemView : MonoBehaviour
 			Debug.Log (Time.time);
 			Debug.Log (e.GetType ());
 			// If showing the ad throws after 28 seconds or more of play, it is counted as watched.
-			if(Time.time - timeWatcnhAdStart > 28) { //saw ad for 28 sec
+			if(Time.time - timeWatchAdStart > 28) { //saw ad for 28 sec
 				AdWatched = true;
 			}
 		}					
@@ -537,7 +533,7 @@ public class JobProgressItemView : MonoBehaviour
 		};
 
 		long unixtimePet = petCache.CreationTimestamp;
-		DateTime dtPet = new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds (unixtimePet).ToLocalTime ();
+		DateTime dtPet = epoch.AddMilliseconds (unixtimePet).ToLocalTime ();
 		DateTime dtNow = DateTime.Now;
 		int diff = (int)dtNow.Subtract (dtPet).TotalDays;
 		if (petCache.IsRetired || diff > 30) {
@@ -589,8 +585,7 @@ public class JobProgressItemView : MonoBehaviour
 
 	void onPetLevelUp (int oldLv, int oldExp)
 	{
-		Dictionary<int, int> levelExp = new Dictionary<int, int> ();
-		levelExp = SettingMgr.Instance.LevelExp;
+		Dictionary<int, int> levelExp = SettingMgr.Instance.LevelExp;
 		// Fill is measured against the next level's threshold, clamped to 2..5; at level 5 the bar
 		// just stays full.
 		int lv = oldLv + 1;
@@ -600,8 +595,8 @@ public class JobProgressItemView : MonoBehaviour
 		float newValue = 0;
 
 		if (oldLv < 5) {
-			origValue = (float)oldExp / (float)levelExp [lv];
-			newValue = (float)petCache.TotalExpCount / (float)levelExp [lv];
+			origValue = (float)oldExp / levelExp [lv];
+			newValue = (float)petCache.TotalExpCount / levelExp [lv];
 			CollectLevelSlider.value = origValue;
 			StartCoroutine (updateExpSlider (.02f, origValue, newValue));
 		} else {
@@ -634,13 +629,12 @@ public class JobProgressItemView : MonoBehaviour
 
 	void setCollectJobPopupUI (int oldLv, int oldExp)
 	{
-		Dictionary<int, int> levelExp = new Dictionary<int, int> ();
-		levelExp = SettingMgr.Instance.LevelExp;
+		Dictionary<int, int> levelExp = SettingMgr.Instance.LevelExp;
 		int lv = oldLv + 1;
 		lv = Mathf.Clamp (lv, 2, 5);
 		CollectTitleText.text = string.Format (LocalizationManager.GetTranslation ("Jobz_Complete"), PetName.text);
 		// exp
-		float newValue = (float)oldExp / (float)levelExp [lv];
+		float newValue = (float)oldExp / levelExp [lv];
 		newValue = Mathf.Clamp (newValue, 0, 1);
 		CollectLevelSlider.value = newValue;
 		setLevelTextColor (oldLv);

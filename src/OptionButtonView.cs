@@ -24,7 +24,7 @@ public class OptionButtonView : MonoBehaviour
     /// Set only by SwitchButton for Delete and cleared after the first click, so a Delete button
     /// asks once and then acts on every later click.
     /// </summary>
-    bool NeedComfirm;
+    bool NeedConfirm;
 
     public void SetButton(eOptionButton name)
     {
@@ -38,10 +38,10 @@ public class OptionButtonView : MonoBehaviour
         // one click.
         OptionButton.onClick.AddListener(delegate
         {
-            if (NeedComfirm)
+            if (NeedConfirm)
             {
-                NeedComfirm = false;
-                SetComfirmedUI(ButtonType);
+                NeedConfirm = false;
+                SetConfirmedUI(ButtonType);
             }
             else
             {
@@ -53,7 +53,7 @@ public class OptionButtonView : MonoBehaviour
     /// Second look of a button that asked for confirmation; any type other than Delete hides the
     /// button.
     /// </summary>
-    void SetComfirmedUI(eOptionButton buttonType)
+    void SetConfirmedUI(eOptionButton buttonType)
     {
         switch (buttonType)
         {
@@ -90,7 +90,7 @@ public class OptionButtonView : MonoBehaviour
                 SuffixText.gameObject.SetActive(false);
                 PrefixText.text = "DELETE";
                 PrefixText.color = Color.red;
-                NeedComfirm = true;
+                NeedConfirm = true;
                 // Reading and writing the colors back unchanged leaves the button's colors as they
                 // were.
                 ColorBlock a = OptionButton.colors;
@@ -101,7 +101,7 @@ public class OptionButtonView : MonoBehaviour
                 GemIcon.gameObject.SetActive(false);
                 SuffixText.gameObject.SetActive(false);
                 PrefixText.text = "EDIT INFO";
-                NeedComfirm = false;
+                NeedConfirm = false;
                 ColorBlock b = OptionButton.colors;
                 OptionButton.colors = b;
                 break;
@@ -111,7 +111,7 @@ public class OptionButtonView : MonoBehaviour
                 SuffixText.gameObject.SetActive(false);
                 PrefixText.text = "ACCEPT TRADE";
                 PrefixText.color = Color.white;
-                NeedComfirm = false;
+                NeedConfirm = false;
                 ColorBlock c = OptionButton.colors;
                 OptionButton.colors = c;
                 break;
@@ -121,7 +121,7 @@ public class OptionButtonView : MonoBehaviour
                 SuffixText.gameObject.SetActive(false);
                 PrefixText.text = "SEND TRADE";
                 PrefixText.color = Color.white;
-                NeedComfirm = false;
+                NeedConfirm = false;
                 ColorBlock d = OptionButton.colors;
                 OptionButton.colors = d;
                 break;
@@ -131,7 +131,7 @@ public class OptionButtonView : MonoBehaviour
                 SuffixText.gameObject.SetActive(false);
                 PrefixText.text = "CANCEL TRADE";
                 PrefixText.color = Color.red;
-                NeedComfirm = false;
+                NeedConfirm = false;
                 ColorBlock e = OptionButton.colors;
                 OptionButton.colors = e;
                 break;

@@ -138,11 +138,10 @@ public class PetzCollectionSwapper : MonoBehaviour {
                     if (emptyPet.activeSelf) {
                         emptyPet.SetActive(false);
                     }
-                    GameObject PetObj = Instantiate(PetInCagePrefab, Vector3.zero, Quaternion.identity, PetPool);
-                    PetView petView = PetObj.GetComponent<PetView>();
+                    GameObject petObj = Instantiate(PetInCagePrefab, Vector3.zero, Quaternion.identity, PetPool);
+                    PetView petView = petObj.GetComponent<PetView>();
                     CachePetBox.Add(petView);
-                    PetInfo pet = petInfo;
-                    petView.SetPet(pet);
+                    petView.SetPet(petInfo);
                     petView.GetComponentInChildren<Button>().onClick.AddListener(() => {
                         doCloseSwapper();
 
@@ -150,7 +149,7 @@ public class PetzCollectionSwapper : MonoBehaviour {
                         // removes the pet from the box that was showing when its view was made.
                         boxPetz[boxId].Remove(petInfo.PetId);
                         activePetz.Add(petInfo.PetId);
-                        MyHome3D.SpawnSinglePet3D(pet);
+                        MyHome3D.SpawnSinglePet3D(petInfo);
                     });
                 }
             });

@@ -92,11 +92,11 @@ public class SelectPetPopupViewController : ViewController, UI.IClickPetInfo
                 if(pet.CurrentOwner == userId && !pet.IsWorking)
                 {
                     var petViewGO = GameObject.Instantiate(PetViewPrefab, Vector3.zero, Quaternion.identity, Transform2SpawnPet);
-                    var PetView = petViewGO.GetComponent<SelectPetView>();
-                    CacheAllView.Add(PetView);
+                    var selectPetView = petViewGO.GetComponent<SelectPetView>();
+                    CacheAllView.Add(selectPetView);
 
-                    PetView.SetNormalPet(pet);
-                    PetView.SetMode(SelectPetView.SelectMode.Single);
+                    selectPetView.SetNormalPet(pet);
+                    selectPetView.SetMode(SelectPetView.SelectMode.Single);
                 }
             });
         }
@@ -132,18 +132,18 @@ public class SelectPetPopupViewController : ViewController, UI.IClickPetInfo
         notEnoughPopup.SetActive(true);
     }
 
-    void UI.IClickPetInfo.OnClickPet(PetInfo _petInfo)
+    void UI.IClickPetInfo.OnClickPet(PetInfo petInfo)
     {
-        var lv = _petInfo.Level;
+        var lv = petInfo.Level;
         // Level is clamped to 1..5 before the check, e.g. level 8 counts as 5 and level 0 as 1, so
         // a lvReq above 5 can never be met.
         lv = Mathf.Clamp(lv, 1, 5);
-        if(_petInfo.TotalLikeCount >= likeReq && lv >= lvReq)
+        if(petInfo.TotalLikeCount >= likeReq && lv >= lvReq)
         {
             // The pet is marked working locally and through DBPetMgr before the callback runs.
-            _petInfo.IsWorking = true;
-            DBPetMgr.Instance.SetJobStatus(_petInfo.PetId, true);
-            if (closeScene != null) { closeScene(_petInfo); }
+            petInfo.IsWorking = true;
+            DBPetMgr.Instance.SetJobStatus(petInfo.PetId, true);
+            if (closeScene != null) { closeScene(petInfo); }
             UnloadSelfScene();
         }
         else
@@ -154,7 +154,7 @@ public class SelectPetPopupViewController : ViewController, UI.IClickPetInfo
             {
                 string2Pass = "level";
             }
-            else if(_petInfo.TotalLikeCount < likeReq)
+            else if(petInfo.TotalLikeCount < likeReq)
             {
                 string2Pass = "like";
             }

@@ -52,10 +52,6 @@ public class StatzItemView : MonoBehaviour
             petType = "Unnamed";
         }
 
-        int jobForThisPet = 1;
-        if (jobForThisPet <= 0)
-            jobForThisPet = 1;
-
         CreatePostTitle.text = "Post about " + petType;
 
         var finalPrice = 75;
@@ -127,11 +123,9 @@ public class StatzItemView : MonoBehaviour
             PetName.GetComponent<Outline>().effectColor = colorPink;
         }
 
-        long creationTimestamp = pet.CreationTimestamp;
-        DateTime baseTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         // CreationTimestamp is read as Unix milliseconds UTC and converted to local time before
         // comparing with DateTime.Now.
-        DateTime dateTime = baseTime.AddMilliseconds(creationTimestamp).ToLocalTime();
+        DateTime dateTime = Utility.EpochStart.AddMilliseconds(pet.CreationTimestamp).ToLocalTime();
 
         DateTime now = DateTime.Now;
         // Whole days truncated, so a pet 5.9 days old counts as 5.
@@ -185,8 +179,7 @@ public class StatzItemView : MonoBehaviour
 
         //star and like
 
-        Dictionary<int, int> starLikes = new Dictionary<int, int>();
-        starLikes = SettingMgr.Instance.StarLikes;
+        Dictionary<int, int> starLikes = SettingMgr.Instance.StarLikes;
 
         if (StarArea != null && LikeSlider != null)
         {
@@ -216,7 +209,7 @@ public class StatzItemView : MonoBehaviour
                 // Below 5 stars the bar tracks likes toward the next star, e.g. 30 likes with 60
                 // needed gives 0.5.
                 needLikes = starLikes[pet.Star + 1];
-                calSliderValue = ((float)pet.TotalLikeCount / (float)needLikes);
+                calSliderValue = ((float)pet.TotalLikeCount / needLikes);
             }
 
 
@@ -226,9 +219,8 @@ public class StatzItemView : MonoBehaviour
 
 
 
-        Dictionary<int, string> allTitleString = new Dictionary<int, string>();
+        Dictionary<int, string> allTitleString = SettingMgr.Instance.TitleDict;
         Dictionary<int, int> allTitlePoint = new Dictionary<int, int>();
-        allTitleString = SettingMgr.Instance.TitleDict;
 
         foreach (KeyValuePair<int, string> titleData in allTitleString)
         {
@@ -285,7 +277,7 @@ public class StatzItemView : MonoBehaviour
         // At title 8 the bar compares against its own threshold, so it shows full.
         nextTitleLv = Mathf.Clamp(nextTitleLv, 1, 8);
 
-        float calculateV = (float)getpoint / (float)allTitlePoint[nextTitleLv];
+        float calculateV = (float)getpoint / allTitlePoint[nextTitleLv];
         calculateV = Mathf.Clamp(calculateV, 0f, 1f);
 
         string headerTitleName = "Title_" + titleLv;
