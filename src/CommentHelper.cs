@@ -24,8 +24,8 @@ public class CommentHelper : MonoBehaviour {
         string indexPath = Application.persistentDataPath + "/commentIndex.json";
         //Fetch data from Database
         DBRef.CommentReference.Child("pets")
-        .GetValueAsync().ContinueWith(GetCommentTask => {
-            string json = GetCommentTask.Result.GetRawJsonValue();
+        .GetValueAsync().ContinueWith(task => {
+            string json = task.Result.GetRawJsonValue();
             System.IO.File.WriteAllText(indexPath, json);
         });
     }
@@ -44,15 +44,14 @@ public class CommentHelper : MonoBehaviour {
 
 
         //For each pet, count its Comment
-        foreach (KeyValuePair<String, object> foreveryCM in commentCounter) {
+        foreach (KeyValuePair<String, object> petComments in commentCounter) {
 
             // Pet keys must parse as int, or int.Parse throws.
-            int petKey = int.Parse(foreveryCM.Key);
+            int petKey = int.Parse(petComments.Key);
             int msgComment_Count = 0;
             // Each pet's value must be a JSON object for this cast.
-            JObject commentIDs = (JObject)foreveryCM.Value;
+            JObject commentIDs = (JObject)petComments.Value;
             Dictionary<string, object> commentIDLists = commentIDs.ToObject<Dictionary<string, object>>();
-            Dictionary<string, object> ReplyCM = new Dictionary<string, object>();
             // The messageCounter child sits beside the comment IDs but is not a comment, so it is
             // dropped before counting. For example, {a, b, messageCounter} gives 2.
             if (commentIDLists.ContainsKey("messageCounter")) {

@@ -1,10 +1,8 @@
-// Classes of the feed, notifications, comments and trade view that the first commit uses and does not
-// hold: only the members their callers use.
+// Classes of the feed, notifications, comments and trade view.
 using System.Collections.Generic;
 
 /// <summary>
-/// The kind of a player's notification, stored with it as a number. No file names a kind, so none is
-/// listed here.
+/// The kind of a player's notification, stored with it as a number.
 /// </summary>
 public enum eUserNotificationMessageType
 {

@@ -147,12 +147,12 @@ public class Post : IFetchDataKey
         }
     }
 
-    // Caution: it works like a singleton. The image side is resoinsible to figure out its own for size changed and won't rebuild if size is the same as current.
+    // Caution: it works like a singleton. The image side is responsible to figure out its own for size changed and won't rebuild if size is the same as current.
     static readonly Rect rect = new Rect(0, 0, 300, 300);
     /// <summary>
     /// Pivot in the middle of the sprite.
     /// </summary>
-    static readonly Vector2 Vector2 = new Vector2(0.5f, 0.5f);
+    static readonly Vector2 pivot = new Vector2(0.5f, 0.5f);
 
     /// <summary>
     /// Does nothing until IsLoaded; for NewPet the work goes to the cached pet, for Post the stored
@@ -227,9 +227,9 @@ public class Post : IFetchDataKey
         }
 
         // Uses the shared 300x300 rect and center pivot, at 99.5 pixels per unit.
-        Sprite newSprit = Sprite.Create(tex, rect, Vector2, 99.5f, 0, SpriteMeshType.Tight);
-        newSprit.name = "stillpreview";
-        sprite2Render.Add(newSprit.name, newSprit);
+        Sprite newSprite = Sprite.Create(tex, rect, pivot, 99.5f, 0, SpriteMeshType.Tight);
+        newSprite.name = "stillpreview";
+        sprite2Render.Add(newSprite.name, newSprite);
     }
 
     #endregion
@@ -284,7 +284,7 @@ public class Post : IFetchDataKey
     /// Same paging as GetPostIndex but over this user's watch list, where each key maps to a
     /// timestamp and the full post is loaded later through the private constructor.
     /// </summary>
-    public static void GetFollowinPostIndex(Action<List<IFetchDataKey>> OnFetchComplete, string postId2StartFetch = "")
+    public static void GetFollowingPostIndex(Action<List<IFetchDataKey>> OnFetchComplete, string postId2StartFetch = "")
     {
         string selfUserId = DBUserMgr.Instance.SelfUserId;
         var fetchQuery = DBRef.UserDataReference.Child("friend").Child(selfUserId).Child("watchList").OrderByKey();
@@ -354,9 +354,9 @@ public class Post : IFetchDataKey
 
         // Payment is taken first; if a later write fails, the coins and gems are not returned
         // here.
-        DBUserMgr.Instance.MutateServerBankBalance(-coinPrice, -gemPrice, (int serverCoins, int serverGems, bool isMutateUuccess) =>
+        DBUserMgr.Instance.MutateServerBankBalance(-coinPrice, -gemPrice, (int serverCoins, int serverGems, bool isMutateSuccess) =>
         {
-            if (isMutateUuccess)
+            if (isMutateSuccess)
             {
                 string selfUserId = DBUserMgr.Instance.SelfUserId;
 
@@ -429,7 +429,7 @@ public class Post : IFetchDataKey
                 DBRef.PostReference.Child(string.Format("pets/{0}/{1}", petId, postReference.Key)).SetValueAsync(ServerValue.Timestamp);
                 postReference.SetRawJsonValueAsync(jsonContent).ContinueWith(task => MainThread.Run(() =>
                 {
-                    if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled)
+                    if (task.IsCompletedSuccessfully)
                     {
                         postInfo = true;
                         waitForAll();
@@ -455,7 +455,7 @@ public class Post : IFetchDataKey
                 photoStorage.PutBytesAsync(petPostPNGImage).ContinueWith(task => MainThread.Run(() =>
                 {
 
-                    if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled)
+                    if (task.IsCompletedSuccessfully)
                     {
                         postImage = true;
                         waitForAll();

@@ -50,7 +50,7 @@ public class Trade
             if (task.IsFaulted || task.IsCanceled || task.Result == null || task.Result.Value == null)
             {
                 if (task.Exception != null)
-                    UnityEngine.Debug.LogError(((task.Exception.InnerExceptions[0])).ToString());
+                    UnityEngine.Debug.LogError(task.Exception.InnerExceptions[0].ToString());
                 else if (task.Result != null && task.Result.Value != null)
                     UnityEngine.Debug.LogError(task.Result.GetRawJsonValue());
                 else
@@ -68,17 +68,17 @@ public class Trade
             {
                 if (taskMasterTrade.IsCompleted)
                 {
-                    Trade masterTrade = JsonConvert.DeserializeObject<Trade>((((DataSnapshot)taskMasterTrade.Result).GetRawJsonValue()));
-                    foreach (var KEY_value in masterTrade.SubTradeKey)
+                    Trade masterTrade = JsonConvert.DeserializeObject<Trade>(taskMasterTrade.Result.GetRawJsonValue());
+                    foreach (var subTradeEntry in masterTrade.SubTradeKey)
                     {
-                        string key = KEY_value.Key;
+                        string key = subTradeEntry.Key;
                         DBRef.TradeReference.Child("record/" + key).GetValueAsync().ContinueWith(taskSubTrade => MainThread.Run(() =>
                         {
                             if (!isErrorExist(taskSubTrade))
                             {
                                 if (taskSubTrade.IsCompleted)
                                 {
-                                    SubTrade subTrade = JsonConvert.DeserializeObject<SubTrade>((((DataSnapshot)taskSubTrade.Result).GetRawJsonValue()));
+                                    SubTrade subTrade = JsonConvert.DeserializeObject<SubTrade>(taskSubTrade.Result.GetRawJsonValue());
                                     subTrade.MasterTrade = masterTrade;
                                     subTrade.MasterTradeID = masterTrade.Id;
 
@@ -111,14 +111,14 @@ public class Trade
                                         }
                                     };
 
-                                    Action<List<int>, List<PetInfo>> getAllPetDetail = (List<int> idList, List<PetInfo> PetList) =>
+                                    Action<List<int>, List<PetInfo>> getAllPetDetail = (List<int> idList, List<PetInfo> petList) =>
                                     {
                                         for (int i = 0; i < idList.Count; i++)
                                         {
                                             int petId = idList[i];
                                             DBPetMgr.Instance.GetOnePet(petId, false, (PetInfo petInfo) =>
                                             {
-                                                PetList.Add(petInfo);
+                                                petList.Add(petInfo);
                                                 checkIsLoadFinish();
                                             });
                                         }

@@ -49,7 +49,7 @@ public class FeedTests : HomeTest
 	[Fact]
 	public void TheFollowedFeedLoadsTheWatchListsPostsAndAUsersPostsLeaveTheCountOut()
 	{
-		List<Post> followed = Fetch(done => Post.GetFollowinPostIndex(done));
+		List<Post> followed = Fetch(done => Post.GetFollowingPostIndex(done));
 		Assert.Equal(new[] { ("p12", "post 12", ePostType.Post), ("p05", "post 5", ePostType.NewPet) }, followed.Select(p => (p.PostKey, p.Description, p.PostType)));
 		Assert.Equal("Other", followed[1].PetData.Name);
 
