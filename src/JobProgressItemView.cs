@@ -55,7 +55,6 @@ public class JobProgressItemView : MonoBehaviour
 	/// </summary>
 	private PetInfo petCache;
 	private Dictionary<string, string> jobList = new Dictionary<string, string>();
-	private static readonly DateTime epoch = new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 	private int expToGain;
 	private int coinToGain;
 	private KeyValuePair<string, string> jobkvp;
@@ -184,7 +183,7 @@ public class JobProgressItemView : MonoBehaviour
 		int expRwd = int.Parse (jobValue [4]);
 
 		long unixtimePet = pet.CreationTimestamp;
-		DateTime dtPet = epoch.AddMilliseconds (unixtimePet).ToLocalTime ();
+		DateTime dtPet = Utility.EpochStart.AddMilliseconds (unixtimePet).ToLocalTime ();
 		DateTime dtNow = DateTime.Now;
 		int ageDiff = (int)dtNow.Subtract (dtPet).TotalDays;
 		//post skip rule. Pet retired or age > 30
@@ -257,7 +256,7 @@ public class JobProgressItemView : MonoBehaviour
 
 	static DateTime FromUnixTime (long unixTime)
 	{
-		return epoch.AddSeconds (unixTime);
+		return Utility.EpochStart.AddSeconds (unixTime);
 	}
 
 	void setCancelPopUI ()
@@ -533,7 +532,7 @@ public class JobProgressItemView : MonoBehaviour
 		};
 
 		long unixtimePet = petCache.CreationTimestamp;
-		DateTime dtPet = epoch.AddMilliseconds (unixtimePet).ToLocalTime ();
+		DateTime dtPet = Utility.EpochStart.AddMilliseconds (unixtimePet).ToLocalTime ();
 		DateTime dtNow = DateTime.Now;
 		int diff = (int)dtNow.Subtract (dtPet).TotalDays;
 		if (petCache.IsRetired || diff > 30) {
