@@ -66,7 +66,7 @@ public class Trade
         {
             if (!isErrorExist(taskMasterTrade))
             {
-                if (taskMasterTrade.IsCompleted)
+                if (taskMasterTrade.IsCompletedSuccessfully)
                 {
                     Trade masterTrade = JsonConvert.DeserializeObject<Trade>(taskMasterTrade.Result.GetRawJsonValue());
                     foreach (var subTradeEntry in masterTrade.SubTradeKey)
@@ -76,7 +76,7 @@ public class Trade
                         {
                             if (!isErrorExist(taskSubTrade))
                             {
-                                if (taskSubTrade.IsCompleted)
+                                if (taskSubTrade.IsCompletedSuccessfully)
                                 {
                                     SubTrade subTrade = JsonConvert.DeserializeObject<SubTrade>(taskSubTrade.Result.GetRawJsonValue());
                                     subTrade.MasterTrade = masterTrade;
